@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+
+namespace Belvador
+{
+	/// <summary>
+	/// Trigger-profile application that reports a single true/false reading named "Present" and
+	/// applies range-checked settings to a sensor.
+	/// </summary>
+	public class WaterBase : Belvador._ApplicationBase
+	{
+		public static long BelvadorApplicationID
+		{
+			get
+			{
+				return (long)4;
+			}
+		}
+
+		public static eApplicationProfileType ProfileType
+		{
+			get
+			{
+				return eApplicationProfileType.Trigger;
+			}
+		}
+
+		public bool Present {
+			get;
+			set;
+		}
+
+		public override List<Datum> Data
+		{
+			get
+			{
+				return new List<Datum>() { new Datum("Present", Present) };
+			}
+		}
+
+		/// <summary>
+		/// Only the first byte of rawData is read; any nonzero value gives true and zero gives
+		/// false. An empty array throws, and the state argument is ignored.
+		/// </summary>
+		public static WaterBase Create(int state, byte[] rawData)
+		{
+			WaterBase waterBase = new WaterBase()
+			{
+				Present = Convert.ToBoolean(rawData[0])
+			};
+			return waterBase;
+		}
+
+
+		public WaterBase()
+		{
+		}
+
+        /// <summary>
+        /// Depreciated.  Use _ApplicationBase.GeneralConfigBackingData
+        /// </summary>
+        /// <param name="version"></param>
+        /// <param name="platform"></param>
+        /// <returns></returns>
+		public static Dictionary<string, object> GetDefaults(Version version, string platform)
+		{
+			// Starts from the shared base defaults and overwrites the keys for this application.
+			Dictionary<string, object> defaults = _ApplicationBase.GetDefaults(version, platform);
+			defaults["DefaultEventDetectionType"]=Convert.ToInt32(0);
+			defaults["DefaultEventDetectionPeriod"]=Convert.ToInt32(50);
+			defaults["DefaultEventDetectionCount"]=Convert.ToInt32(30);
+			defaults["DefaultRearmTime"]=Convert.ToInt32(1);
+			defaults["DefaultBiStable"]=Convert.ToInt32(1);
+			// The match ignores case and looks anywhere in the string. Any platform containing
+			// "GEN2" gets a count of 9 instead of 30, and a null platform throws.
+			if (platform.ToUpper().Contains("GEN2")){
+				defaults["DefaultEventDetectionCount"]=9;
+			}
+			return defaults;
+		}
+
+        /// <summary>
+        /// Depreciated.  Use SensorEdit Method instead.
+        /// </summary>
+        /// <param name="sens"></param>
+        /// <param name="heartbeat"></param>
+        /// <param name="sendSensorUpdate"></param>
+		public static void UpdateSensorHeartBeat(Belvador.BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
+		{
+			sens.ReportInterval = heartbeat;
+			// Keeps the active-state interval no greater than the new report interval.
+			if (sens.ReportInterval < sens.ActiveStateInterval)
+            {
+                sens.ActiveStateInterval = sens.ReportInterval;
+            }
+			// The flag is assigned rather than OR-ed, so passing false clears a pending send.
+			sens.GeneralConfigDirty = sendSensorUpdate;
+		}
+
+        /// <summary>
+        /// Depreciated.  Use the SensorEdit method instead.
+        /// </summary>
+        /// <param name="sens"></param>
+        /// <param name="heartBeat"></param>
+        /// <param name="activeStateInterval"></param>
+        /// <param name="transmitIntervalLink"></param>
+        /// <param name="sendSensorUpdate"></param>
+		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
+		public static void UpdateSensorGeneralConfig1(Belvador.BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, bool sendSensorUpdate)
+		{
+			sens.ReportInterval = heartBeat;
+			sens.ActiveStateInterval = activeStateInterval;
+			if (sens.ReportInterval < sens.ActiveStateInterval)
+            {
+                sens.ActiveStateInterval = sens.ReportInterval;
+            }
+			if (transmitIntervalLink < 0)
+            {
+                transmitIntervalLink = 0;
+            }
+			else if (transmitIntervalLink > 250)
+            {
+                transmitIntervalLink = 250;
+            }
+			sens.TransmitIntervalLink = transmitIntervalLink;
+			sens.GeneralConfigDirty = sendSensorUpdate;
+		}
+
+        /// <summary>
+        /// Depreciated.  Use SensorEdit Method instead
+        /// </summary>
+        /// <param name="sens"></param>
+        /// <param name="recovery"></param>
+        /// <param name="sendSensorUpdate"></param>
+		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
+		public static void UpdateSensorGeneralConfig2(Belvador.BaseApplication.Sensor sens, int recovery, bool sendSensorUpdate)
+		{
+			if (recovery < 0)
+            {
+                recovery = 0;
+            }
+			else if (recovery > 10)
+            {
+                recovery = 10;
+            }
+			sens.Recovery = recovery;
+			sens.GeneralConfig2Dirty = sendSensorUpdate;
+		}
+
+        /// <summary>
+        /// Depreciated.  Use SensorEdit Method instead
+        /// </summary>
+        /// <param name="sens"></param>
+        /// <param name="eventDectionType"></param>
+        /// <param name="rearmTime"></param>
+        /// <param name="sendSensorUpdate"></param>
+		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
+		public static void UpdateSensorProfileConfig1(Belvador.BaseApplication.Sensor sens, int eventDectionType, int rearmTime, bool sendSensorUpdate)
+		{
+			// The type is clamped to the range 0 to 2; for example, 5 becomes 2 and -1 becomes 0.
+			if (eventDectionType < 0)
+            {
+                eventDectionType = 0;
+            }
+			else if (eventDectionType > 2)
+            {
+                eventDectionType = 2;
+            }
+			sens.EventDetectionType = eventDectionType;
+			// Rearm time is kept within 1 to 600 seconds.
+			if (rearmTime < 1)
+            {
+                rearmTime = 1;
+            }
+			else if (rearmTime > 600)
+            {
+                rearmTime = 600;
+            }
+			sens.RearmTime = rearmTime;
+			sens.ProfileConfigDirty = sendSensorUpdate;
+		}
+
+        /// <summary>
+        /// Method to set all available settings of a Water sensor
+        /// </summary>
+        /// <param name="sens">The sensor.</param>
+        /// <param name="heartBeat">Default 60 minutes, Range [ .017, 720 ].  The amount of time in minutes between messages the sensor sends in non-event transmit mode.</param>
+        /// <param name="awareStateHeartBeat">Default 3 minutes, Range [ .017, 720 ].  The amount of time in minutes between messages the sensor sends in event transmit mode.</param>
+        /// <param name="enterAwareStateWhenWaterIs">Default Low, Options [ Low, Water Present, Changes ].  If water is prevent or not will determine if the sensor goes to Event Mode.</param>
+        /// <param name="timeToReArm">Default 1 Second, Range [ 1, 600 ].  The amount of time after the threshold is crossed before the sensor will trigger an action again.</param>
+        /// <param name="failedTransmissionsBeforeLinkMode">Default 6, Range [ 0, 10 ].  The number of failed transmissions before the sensor enters Link Transmission Mode.  Link transmit mode is a special short preamble mode that allows the sensor to be located easier when the users command station is fairly far away.</param>
+		public static void SensorEdit(BaseApplication.ISensor sens, double? heartBeat, double? awareStateHeartBeat, int? enterAwareStateWhenWaterIs, int? timeToReArm, int? failedTransmissionsBeforeLinkMode)
+		{
+			// A FirmwareVersion that does not parse throws here, before anything changes. Only the
+			// rearm default is used from this dictionary.
+			var defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+			bool genConfig = false;
+			bool genConfig2 = false;
+			bool profileConfig = false;
+			// A null argument leaves that setting untouched. Non-null heartbeat values are clamped
+			// to the range 0.017 to 720.
+			if (heartBeat != default(double?)) {
+				heartBeat = heartBeat < 0.017 ? 0.017 : heartBeat > 720.0 ? 720.0 : heartBeat;
+				if (awareStateHeartBeat != default(double?)) {
+					// When both intervals are supplied, the aware value is capped at the
+					// heartbeat, here and again after its own clamp below.
+					if (heartBeat < awareStateHeartBeat) {
+						awareStateHeartBeat = heartBeat;
+					}
+				} else if (heartBeat < sens.ActiveStateInterval) {
+					sens.ActiveStateInterval = (double)(heartBeat ?? _ApplicationBase.DefaultReportInterval);
+				}
+				sens.ReportInterval = (double)(heartBeat ?? _ApplicationBase.DefaultReportInterval);
+				genConfig = true;
+			}
+			// The aware value is clamped to the range 0.017 to 720. It is then capped by the
+			// supplied heartbeat or, if none was supplied, by the stored report interval. For
+			// example, an aware value of 15 with a stored report interval of 10 becomes 10.
+			if (awareStateHeartBeat != default(double?)) {
+				awareStateHeartBeat = awareStateHeartBeat < 0.017 ? 0.017 : awareStateHeartBeat > 720.0 ? 720.0 : awareStateHeartBeat;
+				if (heartBeat != default(double?)) {
+					if (heartBeat < awareStateHeartBeat) {
+						awareStateHeartBeat = heartBeat;
+					}
+				} else if (sens.ReportInterval < awareStateHeartBeat) {
+					awareStateHeartBeat = sens.ReportInterval;
+				}
+				sens.ActiveStateInterval = (double)(awareStateHeartBeat ?? _ApplicationBase.DefaultActiveStateInterval);
+				genConfig = true;
+			}
+			// Values outside 0 to 2 are dropped without error and leave the profile flag
+			// untouched.
+			if (enterAwareStateWhenWaterIs != default(int?)) {
+				if (enterAwareStateWhenWaterIs == 0) {
+					sens.EventDetectionType = 0;
+					profileConfig = true;
+				} else if (enterAwareStateWhenWaterIs == 1) {
+					sens.EventDetectionType = 1;
+					profileConfig = true;
+				} else if (enterAwareStateWhenWaterIs == 2) {
+					sens.EventDetectionType = 2;
+					profileConfig = true;
+				}
+			}
+			if (timeToReArm != default(int?)) {
+				timeToReArm = timeToReArm < 1 ? 1 : timeToReArm > 600 ? 600 : timeToReArm;
+				// The ?? default is never used, because timeToReArm is non-null inside this block.
+				sens.RearmTime = timeToReArm ?? Convert.ToInt32(defaults["DefaultRearmTime"]);
+				profileConfig = true;
+			}
+			if (failedTransmissionsBeforeLinkMode != default(int?)) {
+				failedTransmissionsBeforeLinkMode = failedTransmissionsBeforeLinkMode < 0 ? 0 : failedTransmissionsBeforeLinkMode > 10 ? 10 : failedTransmissionsBeforeLinkMode;
+				sens.Recovery = failedTransmissionsBeforeLinkMode ?? _ApplicationBase.DefaultRecovery;
+				genConfig2 = true;
+			}
+			// All three flags are replaced rather than merged, so a call with only null arguments
+			// clears them all.
+			sens.GeneralConfigDirty = genConfig;
+			sens.GeneralConfig2Dirty = genConfig2;
+			sens.ProfileConfigDirty = profileConfig;
+		}
+	}
+}
