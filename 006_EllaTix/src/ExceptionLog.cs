@@ -62,6 +62,8 @@ namespace EllaTix
 
         private Exception _OriginalException = null;
 
+        public ExceptionLog() : this(null) { }
+
         public ExceptionLog(Exception ex)
             : base()
         {

@@ -239,6 +239,7 @@ namespace EllaTix
         {
             if (o != null && o != DBNull.Value)
             {
+                if (o is DateTime) return (DateTime)o;
                 try
                 {
                     // Goes through the string form, so parsing follows the current culture; the

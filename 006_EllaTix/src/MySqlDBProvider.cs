@@ -113,8 +113,7 @@ namespace EllaTix
             return obj;
         }
         /// <summary>
-        /// For NULL the result is a sentinel per type rather than null, and UInt32 and UInt64 get
-        /// the signed minimum values.
+        /// For NULL the result is a sentinel per type rather than null.
         /// </summary>
         public object FromDBValue(object value, Type objType)
         {
@@ -124,9 +123,9 @@ namespace EllaTix
                 {
                     case "System.String": return string.Empty;
                     case "System.Int32": return int.MinValue;
-                    case "System.UInt32": return int.MinValue;
+                    case "System.UInt32": return uint.MinValue;
                     case "System.Int64": return Int64.MinValue;
-                    case "System.UInt64": return Int64.MinValue;
+                    case "System.UInt64": return UInt64.MinValue;
                     case "System.Double": return double.MinValue;
                     case "System.Decimal": return decimal.MinValue;
                     case "System.DateTime": return DateTime.MinValue;
@@ -140,10 +139,10 @@ namespace EllaTix
                 switch (objType.ToString())
                 {
                     case "System.String": return value.ToStringSafe();
-                    case "System.Int32":
-                    case "System.UInt32": return value.ToInt();
-                    case "System.Int64":
-                    case "System.UInt64": return value.ToLong();
+                    case "System.Int32": return value.ToInt();
+                    case "System.UInt32": return value.ToUInt();
+                    case "System.Int64": return value.ToLong();
+                    case "System.UInt64": return value.ToUInt64();
                     case "System.Double": return value.ToDouble();
                     case "System.Decimal": return value.ToDecimal();
                     case "System.DateTime": return value.ToDateTime();
@@ -154,9 +153,8 @@ namespace EllaTix
                             return value.ToDateTime().Subtract(new DateTime(1900, 1, 1));
                         else
                             return TimeSpan.MinValue;
-                    case "System.Boolean":
-                    // A tinyint(1) column may come back as SByte, so it is read as a Boolean too.
-                    case "System.SByte": return value.ToBool();
+                    case "System.Boolean": return value.ToBool();
+                    case "System.SByte": return Convert.ToSByte(value);
                     default:
                         return value;
                 }
@@ -175,7 +173,7 @@ namespace EllaTix
             // The table and column names are put straight into the SQL text; only the key value is
             // passed as a parameter.
             string sql = String.Format("SELECT * FROM {0} WHERE {1} = ?{1}", obj.TableName, obj.PrimaryKeyName);
-            cmd.Parameters.Add(GetParameter("?" + obj.PrimaryKeyName, obj.PrimaryKeyValue));
+            cmd.Parameters.Add(GetParameter("?" + obj.PrimaryKeyName, PrimaryKeyParameterValue(obj)));
 
             cmd.CommandText = sql;
             return cmd;
@@ -194,7 +192,7 @@ namespace EllaTix
                     dbProp = attributes[0] as DBPropAttribute;
                 // Only properties marked AutoUpdate are written, and the key is left out of SET
                 // because it is the WHERE target.
-                if (dbProp != null && !dbProp.IsPrimaryKey && dbProp.AutoUpdate)
+                if (dbProp != null && !dbProp.IsPrimaryKey && !dbProp.IsGuidPrimaryKey && dbProp.AutoUpdate)
                 {
                     sql.AppendFormat("{0} = ?{0}, ", dbProp.ColumnName);
                     cmd.Parameters.Add(GetParameter("?" + dbProp.ColumnName, ToDBValue(prop.GetValue(obj, null), dbProp)));
@@ -206,7 +204,7 @@ namespace EllaTix
             sql.Remove(sql.Length - 2, 1);
             sql.AppendFormat("WHERE {0} = ?{0}", obj.PrimaryKeyName);
 
-            cmd.Parameters.Add(GetParameter("?" + obj.PrimaryKeyName, obj.PrimaryKeyValue));
+            cmd.Parameters.Add(GetParameter("?" + obj.PrimaryKeyName, PrimaryKeyParameterValue(obj)));
 
             cmd.CommandText = sql.ToString();
             return cmd;
@@ -248,10 +246,15 @@ namespace EllaTix
         {
             System.Data.IDbCommand cmd = GetDBCommand();
             string sql = String.Format("DELETE FROM {0} WHERE {1} = ?{1}", obj.TableName, obj.PrimaryKeyName);
-            cmd.Parameters.Add(GetParameter("?" + obj.PrimaryKeyName, obj.PrimaryKeyValue));
+            cmd.Parameters.Add(GetParameter("?" + obj.PrimaryKeyName, PrimaryKeyParameterValue(obj)));
 
             cmd.CommandText = sql;
             return cmd;
+        }
+        private static object PrimaryKeyParameterValue(BaseDBObject obj)
+        {
+            if (obj.PrimaryKeyType == BaseDBObject.ePKType.Guid) return obj.PrimaryKeyGuidValue;
+            return obj.PrimaryKeyValue;
         }
         public System.Data.IDbCommand BuildSelectAll(BaseDBObject obj)
         {
@@ -400,9 +403,9 @@ namespace EllaTix
                     if (attributesFK != null && attributesFK.Length > 0)
                         dbForkey = attributesFK[0] as DBForeignKeyAttribute;
 
-                    if (dbProp.IsPrimaryKey)
+                    if (dbProp.IsPrimaryKey || dbProp.IsGuidPrimaryKey)
                     {
-                        // The key column is moved to the front of the list and is always
+                        // The key column is moved to the front of the list; a long key is
                         // AUTO_INCREMENT.
                         columns.Insert(0, string.Format("\t`{0}` {1} {2}{3}{4},\r\n", dbProp.ColumnName
                                                                                     , DBTypeName(prop.PropertyType, dbProp, dbForkey)
@@ -430,10 +433,9 @@ namespace EllaTix
             sql.Append(primaryKey);
             sql.Append(constraints);
 
-            // This removes the last character, which is the final comma of the last constraint, of
-            // the key line, or of the last column's ",\r\n" (a newline in that case), depending on
-            // what was appended last.
-            sql.Remove(sql.Length - 1, 1);
+            // This removes the final comma of the last constraint, of the key line, or of the last
+            // column's ",\r\n", depending on what was appended last.
+            sql.Length = sql.ToString().TrimEnd('\r', '\n').Length - 1;
             sql.Append("\r\n);");
             return sql.ToString();
         }
@@ -449,20 +451,20 @@ namespace EllaTix
                     if (dBPropAtt.International)
                     {
                         if (dBPropAtt.MaxLength > 0)
-                            return string.Format("varchar({0}) character set utf8", dBPropAtt.MaxLength == int.MaxValue ? 65535 : dBPropAtt.MaxLength);
+                            return dBPropAtt.MaxLength == int.MaxValue ? "longtext character set utf8" : string.Format("varchar({0}) character set utf8", dBPropAtt.MaxLength);
                         else
                             return string.Format("varchar({0}) character set utf8", 2000);
                     }
                     else
                     {
                         if (dBPropAtt.MaxLength > 0)
-                            return string.Format("varchar({0})", dBPropAtt.MaxLength == int.MaxValue ? 65535 : dBPropAtt.MaxLength);
+                            return dBPropAtt.MaxLength == int.MaxValue ? "longtext" : string.Format("varchar({0})", dBPropAtt.MaxLength);
                         else
                             return string.Format("varchar({0})", 2000);
                     }
-                case "System.UInt32":
+                case "System.UInt32": return "int unsigned";
                 case "System.Int32": return "int";
-                case "System.UInt64":
+                case "System.UInt64": return "bigint(20) unsigned";
                 case "System.Int64":
                     // Keys and foreign keys are unsigned so that referencing columns match the
                     // referenced key type.
@@ -479,12 +481,13 @@ namespace EllaTix
                 case "System.DateTime": return "datetime";
                 case "System.TimeSpan": return "datetime";
                 case "System.Boolean": return "tinyint(1)";
+                case "System.Guid": return "char(36)";
                 case "System.Byte[]":
                 case "System.Object":
                     if (dBPropAtt.MaxLength > 0 && dBPropAtt.MaxLength < int.MaxValue)
                         return string.Format("varbinary({0})", dBPropAtt.MaxLength);
                     else
-                        return "varbinary(max)";
+                        return "longblob";
             }
             if (propType.IsEnum) return "int";
 

@@ -153,6 +153,9 @@ namespace EllaTix
                 case "System.Double":
                     if (obj.ToDouble() == double.MinValue) return DBNull.Value;
                     break;
+                case "System.Decimal":
+                    if (obj.ToDecimal() == decimal.MinValue) return DBNull.Value;
+                    break;
 
                 case "System.DateTime":
                     if (obj.ToDateTime() == DateTime.MinValue) return DBNull.Value;
@@ -192,8 +195,7 @@ namespace EllaTix
             if (value == null || value == DBNull.Value)
             {
                 // Each NULL maps to its type's sentinel so that a round trip with ToDBValue is
-                // stable. Unsigned types receive signed sentinels boxed as int or long, so casting
-                // them to the unsigned type throws.
+                // stable.
                 switch (objType.ToString())
                 {
 
@@ -202,11 +204,13 @@ namespace EllaTix
                     case "System.Int32":
                         return int.MinValue;
                     case "System.UInt32":
-                        return int.MinValue;
+                        return uint.MinValue;
                     case "System.Int64":
                         return long.MinValue;
                     case "System.UInt64":
-                        return long.MinValue;
+                        return ulong.MinValue;
+                    case "System.Decimal":
+                        return decimal.MinValue;
                     case "System.Double":
                         return double.MinValue;
                     case "System.DateTime":
@@ -229,11 +233,15 @@ namespace EllaTix
                 case "System.String":
                     return value.ToStringSafe();
                 case "System.UInt32":
+                    return value.ToUInt();
                 case "System.Int32":
                     return value.ToInt();
                 case "System.UInt64":
+                    return value.ToUInt64();
                 case "System.Int64":
                     return value.ToLong();
+                case "System.Decimal":
+                    return value.ToDecimal();
                 case "System.Double":
                     return value.ToDouble();
                 case "System.DateTime":
@@ -244,9 +252,9 @@ namespace EllaTix
                     if (value.ToDateTime() > DateTime.MinValue) return value.ToDateTime().Subtract(new DateTime(1900, 1, 1));
                     return TimeSpan.MinValue;
                 case "System.Boolean":
-                // SByte columns are read as bool, not as a number.
-                case "System.SByte":
                     return value.ToBool();
+                case "System.SByte":
+                    return Convert.ToSByte(value);
                 case "System.Guid":
                     return value.ToGuid();
                 default:
@@ -311,8 +319,7 @@ namespace EllaTix
             sql.AppendFormat("WHERE {0} = @{0}", obj.PrimaryKeyName);
 
             if (obj.PrimaryKeyType == BaseDBObject.ePKType.Long) cmd.Parameters.Add(GetParameter("@" + obj.PrimaryKeyName, obj.PrimaryKeyValue));
-            // Unlike BuildSelect, the Guid is passed raw here, not as a string.
-            if (obj.PrimaryKeyType == BaseDBObject.ePKType.Guid) cmd.Parameters.Add(GetParameter("@" + obj.PrimaryKeyName, obj.PrimaryKeyGuidValue));
+            if (obj.PrimaryKeyType == BaseDBObject.ePKType.Guid) cmd.Parameters.Add(GetParameter("@" + obj.PrimaryKeyName, obj.PrimaryKeyGuidValue.ToString()));
 
             cmd.CommandText = sql.ToString();
             return cmd;
@@ -356,8 +363,8 @@ namespace EllaTix
             SQLiteCommand cmd = (SQLiteCommand)GetDBCommand();
 
             string sql = String.Format("DELETE FROM {0} WHERE {1} = @{1}", obj.TableName, obj.PrimaryKeyName);
-            // The key is always bound from PrimaryKeyValue, whatever PrimaryKeyType is.
-            cmd.Parameters.Add(GetParameter("@" + obj.PrimaryKeyName, obj.PrimaryKeyValue));
+            if (obj.PrimaryKeyType == BaseDBObject.ePKType.Long) cmd.Parameters.Add(GetParameter("@" + obj.PrimaryKeyName, obj.PrimaryKeyValue));
+            if (obj.PrimaryKeyType == BaseDBObject.ePKType.Guid) cmd.Parameters.Add(GetParameter("@" + obj.PrimaryKeyName, obj.PrimaryKeyGuidValue.ToString()));
 
             cmd.CommandText = sql;
             return cmd;

@@ -174,11 +174,11 @@ namespace EllaTix
 					case "System.Int32":
 						return int.MinValue;
 					case "System.UInt32":
-						return int.MinValue;
+						return uint.MinValue;
 					case "System.Int64":
 						return long.MinValue;
 					case "System.UInt64":
-						return long.MinValue;
+						return ulong.MinValue;
 					case "System.Guid":
 						return Guid.Empty;
 					case "System.Double":
@@ -203,10 +203,12 @@ namespace EllaTix
 						return value.ToStringSafe();
 
 					case "System.UInt32":
+						return value.ToUInt();
 					case "System.Int32":
 						return value.ToInt();
 
 					case "System.UInt64":
+						return value.ToUInt64();
 					case "System.Int64":
 						return value.ToLong();
 
@@ -231,8 +233,9 @@ namespace EllaTix
 						return TimeSpan.MinValue;
 
 					case "System.Boolean":
-					case "System.SByte":
 						return value.ToBool();
+					case "System.SByte":
+						return Convert.ToSByte(value);
 				}
 			}
 
