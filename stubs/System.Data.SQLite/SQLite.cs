@@ -40,9 +40,12 @@ namespace System.Data.SQLite
                     DataTable table = dataSet.Tables.Add(tableIndex == 0 ? srcTable : srcTable + tableIndex);
                     tableIndex++;
                     Type[] types = new Type[reader.FieldCount];
+                    DataTable schema = reader.GetSchemaTable();
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
-                        types[i] = DeclaredType(reader.GetDataTypeName(i)) ?? reader.GetFieldType(i);
+                        // Only a table column has a declared type; an expression's values keep their own types.
+                        bool declared = schema.Rows[i]["BaseColumnName"] is string;
+                        types[i] = (declared ? DeclaredType(reader.GetDataTypeName(i)) : null) ?? typeof(object);
                         string name = reader.GetName(i);
                         table.Columns.Add(table.Columns.Contains(name) ? name + i : name, types[i]);
                     }
