@@ -123,6 +123,9 @@ namespace Belvador
         public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool sendSensorUpdate)
         {
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
+            Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+            long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+            long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
 
             if (hysteresis < 0.0)
                 hysteresis = 0.0;
@@ -132,15 +135,15 @@ namespace Belvador
             sens.Hysteresis = (long)(hysteresis * 1000.0);
 
             sens.MinimumThreshold = (long)(minimumThreshold * 1000.0);
-            if (sens.MinimumThreshold < DefaultMinimumThreshold)
-                sens.MinimumThreshold = DefaultMinimumThreshold;
-            if (sens.MinimumThreshold > DefaultMaximumThreshold)
-                sens.MinimumThreshold = DefaultMaximumThreshold;
+            if (sens.MinimumThreshold < minimumLimit)
+                sens.MinimumThreshold = minimumLimit;
+            if (sens.MinimumThreshold > maximumLimit)
+                sens.MinimumThreshold = maximumLimit;
             sens.MaximumThreshold = (long)(maximumThreshold * 1000.0);
-            if (sens.MaximumThreshold < DefaultMinimumThreshold)
-                sens.MaximumThreshold = DefaultMinimumThreshold;
-            if (sens.MaximumThreshold > DefaultMaximumThreshold)
-                sens.MaximumThreshold = DefaultMaximumThreshold;
+            if (sens.MaximumThreshold < minimumLimit)
+                sens.MaximumThreshold = minimumLimit;
+            if (sens.MaximumThreshold > maximumLimit)
+                sens.MaximumThreshold = maximumLimit;
             // If the minimum ends up above the maximum, the maximum is raised to match rather than
             // the minimum lowered.
             if (sens.MinimumThreshold > sens.MaximumThreshold)

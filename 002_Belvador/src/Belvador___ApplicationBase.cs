@@ -121,6 +121,57 @@ namespace Belvador
         protected static int DefaultMinimumCommunicationFrequency_g2 = 720;
 
         /// <summary>
+        /// Limits, in minutes, for the report (heartbeat) and aware-state intervals, the same
+        /// 0.017 to 720 the profiles clamp to.
+        /// </summary>
+        protected static double DefaultReportIntervalMinimum = 0.017;
+        protected static double DefaultReportIntervalMaximum = 720;
+        protected static double MinReportInterval = 0.017;
+        protected static double MaxReportInterval = 720;
+        protected static double MinActiveStateInterval = 0.017;
+        protected static double MaxActiveStateInterval = 720;
+        protected static double DefaultMinimumHeartBeatTime = 0.017;
+        protected static double DefaultMaximumHeartBeatTime = 720;
+
+        /// <summary>
+        /// First byte of a command body sent to a sensor (MSAPI.CMD_APPCMD_REQUEST).
+        /// </summary>
+        public enum eCommand : byte
+        {
+            SensorControlRequest = 0x74
+        }
+
+        /// <summary>
+        /// Sub-command byte after the sensor ID in a control request.
+        /// </summary>
+        public enum eSensorControls : byte
+        {
+            ResetDwellTime = 0x03
+        }
+
+        public enum eDryContactEventDetection
+        {
+            ImmediateOnly = 0,
+            ConsecutiveReadings = 1,
+            AverageReadings = 2
+        }
+
+        public enum eSensorBiStableMode
+        {
+            ActiveIsTrigger = 1
+        }
+
+        /// <summary>
+        /// Values of ISensor.EventDetectionType for threshold profiles.
+        /// </summary>
+        public static class EventDetectionActivationType
+        {
+            public const int DirectionTowardThreshold = 0;
+            public const int DetectedValueAboveThreshold = 1;
+            public const int DetectedValueBelowThreshold = 2;
+        }
+
+        /// <summary>
         /// Builds a fresh name-to-value map of defaults on each call, so callers may change it
         /// freely. The keys are the same in both branches, except that only generation 2 adds
         /// DefaultTXPowerOptions. Callers look values up by these exact strings, so renaming a key
@@ -255,19 +306,15 @@ namespace Belvador
 				case 17: 	return typeof(Belvador.ActiveID_RENBase);
 				case 18: 	return typeof(Belvador.HumidityBase);
 				case 19: 	return typeof(Belvador.Activity_2Base);
-				case 20: 	return typeof(Belvador.Accel_EspenBase);
 				case 21: 	return typeof(Belvador.LuxBase);
 				case 22: 	return typeof(Belvador.ZeroToTwentyMilliampBase);
 				case 23: 	return typeof(Belvador.PIRBase);
 				case 24: 	return typeof(Belvador.FlexBase);
-				case 25: 	return typeof(Belvador.TempTestingBase);
 				case 26: 	return typeof(Belvador.LiquidLevelBase);
 				case 27: 	return typeof(Belvador.LightBoolBase);
 				case 28: 	return typeof(Belvador.CompassBase);
-				case 29: 	return typeof(Belvador.HAHumidityBase);
 				case 30: 	return typeof(Belvador.HumidityGPPBase);
 				case 31: 	return typeof(Belvador.VoltageDetection120Base);
-				case 32: 	return typeof(Belvador.AC_DC_500VBase);
 				case 33: 	return typeof(Belvador.VehiclePresenceBase);
 				case 34: 	return typeof(Belvador.Gas_COBase);
 				case 35: 	return typeof(Belvador.TemperatureRTDBase);
@@ -276,16 +323,13 @@ namespace Belvador
 				case 39: 	return typeof(Belvador.VehicleDetectorBase);
 				case 40: 	return typeof(Belvador.VehicleSpeedBase);
 				case 41: 	return typeof(Belvador.Pressure_4to20maBase);
-				case 42: 	return typeof(Belvador.LoggedActivityBase);
 				case 43: 	return typeof(Belvador.HumiditySHT25Base);
 				case 44: 	return typeof(Belvador.SerialDataBridgeBase);
 				case 45: 	return typeof(Belvador.SmartRangerBase);
 				case 46: 	return typeof(Belvador.TemperatureRTDLowBase);
-				case 47: 	return typeof(Belvador.MultiPulseCounterBase);
 				case 48: 	return typeof(Belvador.PulseCounterBase);
 				case 49: 	return typeof(Belvador.SevenSwitchStateBase);
 				case 51: 	return typeof(Belvador.SeatBase);
-				case 52: 	return typeof(Belvador.AirFlowBase);
 				case 53: 	return typeof(Belvador.TemperatureMultiBase);
 				case 54: 	return typeof(Belvador.VoltageDetection240Base);
 				case 55: 	return typeof(Belvador.Current_CT1MABase);
@@ -314,7 +358,6 @@ namespace Belvador
 				case 78: 	return typeof(Belvador.WaterAreaBase);
 				case 79: 	return typeof(Belvador.Pressure50PSIBase);
 				case 80: 	return typeof(Belvador.LoggedMultiPulseBase);
-				case 81: 	return typeof(Belvador.CTPowerBase);
 				case 82: 	return typeof(Belvador.Pressure300PSIBase);
 				case 83: 	return typeof(Belvador.PressureNPSIBase);
 				case 84: 	return typeof(Belvador.DuctTemperatureBase);
@@ -328,7 +371,6 @@ namespace Belvador
 				case 94: 	return typeof(Belvador.CurrentZeroToOneFiftyAmpBase);
 				case 95: 	return typeof(Belvador.VibrationMeterBase);
 				case 97: 	return typeof(Belvador.ThermostatBase);
-				case 98: 	return typeof(Belvador.RiceTiltBase);
 				case 99: 	return typeof(Belvador.ResistanceDeltaBase);
 				case 100: 	return typeof(Belvador.QTipTemperatureBase);
 				case 101: 	return typeof(Belvador.AltaPIRBase);
@@ -338,7 +380,6 @@ namespace Belvador
 				case 105: 	return typeof(Belvador.UltrasonicRangerIndustrialBase);
 				case 106: 	return typeof(Belvador.CO2MeterBase);
 				case 107: 	return typeof(Belvador.LightSensorBase);
-				case 108: 	return typeof(Belvador.ThreePhasePowerMeterBase);
 				case 109: 	return typeof(Belvador.ThreePhaseCurrentMeterBase);
 				case 110: 	return typeof(Belvador.DwellTimeBase);
 				case 111: 	return typeof(Belvador.AdvancedVibrationBase);
@@ -346,16 +387,11 @@ namespace Belvador
 				case 114: 	return typeof(Belvador.AirSpeedBase);
 				case 115: 	return typeof(Belvador.Scale_ControllerBase);
 				case 116: 	return typeof(Belvador.CO_MeterBase);
-				case 117: 	return typeof(Belvador.AssetLocationRepeaterBase);
-				case 118: 	return typeof(Belvador.AssetLocationTagBase);
 				case 119: 	return typeof(Belvador.CarDetectBase);
 				case 120: 	return typeof(Belvador.CurrentZeroTo500AmpBase);
 				case 121: 	return typeof(Belvador.QuartzdynePressureBase);
-				case 122: 	return typeof(Belvador.VoltageMeter500VACBase);
 				case 123: 	return typeof(Belvador.VoltageDetect200VDCBase);
-				case 124: 	return typeof(Belvador.WestellPropaneBase);
 				case 125: 	return typeof(Belvador.MultiStageThermostatBase);
-                case 126: return typeof(Belvador.GeforceMaxAvgBase);
                 case 127: return typeof(Belvador.QuadContactBase);
                 case 128: return typeof(Belvador.HandheldFoodProbeBase);
                 case 129: return typeof(Belvador.ThreePhase500AmpMeterBase);
@@ -367,7 +403,6 @@ namespace Belvador
                 case 136: return typeof(Belvador.LCD_TemperatureBase);
                 case 137: return typeof(Belvador.ThreePhase20AmpMeterBase);
                 case 138: return typeof(Belvador.PIRHumidityBase);
-                case 139: return typeof(Belvador.LightSensor_PPFDBase);
                 case 140: return typeof(Belvador.SootBlower2Base);
                 case 141: return typeof(Belvador.CurrentZeroToFiveAmpBase);
 				// 65534 stands apart from the sequential IDs.

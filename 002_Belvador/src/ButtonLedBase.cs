@@ -16,15 +16,15 @@ namespace Belvador
 		//#ENDREGION Public Properties*** Do not change this comment.		
 		
 		//custom configuration on what will be shown on the graphs on the website and reports.
-		public override List<BaseApplication.Datum> Data
+		public override List<Datum> Data
         {
             get
             {
-                return new List<BaseApplication.Datum>()
+                return new List<Datum>()
 				{
 					//Be sure to update the property values when changing this.
 					//#REGION Datum*** Do not change this comment.
-                	new BaseApplication.Datum("Pressed", Pressed)
+                	new Datum("Pressed", Pressed)
 					//#ENDREGION Datum*** Do not change this comment.
 				};
             }

@@ -529,7 +529,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">interval resolution in seconds</param>
-        public static void SetMeasurementInterval(Belvador.BaseApplication.ISensor sens, double value)
+        public static void SetMeasurementInterval(BaseApplication.ISensor sens, double value)
         {
             // Calibration1 layout: bits 0-15 are the measurement interval in seconds, and bits
             // 16-23 are the digital filter. The fractional part of value is dropped by the ushort
@@ -545,7 +545,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>measurement interval in minutes</returns>
-        public static double GetMeasurementInterval(Belvador.BaseApplication.ISensor sens)
+        public static double GetMeasurementInterval(BaseApplication.ISensor sens)
         {
             double result = (uint)(sens.Calibration1 & 0xFFFF);
             // Stored seconds are shown as minutes. For example, 90 seconds returns 1.5.
@@ -557,7 +557,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">digital filter length in samples, 0-50</param>
-        public static void SetDigitalFilter(Belvador.BaseApplication.ISensor sens, int value)
+        public static void SetDigitalFilter(BaseApplication.ISensor sens, int value)
         {
             //unsigned
             uint adjusted = Convert.ToUInt32(sens.Calibration1) & 0xFF00FFFF;
@@ -573,7 +573,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>digital filter length in samples, 0-50</returns>
-        public static int GetDigitalFilter(Belvador.BaseApplication.ISensor sens)
+        public static int GetDigitalFilter(BaseApplication.ISensor sens)
         {
             return (int)(Convert.ToUInt32(sens.Calibration1 & 0x00FF0000) >> 16);
         }
@@ -587,7 +587,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>autozero offset in PPM</returns>
-        public static int GetAutoZeroValue(Belvador.BaseApplication.ISensor sens)
+        public static int GetAutoZeroValue(BaseApplication.ISensor sens)
         {
             // The autozero value is the high 16 bits of Calibration2. The low 16 bits are the
             // autozero interval in hours.
@@ -600,7 +600,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">autozero in PPM</param>
-        public static void SetAutoZeroValue(Belvador.BaseApplication.ISensor sens, int value)
+        public static void SetAutoZeroValue(BaseApplication.ISensor sens, int value)
         {
             //signed
             uint adjusted = (uint)(Convert.ToInt32(sens.Calibration2) & 0xFFFF);
@@ -616,7 +616,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>autozero interval in days</returns>
-        public static double GetAutoZeroInterval(Belvador.BaseApplication.ISensor sens)
+        public static double GetAutoZeroInterval(BaseApplication.ISensor sens)
         {
             double result = (uint)(sens.Calibration2 & 0xFFFF);
 
@@ -630,7 +630,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">autozero interval in days</param>
-        public static void SetAutoZeroInterval(Belvador.BaseApplication.ISensor sens, double value)
+        public static void SetAutoZeroInterval(BaseApplication.ISensor sens, double value)
         {
 
             // Days are converted to whole hours before packing. For example, 0.6 days is 14.4,
@@ -651,7 +651,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>temperature zero poing in degrees F</returns>
-        public static int GetTemperatureZeroPoint(Belvador.BaseApplication.ISensor sens)
+        public static int GetTemperatureZeroPoint(BaseApplication.ISensor sens)
         {
             // The temperature zero point is the high 16 bits of Calibration3. It is read as
             // unsigned, so a negative value written by the setter reads back as 65536 plus that
@@ -666,7 +666,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">temperature zero poing in degrees F</param>
-        public static void SetTemperatureZeroPoint(Belvador.BaseApplication.ISensor sens, int value)
+        public static void SetTemperatureZeroPoint(BaseApplication.ISensor sens, int value)
         {
             //signed
             uint adjusted = (uint)(Convert.ToInt32(sens.Calibration3) & 0xFFFF);
@@ -681,7 +681,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>altitude in meters</returns>
-        public static int GetAltitude(Belvador.BaseApplication.ISensor sens)
+        public static int GetAltitude(BaseApplication.ISensor sens)
         {
             //signed
             int result = (short)Convert.ToInt32(sens.Calibration3 & 0x0000FFFF);
@@ -693,7 +693,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">altitude in meters</param>
-        public static void SetAltitude(Belvador.BaseApplication.ISensor sens, int value)
+        public static void SetAltitude(BaseApplication.ISensor sens, int value)
         {
             //signed
             if (value < -5000)
@@ -717,7 +717,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>hardware fault time in 10s of microseconds</returns>
-        public static int GetHardwareFaultTime(Belvador.BaseApplication.ISensor sens)
+        public static int GetHardwareFaultTime(BaseApplication.ISensor sens)
         {
             // The hardware fault time is the low 16 bits of Calibration4, in units of 10
             // microseconds. Bits 24-31 hold the auto-calibration flag.
@@ -729,7 +729,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">hardware fault time in 10 microsecond units</param>
-        public static void SetHardwareFaultTime(Belvador.BaseApplication.ISensor sens, int value)
+        public static void SetHardwareFaultTime(BaseApplication.ISensor sens, int value)
         {
             int adjusted = (int)(sens.Calibration4 & 0xFFFF0000);
             sens.Calibration4 = adjusted | (ushort)value;
@@ -744,7 +744,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to set the value on</param>
         /// <param name="value">1 to enable, 0 to disable</param>
-        public static void SetEnableAutoCalibration(Belvador.BaseApplication.ISensor sens, int value)
+        public static void SetEnableAutoCalibration(BaseApplication.ISensor sens, int value)
         {
             // Only the top byte is replaced. The fault time and bits 16-23 are kept.
             uint adjusted = Convert.ToUInt32(sens.Calibration4) & 0x00FFFFFF;
@@ -758,7 +758,7 @@ namespace Belvador
         /// </summary>
         /// <param name="sens">sensor to get the value from</param>
         /// <returns>1 when enabled, 0 when disabled</returns>
-        public static int GetEnableAutoCalibration(Belvador.BaseApplication.ISensor sens)
+        public static int GetEnableAutoCalibration(BaseApplication.ISensor sens)
         {
             return (int)(Convert.ToUInt32(sens.Calibration4 & 0xFF000000) >> 24);
         }

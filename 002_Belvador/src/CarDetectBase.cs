@@ -17,16 +17,16 @@ namespace Belvador
 		//#ENDREGION Public Properties*** Do not change this comment.		
 		
 		//custom configuration on what will be shown on the graphs on the website and reports.
-		public override List<BaseApplication.Datum> Data
+		public override List<Datum> Data
         {
             get
             {
-                return new List<BaseApplication.Datum>()
+                return new List<Datum>()
 				{
 					//Be sure to update the property values when changing this.
 					//#REGION Datum*** Do not change this comment.
-                	new BaseApplication.Datum("Detect", Detect),
-                	new BaseApplication.Datum("Count", Count)
+                	new Datum("Detect", Detect),
+                	new Datum("Count", Count)
 					//#ENDREGION Datum*** Do not change this comment.
 				};
             }
@@ -39,7 +39,7 @@ namespace Belvador
 
 			CarDetectBase mcb = new CarDetectBase();
 			//#REGION Parameter Transfer*** Do not change this comment.
-			mcb.Detect = BitConverter.ToUInt16(rawData, 0);
+			mcb.Detect = rawData[0];
 			mcb.Count = BitConverter.ToUInt16(rawData, 1);
 			//#ENDREGION Parameter Transfer*** Do not change this comment.
 			return mcb;

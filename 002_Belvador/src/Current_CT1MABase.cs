@@ -23,12 +23,12 @@ namespace Belvador
             }
         }
 
-        public static Current_CT1MABase Create(byte[] sdm, int startIndex)
+        public static Current_CT1MABase Create(int state, byte[] sdm)
         {
             Current_CT1MABase a = new Current_CT1MABase();
 
-            // Two bytes at startIndex form an unsigned count in tenths, so 1234 gives 123.4.
-            a.Current = Convert.ToDouble(BitConverter.ToUInt16(sdm, startIndex)) / 10.0;
+            // Two bytes at the start form an unsigned count in tenths, so 1234 gives 123.4.
+            a.Current = Convert.ToDouble(BitConverter.ToUInt16(sdm, 0)) / 10.0;
 
             return a;
         }

@@ -88,7 +88,7 @@ namespace Belvador
         /// <param name="sens"></param>
         /// <param name="heartbeat"></param>
         /// <param name="sendSensorUpdate"></param>
-		public static void UpdateSensorHeartBeat(Belvador.BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
+		public static void UpdateSensorHeartBeat(BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
 		{
 			sens.ReportInterval = heartbeat;
 			// Keeps the active-state interval no longer than the report interval. For example, a
@@ -111,7 +111,7 @@ namespace Belvador
         /// <param name="transmitIntervalLink"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorGeneralConfig1(Belvador.BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, bool sendSensorUpdate)
+		public static void UpdateSensorGeneralConfig1(BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, bool sendSensorUpdate)
 		{
 			sens.ReportInterval = heartBeat;
 			sens.ActiveStateInterval = activeStateInterval;
@@ -139,7 +139,7 @@ namespace Belvador
         /// <param name="recovery"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorGeneralConfig2(Belvador.BaseApplication.Sensor sens, int recovery, bool sendSensorUpdate)
+		public static void UpdateSensorGeneralConfig2(BaseApplication.Sensor sens, int recovery, bool sendSensorUpdate)
 		{
 			if (recovery < 0)
             {
@@ -161,7 +161,7 @@ namespace Belvador
         /// <param name="rearmTime"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorProfileConfig1(Belvador.BaseApplication.Sensor sens, int eventDectionType, int rearmTime, bool sendSensorUpdate)
+		public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int eventDectionType, int rearmTime, bool sendSensorUpdate)
 		{
 			sens.EventDetectionType = eventDectionType;
 			// Rearm time is clamped to the range 1 to 600, while the event detection type is

@@ -57,8 +57,8 @@ namespace Belvador
         {
             DualPulseCounterBase app = new DualPulseCounterBase();
             app.Count1 = BitConverter.ToUInt32(rawData, 0);
-            app.Count2 = BitConverter.ToUInt32(rawData, 2);
-            app.ActivityTimer = BitConverter.ToUInt32(rawData, 4);
+            app.Count2 = BitConverter.ToUInt32(rawData, 4);
+            app.ActivityTimer = BitConverter.ToUInt32(rawData, 8);
             return app;
         }
 

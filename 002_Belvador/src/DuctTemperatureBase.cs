@@ -178,10 +178,10 @@ namespace Belvador
                 }
                 else if (heartBeat < sens.ActiveStateInterval)
                 {
-                    sens.ActiveStateInterval = heartBeat ?? BaseApplication._ApplicationBase.DefaultReportInterval;
+                    sens.ActiveStateInterval = heartBeat ?? _ApplicationBase.DefaultReportInterval;
                 }
 
-                sens.ReportInterval = heartBeat ?? BaseApplication._ApplicationBase.DefaultReportInterval;
+                sens.ReportInterval = heartBeat ?? _ApplicationBase.DefaultReportInterval;
                 generalConfigDirty = true;
                 
             }
@@ -210,7 +210,7 @@ namespace Belvador
                     awareStateHeartBeat = sens.ReportInterval;
                 }
 
-                sens.ActiveStateInterval = awareStateHeartBeat ?? BaseApplication._ApplicationBase.DefaultActiveStateInterval;
+                sens.ActiveStateInterval = awareStateHeartBeat ?? _ApplicationBase.DefaultActiveStateInterval;
                 generalConfigDirty = true;
                 
             }
@@ -307,7 +307,7 @@ namespace Belvador
                     failedTransmissionsBeforeLinkMode = 10;
                 }
 
-                sens.Recovery = failedTransmissionsBeforeLinkMode ?? BaseApplication._ApplicationBase.DefaultRecovery;
+                sens.Recovery = failedTransmissionsBeforeLinkMode ?? _ApplicationBase.DefaultRecovery;
                 generalConfig2Dirty = true;
                 
             }

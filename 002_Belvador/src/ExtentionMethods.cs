@@ -189,5 +189,67 @@ namespace Belvador
             return reVal;
         }
 
+        /// <summary>
+        /// The y on the straight line through (x0, y0) and (x1, y1) at x.
+        /// </summary>
+        public static double LinearInterpolation(this double x, double x0, double y0, double x1, double y1)
+        {
+            return y0 + (x - x0) * (y1 - y0) / (x1 - x0);
+        }
+
+        /// <summary>
+        /// Writes the exception to EllaTix's exception log, its message prefixed with where it was caught.
+        /// </summary>
+        public static void Log(this Exception ex, string note)
+        {
+            try
+            {
+                EllaTix.ExceptionLog log = new EllaTix.ExceptionLog(ex);
+                log.Message = note + ": " + log.Message;
+                log.Save();
+            }
+            catch (EllaTix.UnableToLogExeption)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                throw new EllaTix.UnableToLogExeption(e);
+            }
+        }
+
+        public static DateTime GetLocalTimeById(this DateTime utc, long timeZoneID)
+        {
+            return TimeZone.GetLocalTimeById(utc, timeZoneID);
+        }
+
+        public static string ToLocalDateTimeFormatted(this DateTime utc, long timeZoneID, string dateFormat, string timeFormat)
+        {
+            return TimeZone.GetLocalTimeById(utc, timeZoneID).ToString(dateFormat + " " + timeFormat);
+        }
+
+        /// <summary>
+        /// Adds the address unless it is blank or not a valid address.
+        /// </summary>
+        public static void SafeAdd(this System.Net.Mail.MailAddressCollection addresses, string address)
+        {
+            addresses.SafeAdd(address, null);
+        }
+
+        public static void SafeAdd(this System.Net.Mail.MailAddressCollection addresses, string address, string displayName)
+        {
+            if (string.IsNullOrWhiteSpace(address)) return;
+            try
+            {
+                addresses.Add(new System.Net.Mail.MailAddress(address.Trim(), displayName));
+            }
+            catch (FormatException) { }
+        }
+
+        public static string RemoveNonNumeric(this string s)
+        {
+            return new string((s ?? string.Empty).Where(char.IsDigit).ToArray());
+        }
+
     }
 }

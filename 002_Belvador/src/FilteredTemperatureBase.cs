@@ -165,6 +165,9 @@ Array.Copy(BitConverter.GetBytes(Convert.ToInt16(temp*10)),0, b, 6, 2);
     [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
     public static void UpdateSensorProfileConfig1(Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool isFahrenheit, bool sendSensorUpdate) {
         sens.MeasurementsPerTransmission = measurementsPerTransmission;
+        Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+        long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+        long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
         if (hysteresis < 0) hysteresis = 0;
         if (hysteresis > 5) hysteresis = 5;
         // Hysteresis is a difference, not a temperature, so Fahrenheit takes only the 5/9 scale
@@ -174,14 +177,13 @@ Array.Copy(BitConverter.GetBytes(Convert.ToInt16(temp*10)),0, b, 6, 2);
         // Thresholds are stored as tenths of a degree Celsius and truncated toward zero, so 77 F
         // becomes 25.0 C, stored as 250.
         sens.MinimumThreshold = (long)(isFahrenheit ? ExtentionMethods.ToCelsius(minimumThreshold) * 10 : minimumThreshold * 10);
-        // Range comes from the base class defaults, not from the values in this class's
-        // GetDefaults.
-        if (sens.MinimumThreshold < _ApplicationBase.DefaultMinimumThreshold) sens.MinimumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-        if (sens.MinimumThreshold > _ApplicationBase.DefaultMaximumThreshold) sens.MinimumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+        // Range comes from the values in this class's GetDefaults.
+        if (sens.MinimumThreshold < minimumLimit) sens.MinimumThreshold = minimumLimit;
+        if (sens.MinimumThreshold > maximumLimit) sens.MinimumThreshold = maximumLimit;
 
         sens.MaximumThreshold = (long)(isFahrenheit ? ExtentionMethods.ToCelsius(maximumThreshold) * 10 : maximumThreshold * 10);
-        if (sens.MaximumThreshold < _ApplicationBase.DefaultMinimumThreshold) sens.MaximumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-        if (sens.MaximumThreshold > _ApplicationBase.DefaultMaximumThreshold) sens.MaximumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+        if (sens.MaximumThreshold < minimumLimit) sens.MaximumThreshold = minimumLimit;
+        if (sens.MaximumThreshold > maximumLimit) sens.MaximumThreshold = maximumLimit;
 
         // Always use the larger value and move up the maximum to the minimum value.
         // Sometimes the user will enter a high value in the minimum field and a low value in the maximum field

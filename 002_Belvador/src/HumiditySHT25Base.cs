@@ -188,6 +188,9 @@ namespace Belvador
         public static void UpdateSensorProfileConfig1(Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool sendSensorUpdate) //Eliminates "magic numbers" in GUI code base and validates field valules against appropriate end device and threshold ranges within the sensor.
         {
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
+            Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+            long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+            long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
             // Values are shifted into the upper 16 bits after scaling to hundredths, so 0.5
             // becomes 50 << 16.
             sens.Hysteresis = (int)(hysteresis * 100) << 16;
@@ -196,17 +199,17 @@ namespace Belvador
             // Keeps the same low 16 bits as the default minimum so the comparison against the
             // limits works on the upper half.
             sens.MinimumThreshold = sens.MinimumThreshold + 60536;
-            if (sens.MinimumThreshold < DefaultMinimumThreshold)
-                sens.MinimumThreshold = DefaultMinimumThreshold;
-            if (sens.MinimumThreshold > DefaultMaximumThreshold)
-                sens.MinimumThreshold = DefaultMaximumThreshold;
+            if (sens.MinimumThreshold < minimumLimit)
+                sens.MinimumThreshold = minimumLimit;
+            if (sens.MinimumThreshold > maximumLimit)
+                sens.MinimumThreshold = maximumLimit;
 
             sens.MaximumThreshold = (int)(maximumThreshold * 100) << 16;
             sens.MaximumThreshold = sens.MaximumThreshold + 15000;
-            if (sens.MaximumThreshold < DefaultMinimumThreshold)
-                sens.MaximumThreshold = DefaultMinimumThreshold;
-            if (sens.MaximumThreshold > DefaultMaximumThreshold)
-                sens.MaximumThreshold = DefaultMaximumThreshold;
+            if (sens.MaximumThreshold < minimumLimit)
+                sens.MaximumThreshold = minimumLimit;
+            if (sens.MaximumThreshold > maximumLimit)
+                sens.MaximumThreshold = maximumLimit;
 
             // Raises the maximum to the minimum so the pair never inverts.
             if (sens.MinimumThreshold > sens.MaximumThreshold)

@@ -378,6 +378,9 @@ namespace Belvador
         public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool isInches, bool sendSensorUpdate)
         {
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
+            Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+            long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+            long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
 
             if (hysteresis < 0d)
                 hysteresis = 0d;
@@ -391,10 +394,9 @@ namespace Belvador
             // The (long) casts truncate toward zero, so 12.349 inches gives 1234.
             sens.MinimumThreshold = (long)(isInches ? minimumThreshold * 100 : minimumThreshold.ToCentimeter() * 100);
 
-            // Clamped against the class-level DefaultMinimumThreshold and DefaultMaximumThreshold
-            // statics, not the version-dependent values from GetDefaults that SensorEdit uses.
-            if (sens.MinimumThreshold < DefaultMinimumThreshold) sens.MinimumThreshold = DefaultMinimumThreshold;
-            if (sens.MinimumThreshold > DefaultMaximumThreshold) sens.MinimumThreshold = DefaultMaximumThreshold;
+            // Clamped against the version-dependent values from GetDefaults that SensorEdit uses.
+            if (sens.MinimumThreshold < minimumLimit) sens.MinimumThreshold = minimumLimit;
+            if (sens.MinimumThreshold > maximumLimit) sens.MinimumThreshold = maximumLimit;
 
             sens.MaximumThreshold = (long)(isInches ? maximumThreshold * 100 : maximumThreshold.ToCentimeter() * 100);
 

@@ -216,6 +216,7 @@ namespace Belvador
             retval.OccupiedOverride = GetBit(two, 6);
             retval.UnoccupiedOverride = GetBit(two, 7);
             retval.SettingsLockout = GetBit(three, 8);
+            retval.HvacStatus = rawData[7];
             retval.SystemType = rawData[8];
             // An unknown mode code yields an empty string, not an exception.
             retval.Mode = ModeStringValue(rawData[9]);
@@ -662,8 +663,6 @@ namespace Belvador
                 if (tempvalue > 720)
                     tempvalue = 720;
 
-                tempvalue = tempvalue / 5;
-
                 SetFanOnInterval(sens, tempvalue);
                 profile2 = true;
             }
@@ -678,8 +677,6 @@ namespace Belvador
 
                 if (tempvalue > 300)
                     tempvalue = 300;
-
-                tempvalue = tempvalue / 5;
 
                 SetFanStartTimeForHeater(sens, tempvalue);
                 profile2 = true;
@@ -696,8 +693,6 @@ namespace Belvador
                 if (tempvalue > 300)
                     tempvalue = 300;
 
-                tempvalue = tempvalue / 5;
-
                 SetFanStopTimeForHeater(sens, tempvalue);
                 profile2 = true;
             }
@@ -713,8 +708,6 @@ namespace Belvador
                 if (tempvalue > 300)
                     tempvalue = 300;
 
-                tempvalue = tempvalue / 5;
-
                 SetFanStartDelayForCooler(sens, tempvalue);
                 profile2 = true;
             }
@@ -729,8 +722,6 @@ namespace Belvador
 
                 if (tempvalue > 300)
                     tempvalue = 300;
-
-                tempvalue = tempvalue / 5;
 
                 SetFanStopDelayForCooler(sens, tempvalue);
                 profile2 = true;

@@ -278,7 +278,7 @@ namespace Belvador
                 if (timeToReArm > 600)
                     timeToReArm = 600;
 
-                sens.BiStable = timeToReArm ?? Convert.ToInt32(defaults["DefaultBiStable"]);
+                sens.RearmTime = timeToReArm ?? Convert.ToInt32(defaults["DefaultRearmTime"]);
                 profileChangeDirty = true;
             }
 

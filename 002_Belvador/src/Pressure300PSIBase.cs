@@ -16,9 +16,9 @@ namespace Belvador
 		{
 			get { return 82; }
 		}
-		public static BaseApplication.eApplicationProfileType ProfileType
+		public static eApplicationProfileType ProfileType
 		{
-			get { return BaseApplication.eApplicationProfileType.Interval; }
+			get { return eApplicationProfileType.Interval; }
 		}
 
 		/// <summary>
@@ -41,13 +41,13 @@ namespace Belvador
 
 		public double Pressure { get; set; }
 
-		public override List<BaseApplication.Datum> Data
+		public override List<Datum> Data
 		{
 			get
 			{
-				return new List<BaseApplication.Datum>
+				return new List<Datum>
 				{
-					new BaseApplication.Datum("Pressure", Pressure),
+					new Datum("Pressure", Pressure),
 				};
 			}
 		}
@@ -59,7 +59,7 @@ namespace Belvador
 		/// </summary>
 		public static Dictionary<string, object> GetDefaults(Version version, string platform)
 		{
-			var defaults = BaseApplication._ApplicationBase.GetDefaults(version, platform); // return base defaults
+			var defaults = _ApplicationBase.GetDefaults(version, platform); // return base defaults
 			defaults["DefaultHysteresis"] = 0L;
 			defaults["DefaultMinimumThreshold"] = 0L; // 0.0, resolution is tenths
 			defaults["DefaultMaximumThreshold"] = 3000L; // 300.0, resolution is tenths
@@ -199,9 +199,9 @@ namespace Belvador
                 else
                 {
                     if (heartBeat < sens.ActiveStateInterval)
-                        sens.ActiveStateInterval = heartBeat ?? BaseApplication._ApplicationBase.DefaultReportInterval;
+                        sens.ActiveStateInterval = heartBeat ?? _ApplicationBase.DefaultReportInterval;
                 }
-                sens.ReportInterval = heartBeat ?? BaseApplication._ApplicationBase.DefaultReportInterval;
+                sens.ReportInterval = heartBeat ?? _ApplicationBase.DefaultReportInterval;
                 generalChange = true;
             }
             if (awareStateHeartBeat.HasValue)
@@ -220,7 +220,7 @@ namespace Belvador
                     if (sens.ReportInterval < awareStateHeartBeat)
                         awareStateHeartBeat = sens.ReportInterval;
                 }
-                sens.ActiveStateInterval = awareStateHeartBeat ?? BaseApplication._ApplicationBase.DefaultActiveStateInterval;
+                sens.ActiveStateInterval = awareStateHeartBeat ?? _ApplicationBase.DefaultActiveStateInterval;
                 generalChange = true;
             }
             if (assessmentsPerHeartBeat.HasValue)
@@ -294,7 +294,7 @@ namespace Belvador
                     failedTransmissionsBeforeLinkMode = 0;
                 if (failedTransmissionsBeforeLinkMode > 10)
                     failedTransmissionsBeforeLinkMode = 10;
-                sens.Recovery = failedTransmissionsBeforeLinkMode ?? BaseApplication._ApplicationBase.DefaultRecovery;
+                sens.Recovery = failedTransmissionsBeforeLinkMode ?? _ApplicationBase.DefaultRecovery;
                 general2Change = true;
             }
             sens.GeneralConfigDirty = generalChange;

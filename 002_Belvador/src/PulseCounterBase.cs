@@ -49,7 +49,7 @@ namespace Belvador
         /// <summary>
         /// Same interval rule as the other types: the active interval is lowered to the heartbeat.
         /// </summary>
-        public static void UpdateSensorHeartBeat(Belvador.BaseApplication.Sensor sens, double heartbeat, Boolean sendSensorUpdate)
+        public static void UpdateSensorHeartBeat(BaseApplication.Sensor sens, double heartbeat, Boolean sendSensorUpdate)
         {
             sens.ReportInterval = heartbeat;
             if (sens.ReportInterval < sens.ActiveStateInterval)
@@ -58,7 +58,7 @@ namespace Belvador
         }
 
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-        public static void UpdateSensorGeneralConfig1(Belvador.BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, Boolean sendSensorUpdate)
+        public static void UpdateSensorGeneralConfig1(BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, Boolean sendSensorUpdate)
         {
             sens.ReportInterval = heartBeat;
             sens.ActiveStateInterval = activeStateInterval;
@@ -82,7 +82,7 @@ namespace Belvador
             sens.GeneralConfig2Dirty = sendSensorUpdate;
         }
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-        public static void UpdateSensorProfileConfig1(Belvador.BaseApplication.Sensor sens, long overflowCount, Boolean sendSensorUpdate)
+        public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, long overflowCount, Boolean sendSensorUpdate)
         {
             // Values below 1 fall back to the static base default, and values above 65535 are
             // capped. The minimum always mirrors the maximum.
@@ -95,7 +95,7 @@ namespace Belvador
             sens.ProfileConfigDirty = sendSensorUpdate;
         }
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-        public static void UpdateSensorProfileConfig2(Belvador.BaseApplication.Sensor sens, int debounce, int edge, Boolean sendSensorUpdate)
+        public static void UpdateSensorProfileConfig2(BaseApplication.Sensor sens, int debounce, int edge, Boolean sendSensorUpdate)
         {
             // Edge is clamped to 0..2 and debounce to 12..60000.
             if (edge > 2)
@@ -117,7 +117,7 @@ namespace Belvador
         /// A null argument leaves that setting unchanged. This method sets no dirty flags. A
         /// heartbeat sets both intervals to the same value.
         /// </summary>
-        public static void SensorEdit(Belvador.BaseApplication.ISensor sens, double? heartBeat, int? maximumThreshold, Boolean? accumulate, int? pulseEdgeDetection, int? stabilizationDelay, int? failedTransmissionsBeforeLinkMode)
+        public static void SensorEdit(BaseApplication.ISensor sens, double? heartBeat, int? maximumThreshold, Boolean? accumulate, int? pulseEdgeDetection, int? stabilizationDelay, int? failedTransmissionsBeforeLinkMode)
         {
             Dictionary<String, Object> defaults = Belvador.PulseCounterBase.GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
 

@@ -51,19 +51,18 @@ namespace Belvador
 
         /// <summary>
         /// Used to create instance of Application with the messages recieved from the sensor
-        ///  <para><b>rawData[state + 0]</b>   Type</para>
+        ///  <para><b>rawData[0]</b>   Type</para>
         ///  <para><b>rawData[1 - 2]</b>   Weight</para>
-        ///  <para><b>rawData[state + 3]</b>   Position</para>
+        ///  <para><b>rawData[3]</b>   Position</para>
          /// </summary>
         public static Scale_ControllerBase Create(int state, byte[] rawData)
         {
-            // Type and Position are read relative to state, while Weight always comes from bytes
-            // 1-2 as unsigned tenths. Raw 1234 gives 123.4.
+            // Weight comes from bytes 1-2 as unsigned tenths. Raw 1234 gives 123.4.
             var temp = new Scale_ControllerBase();
 
-            temp.Type = rawData[state];
+            temp.Type = rawData[0];
             temp.Weight = Convert.ToDouble(BitConverter.ToUInt16(rawData, 1) / 10.0);
-            temp.Position = (int)rawData[state+3];
+            temp.Position = (int)rawData[3];
 
             return temp;
         }

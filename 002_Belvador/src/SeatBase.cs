@@ -96,11 +96,13 @@ namespace Belvador
         public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double maximumThreshold, bool sendSensorUpdate)
         {
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
+            Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+            long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
             // Truncated to thousandths (2.5 becomes 2500), then held between
-            // DefaultMinimumThreshold and 10000.
+            // the class default minimum (GetDefaults) and 10000.
             sens.MaximumThreshold = (long)(maximumThreshold * 1000);
-            if (sens.MaximumThreshold < DefaultMinimumThreshold)
-                sens.MaximumThreshold = DefaultMinimumThreshold;
+            if (sens.MaximumThreshold < minimumLimit)
+                sens.MaximumThreshold = minimumLimit;
             if (sens.MaximumThreshold > 10000)
                 sens.MaximumThreshold = 10000;
             sens.ProfileConfigDirty = sendSensorUpdate;

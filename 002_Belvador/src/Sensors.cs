@@ -23,6 +23,10 @@ namespace Belvador
     {
         OPEN = 0,
         WEP = 1,
-        WPA = 2
+        WPA = 2,
+        // The names the gateway configuration pages use for the same three modes.
+        NoSecurity = OPEN,
+        WEPA = WPA,
+        WPA_PSK = WPA
     }
 }

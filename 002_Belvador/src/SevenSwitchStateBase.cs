@@ -40,7 +40,7 @@ namespace Belvador
         /// <summary>
         /// The interval is not clamped; the active interval is lowered to match it.
         /// </summary>
-        public static void UpdateSensorHeartBeat(Belvador.BaseApplication.Sensor sens, double heartBeat, Boolean sendSensorUpdate)
+        public static void UpdateSensorHeartBeat(BaseApplication.Sensor sens, double heartBeat, Boolean sendSensorUpdate)
         {
             sens.ReportInterval = heartBeat;
             if (sens.ReportInterval < sens.ActiveStateInterval)

@@ -152,6 +152,9 @@ namespace Belvador
         public static void UpdateSensorProfileConfig1(Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool isFahrenheit, bool sendSensorUpdate)
         {
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
+            Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+            long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+            long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
 
             if (hysteresis < 0)
                 hysteresis = 0;
@@ -164,16 +167,16 @@ namespace Belvador
 
             // The cast to long truncates toward zero.
             sens.MinimumThreshold = (long)(isFahrenheit ? ExtentionMethods.ToCelsius(minimumThreshold) * 10 : minimumThreshold * 10);
-            if (sens.MinimumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-                sens.MinimumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-            if (sens.MinimumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-                sens.MinimumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+            if (sens.MinimumThreshold < minimumLimit)
+                sens.MinimumThreshold = minimumLimit;
+            if (sens.MinimumThreshold > maximumLimit)
+                sens.MinimumThreshold = maximumLimit;
 
             sens.MaximumThreshold = (long)(isFahrenheit ? ExtentionMethods.ToCelsius(maximumThreshold) * 10 : maximumThreshold * 10);
-            if (sens.MaximumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-                sens.MaximumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-            if (sens.MaximumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-                sens.MaximumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+            if (sens.MaximumThreshold < minimumLimit)
+                sens.MaximumThreshold = minimumLimit;
+            if (sens.MaximumThreshold > maximumLimit)
+                sens.MaximumThreshold = maximumLimit;
 
             // If the minimum exceeds the maximum, the maximum is raised to match.
             if (sens.MinimumThreshold > sens.MaximumThreshold)

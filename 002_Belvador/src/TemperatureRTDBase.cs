@@ -136,6 +136,9 @@ namespace Belvador{
 		public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool isFahrenheit, bool sendSensorUpdate)
 		{
 			sens.MeasurementsPerTransmission = measurementsPerTransmission;
+			Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+			long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+			long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
 
 			if (hysteresis < 0) hysteresis = 0;
 			if (hysteresis > 5) hysteresis = 5;
@@ -144,19 +147,18 @@ namespace Belvador{
 			// temperature. For example, 4.5 F becomes 25, which is 2.5 C.
 			sens.Hysteresis = (long)(hysteresis * (isFahrenheit ? 5.0 / 9.0 : 1) * 10.0); //temps are stored in c
 
-			// These thresholds are clamped against the shared _ApplicationBase bounds, not against
-			// this class's GetDefaults values.
+			// These thresholds are clamped against this class's GetDefaults values.
 			sens.MinimumThreshold = (long)(isFahrenheit ? minimumThreshold.ToCelsius() * 10.0 : minimumThreshold * 10.0);
-			if (sens.MinimumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-				sens.MinimumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-			if (sens.MinimumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-				sens.MinimumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+			if (sens.MinimumThreshold < minimumLimit)
+				sens.MinimumThreshold = minimumLimit;
+			if (sens.MinimumThreshold > maximumLimit)
+				sens.MinimumThreshold = maximumLimit;
 
 			sens.MaximumThreshold = (long)(isFahrenheit ? maximumThreshold.ToCelsius() * 10.0 : maximumThreshold * 10.0);
-			if (sens.MaximumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-				sens.MaximumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-			if (sens.MaximumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-				sens.MaximumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+			if (sens.MaximumThreshold < minimumLimit)
+				sens.MaximumThreshold = minimumLimit;
+			if (sens.MaximumThreshold > maximumLimit)
+				sens.MaximumThreshold = maximumLimit;
 
 			// After clamping, the minimum wins over the maximum: the maximum is raised to the
 			// minimum, never the other way round.

@@ -67,7 +67,7 @@ namespace Belvador
         /// The interval is not clamped. ActiveStateInterval is lowered so it never exceeds
         /// ReportInterval. Passing false for sendSensorUpdate clears a pending flag.
         /// </summary>
-        public static void UpdateSensorHeartBeat(Belvador.BaseApplication.Sensor sens, double heartBeat, Boolean sendSensorUpdate)
+        public static void UpdateSensorHeartBeat(BaseApplication.Sensor sens, double heartBeat, Boolean sendSensorUpdate)
         {
             sens.ReportInterval = heartBeat;
             if (sens.ReportInterval < sens.ActiveStateInterval)
@@ -76,7 +76,7 @@ namespace Belvador
         }
 
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-        public static void UpdateSensorGeneralConfig1(Belvador.BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, Boolean sendSensorUpdate)
+        public static void UpdateSensorGeneralConfig1(BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, Boolean sendSensorUpdate)
         {
             // Both intervals are assigned before the comparison, so the active interval ends up
             // capped at the heartbeat.
@@ -103,9 +103,12 @@ namespace Belvador
             sens.GeneralConfig2Dirty = sendSensorUpdate;
         }
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-        public static void UpdateSensorProfileConfig1(Belvador.BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, Boolean isFahrenheit, Boolean sendSensorUpdate)
+        public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, Boolean isFahrenheit, Boolean sendSensorUpdate)
         {
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
+            Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+            long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+            long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
             if (hysteresis < 0)
                 hysteresis = 0;
             if (hysteresis > 5)
@@ -115,19 +118,18 @@ namespace Belvador
             sens.Hysteresis = (Int64)((hysteresis) * (isFahrenheit ? 5d / 9d : 1) * 10);
 
             // Thresholds become tenths of a degree Celsius, and the cast truncates toward zero.
-            // Limits come from the static _ApplicationBase properties, not from this class's
-            // defaults dictionary.
+            // Limits come from this class's defaults dictionary.
             sens.MinimumThreshold = (Int64)(isFahrenheit ? minimumThreshold.ToCelsius() * 10 : minimumThreshold * 10);
-            if (sens.MinimumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-                sens.MinimumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-            if (sens.MinimumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-                sens.MinimumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+            if (sens.MinimumThreshold < minimumLimit)
+                sens.MinimumThreshold = minimumLimit;
+            if (sens.MinimumThreshold > maximumLimit)
+                sens.MinimumThreshold = maximumLimit;
 
             sens.MaximumThreshold = (Int64)(isFahrenheit ? maximumThreshold.ToCelsius() * 10 : maximumThreshold * 10);
-            if (sens.MaximumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-                sens.MaximumThreshold = _ApplicationBase.DefaultMinimumThreshold;
-            if (sens.MaximumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-                sens.MaximumThreshold = _ApplicationBase.DefaultMaximumThreshold;
+            if (sens.MaximumThreshold < minimumLimit)
+                sens.MaximumThreshold = minimumLimit;
+            if (sens.MaximumThreshold > maximumLimit)
+                sens.MaximumThreshold = maximumLimit;
 
             // This runs after both clamps, so the stored pair is never inverted.
             if (sens.MinimumThreshold > sens.MaximumThreshold)
@@ -142,7 +144,7 @@ namespace Belvador
         /// FirmwareVersion that Version cannot parse throws. The profile dirty flags are cleared
         /// and the change is requested through PendingActionControlCommand instead.
         /// </summary>
-        public static void UpdateSensorCalibration(Belvador.BaseApplication.Sensor sens, double actualTemp, Boolean sendSensorUpdate)
+        public static void UpdateSensorCalibration(BaseApplication.Sensor sens, double actualTemp, Boolean sendSensorUpdate)
         {
             Dictionary<String, Object> defaults = Belvador.TemperatureRTDLowBase.GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
 
@@ -163,7 +165,7 @@ namespace Belvador
         /// A null argument leaves that setting unchanged. All three dirty flags are overwritten at
         /// the end, so any group not edited here is reset to false.
         /// </summary>
-        public static void SensorEdit(Belvador.BaseApplication.ISensor sens, double? heartBeat, double? awareStateHeartBeat, int? assessmentsPerHeartBeat, double? minimumThreshold, double? maximumThreshold, double? Hysteresis, int? failedTransmissionsBeforeLinkMode)
+        public static void SensorEdit(BaseApplication.ISensor sens, double? heartBeat, double? awareStateHeartBeat, int? assessmentsPerHeartBeat, double? minimumThreshold, double? maximumThreshold, double? Hysteresis, int? failedTransmissionsBeforeLinkMode)
         {
             Dictionary<String, Object> defaults = Belvador.TemperatureRTDLowBase.GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
 

@@ -11,26 +11,26 @@ namespace Belvador
 	/// range-checked settings. Thresholds, hysteresis and calibration are stored on the sensor as
 	/// integer tenths of a degree.
 	/// </summary>
-	public class ThermocoupleBase : BaseApplication._ApplicationBase
+	public class ThermocoupleBase : _ApplicationBase
 	{
 		public static long BelvadorApplicationID
 		{
 			get { return 86; }
 		}
-		public static BaseApplication.eApplicationProfileType ProfileType
+		public static eApplicationProfileType ProfileType
 		{
-			get { return BaseApplication.eApplicationProfileType.Interval; }
+			get { return eApplicationProfileType.Interval; }
 		}
 
 		public double Temp { get; set; }
 
-		public override List<BaseApplication.Datum> Data
+		public override List<Datum> Data
 		{
 			get
 			{
-				return new List<BaseApplication.Datum>
+				return new List<Datum>
 				{
-					new BaseApplication.Datum("Temperature", Temp)
+					new Datum("Temperature", Temp)
 				};
 			}
 		}
@@ -63,7 +63,7 @@ namespace Belvador
 		/// </summary>
 		public static Dictionary<string, object> GetDefaults(Version version, string platform)
 		{
-			var defaults = BaseApplication._ApplicationBase.GetDefaults(version, platform);
+			var defaults = _ApplicationBase.GetDefaults(version, platform);
 			defaults["DefaultMinimumThreshold"] = -2000L; // -200.0, resolution is tenths
 			defaults["DefaultMaximumThreshold"] = 13500L; // 1350.0, resolution is tenths
 			defaults["DefaultCalibration1"] = 0L;  // OFFSET
@@ -140,6 +140,9 @@ namespace Belvador
 		public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool sendSensorUpdate)
 		{
 			sens.MeasurementsPerTransmission = measurementsPerTransmission;
+			Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+			long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+			long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
 
 			// start - calculated value checking (validation)
 			if (hysteresis < 0)
@@ -149,15 +152,15 @@ namespace Belvador
 			sens.Hysteresis = (long)(hysteresis * 10);
 
 			sens.MinimumThreshold = (long)(minimumThreshold * 10);
-			if (sens.MinimumThreshold < DefaultMinimumThreshold)
-				sens.MinimumThreshold = DefaultMinimumThreshold;
-			if (sens.MinimumThreshold > DefaultMaximumThreshold)
-				sens.MinimumThreshold = DefaultMaximumThreshold;
+			if (sens.MinimumThreshold < minimumLimit)
+				sens.MinimumThreshold = minimumLimit;
+			if (sens.MinimumThreshold > maximumLimit)
+				sens.MinimumThreshold = maximumLimit;
 			sens.MaximumThreshold = (long)(maximumThreshold * 10);
-			if (sens.MaximumThreshold < DefaultMinimumThreshold)
-				sens.MaximumThreshold = DefaultMinimumThreshold;
-			if (sens.MaximumThreshold > DefaultMaximumThreshold)
-				sens.MaximumThreshold = DefaultMaximumThreshold;
+			if (sens.MaximumThreshold < minimumLimit)
+				sens.MaximumThreshold = minimumLimit;
+			if (sens.MaximumThreshold > maximumLimit)
+				sens.MaximumThreshold = maximumLimit;
 			if (sens.MinimumThreshold > sens.MaximumThreshold)
 				sens.MaximumThreshold = sens.MinimumThreshold;
 
@@ -219,9 +222,9 @@ namespace Belvador
                 else
                 {
                     if (heartBeat < sens.ActiveStateInterval)
-                        sens.ActiveStateInterval = heartBeat ?? BaseApplication._ApplicationBase.DefaultReportInterval;
+                        sens.ActiveStateInterval = heartBeat ?? _ApplicationBase.DefaultReportInterval;
                 }
-                sens.ReportInterval = heartBeat ?? BaseApplication._ApplicationBase.DefaultReportInterval;
+                sens.ReportInterval = heartBeat ?? _ApplicationBase.DefaultReportInterval;
                 generalChange = true;
             }
             // This is capped by the new heartbeat if one was given, otherwise by the stored
@@ -242,7 +245,7 @@ namespace Belvador
                     if (sens.ReportInterval < awareStateHeartBeat)
                         awareStateHeartBeat = sens.ReportInterval;
                 }
-                sens.ActiveStateInterval = awareStateHeartBeat ?? BaseApplication._ApplicationBase.DefaultActiveStateInterval;
+                sens.ActiveStateInterval = awareStateHeartBeat ?? _ApplicationBase.DefaultActiveStateInterval;
                 generalChange = true;
             }
             if (assessmentsPerHeartBeat.HasValue)
@@ -310,7 +313,7 @@ namespace Belvador
                     failedTransmissionsBeforeLinkMode = 0;
                 if (failedTransmissionsBeforeLinkMode > 10)
                     failedTransmissionsBeforeLinkMode = 10;
-                sens.Recovery = failedTransmissionsBeforeLinkMode ?? BaseApplication._ApplicationBase.DefaultRecovery;
+                sens.Recovery = failedTransmissionsBeforeLinkMode ?? _ApplicationBase.DefaultRecovery;
                 general2Change = true;
             }
 

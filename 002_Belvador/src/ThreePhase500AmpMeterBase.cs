@@ -66,26 +66,24 @@ namespace Belvador
             var instance = new ThreePhase500AmpMeterBase();
             try
             {
-            // Integer division: the 16-bit little-endian value is divided by 100 before it is
-            // widened to double, so the fraction is lost. For example, raw 1234 becomes 12, not
-            // 12.34.
-            instance.Phase1Average = System.BitConverter.ToUInt16(rawData, 0) / 100;
+            // The 16-bit little-endian value is in hundredths. For example, raw 1234 becomes 12.34.
+            instance.Phase1Average = System.BitConverter.ToUInt16(rawData, 0) / 100.0;
             // Max and min are stored as one byte in units of 3, so they can reach 765 at most. For
             // example, raw 100 becomes 300.
             instance.Phase1Max = rawData[2]*3;
             instance.Phase1Min = rawData[3]*3;
             instance.Phase1Duty = rawData[4];
-            instance.Phase2Average = System.BitConverter.ToUInt16(rawData, 5) / 100;
+            instance.Phase2Average = System.BitConverter.ToUInt16(rawData, 5) / 100.0;
             instance.Phase2Max = rawData[7]*3;
             instance.Phase2Min = rawData[8]*3;
             instance.Phase2Duty = rawData[9];
-            instance.Phase3Average = System.BitConverter.ToUInt16(rawData, 10) / 100;
+            instance.Phase3Average = System.BitConverter.ToUInt16(rawData, 10) / 100.0;
             instance.Phase3Max = rawData[12]*3;
             instance.Phase3Min = rawData[13]*3;
             instance.Phase3Duty = rawData[14];
-            // Same integer division: the 32-bit value at offset 15 is truncated to tenths before
-            // it is widened, so the payload must be at least 19 bytes long.
-            instance.TotalCurrentAccumulation = System.BitConverter.ToUInt32(rawData, 15) / 10;
+            // The 32-bit value at offset 15 is in tenths, so the payload must be at least 19 bytes
+            // long.
+            instance.TotalCurrentAccumulation = System.BitConverter.ToUInt32(rawData, 15) / 10.0;
             }
             catch
             {
@@ -129,7 +127,7 @@ namespace Belvador
         /// <summary>
         /// The active-state interval is never allowed to be longer than the report interval.
         /// </summary>
-        public static void UpdateSensorHeartBeat(Belvador.BaseApplication.ISensor sens, double heartBeat, bool sendSensorUpdate)
+        public static void UpdateSensorHeartBeat(BaseApplication.ISensor sens, double heartBeat, bool sendSensorUpdate)
         {
             sens.ReportInterval = heartBeat;
             if(sens.ReportInterval < sens.ActiveStateInterval)
@@ -141,7 +139,7 @@ namespace Belvador
         /// Only non-null arguments change settings, but all four dirty flags are overwritten at the
         /// end, so an earlier pending flag can be cleared. Intervals are in minutes.
         /// </summary>
-        public static void SensorEdit(Belvador.BaseApplication.ISensor sens, double? heartBeat, double? awareStateHeartBeat, int? Phase123MinThreshold, int? Phase123MaxThreshold, int? Phase123Hysteresis, int? Phase123Duty, double? MeasurementInterval, bool? accumulate, int? failedTransmissionsBeforeLinkMode)
+        public static void SensorEdit(BaseApplication.ISensor sens, double? heartBeat, double? awareStateHeartBeat, int? Phase123MinThreshold, int? Phase123MaxThreshold, int? Phase123Hysteresis, int? Phase123Duty, double? MeasurementInterval, bool? accumulate, int? failedTransmissionsBeforeLinkMode)
         {
             var defaults = ThreePhase500AmpMeterBase.GetDefaults(new System.Version(sens.FirmwareVersion), sens.GenerationType);
 
@@ -315,7 +313,7 @@ namespace Belvador
         /// (16 to 23), max threshold (8 to 15) and min threshold (0 to 7). Setters keep the other
         /// three bytes.
         /// </summary>
-        public static void SetPhase1Duty(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase1Duty(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.Hysteresis);
             n1 = n1 & 16777215U;
@@ -324,43 +322,43 @@ namespace Belvador
             sensor.Hysteresis = (uint)((int)n1 | ((value & 0xff) << 24));
         }
 
-        public static int GetPhase1Duty(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase1Duty(BaseApplication.ISensor sensor)
         {
             return (int)(System.Convert.ToUInt32(sensor.Hysteresis & 4278190080) >> 24);
         }
 
-        public static void SetPhase1Hyst(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase1Hyst(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.Hysteresis);
             n1 = n1 & 4278255615U;
             sensor.Hysteresis = (uint)((int)n1 | ((value & 0xff) << 16));
         }
 
-        public static int GetPhase1Hyst(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase1Hyst(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.Hysteresis & 16711680) >> 16;
         }
 
-        public static void SetPhase1ThreshMax(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase1ThreshMax(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.Hysteresis);
             n1 = n1 & 4294902015U;
             sensor.Hysteresis = (uint)((int)n1 | ((value & 0xff) << 8));
         }
 
-        public static int GetPhase1ThreshMax(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase1ThreshMax(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.Hysteresis & 65280) >> 8;
         }
 
-        public static void SetPhase1ThreshMin(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase1ThreshMin(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.Hysteresis);
             n1 = n1 & 4294967040U;
             sensor.Hysteresis = (uint)((int)n1 | (value & 0xff));
         }
 
-        public static int GetPhase1ThreshMin(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase1ThreshMin(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.Hysteresis & 255);
         }
@@ -368,50 +366,50 @@ namespace Belvador
         /// <summary>
         /// Phase 2 uses the same byte layout, stored in MinimumThreshold.
         /// </summary>
-        public static void SetPhase2Duty(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase2Duty(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MinimumThreshold);
             n1 = n1 & 16777215U;
             sensor.MinimumThreshold = (uint)((int)n1 | ((value & 0xff) << 24));
         }
 
-        public static int GetPhase2Duty(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase2Duty(BaseApplication.ISensor sensor)
         {
             return (int)(System.Convert.ToUInt32(sensor.MinimumThreshold & 4278190080) >> 24);
         }
 
-        public static void SetPhase2Hyst(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase2Hyst(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MinimumThreshold);
             n1 = n1 & 4278255615U;
             sensor.MinimumThreshold = (uint)((int)n1 | ((value & 0xff) << 16));
         }
 
-        public static int GetPhase2Hyst(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase2Hyst(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.MinimumThreshold & 16711680) >> 16;
         }
 
-        public static void SetPhase2ThreshMax(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase2ThreshMax(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MinimumThreshold);
             n1 = n1 & 4294902015U;
             sensor.MinimumThreshold = (uint)((int)n1 | ((value & 0xff) << 8));
         }
 
-        public static int GetPhase2ThreshMax(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase2ThreshMax(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.MinimumThreshold & 65280) >> 8;
         }
 
-        public static void SetPhase2ThreshMin(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase2ThreshMin(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MinimumThreshold);
             n1 = n1 & 4294967040U;
             sensor.MinimumThreshold = (uint)((int)n1 | (value & 0xff));
         }
 
-        public static int GetPhase2ThreshMin(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase2ThreshMin(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.MinimumThreshold & 255);
         }
@@ -419,86 +417,86 @@ namespace Belvador
         /// <summary>
         /// Phase 3 uses the same byte layout, stored in MaximumThreshold.
         /// </summary>
-        public static void SetPhase3Duty(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase3Duty(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MaximumThreshold);
             n1 = n1 & 16777215U;
             sensor.MaximumThreshold = (uint)((int)n1 | ((value & 0xff) << 24));
         }
 
-        public static int GetPhase3Duty(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase3Duty(BaseApplication.ISensor sensor)
         {
             return (int)(System.Convert.ToUInt32(sensor.MaximumThreshold & 4278190080) >> 24);
         }
 
-        public static void SetPhase3Hyst(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase3Hyst(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MaximumThreshold);
             n1 = n1 & 4278255615U;
             sensor.MaximumThreshold = (uint)((int)n1 | ((value & 0xff) << 16));
         }
 
-        public static int GetPhase3Hyst(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase3Hyst(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.MaximumThreshold & 16711680) >> 16;
         }
 
-        public static void SetPhase3ThreshMax(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase3ThreshMax(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MaximumThreshold);
             n1 = n1 & 4294902015U;
             sensor.MaximumThreshold = (uint)((int)n1 | ((value & 0xff) << 8));
         }
 
-        public static int GetPhase3ThreshMax(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase3ThreshMax(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.MaximumThreshold & 65280) >> 8;
         }
 
-        public static void SetPhase3ThreshMin(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetPhase3ThreshMin(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.MaximumThreshold);
             n1 = n1 & 4294967040U;
             sensor.MaximumThreshold = (uint)((int)n1 | (value & 0xff));
         }
 
-        public static int GetPhase3ThreshMin(Belvador.BaseApplication.ISensor sensor)
+        public static int GetPhase3ThreshMin(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.MaximumThreshold & 255);
         }
 
-        public static void SetCalVal1(Belvador.BaseApplication.ISensor sens, long value)
+        public static void SetCalVal1(BaseApplication.ISensor sens, long value)
         {
             sens.Calibration1 = value;
         }
 
-        public static long GetCalVal1(Belvador.BaseApplication.ISensor sens)
+        public static long GetCalVal1(BaseApplication.ISensor sens)
         {
             return sens.Calibration1;
         }
 
-        public static void SetCalVal2(Belvador.BaseApplication.ISensor sens, long value)
+        public static void SetCalVal2(BaseApplication.ISensor sens, long value)
         {
             sens.Calibration2 = value;
         }
 
-        public static long GetCalVal2(Belvador.BaseApplication.ISensor sens)
+        public static long GetCalVal2(BaseApplication.ISensor sens)
         {
             return sens.Calibration2;
         }
 
-        public static void SetCalVal3(Belvador.BaseApplication.ISensor sens, int value)
+        public static void SetCalVal3(BaseApplication.ISensor sens, int value)
         {
             sens.Calibration3 = value;
         }
 
-        public static long GetCalVal3(Belvador.BaseApplication.ISensor sens)
+        public static long GetCalVal3(BaseApplication.ISensor sens)
         {
             return sens.Calibration3;
         }
 
 
-        public static void setMeasurementInterval(Belvador.BaseApplication.ISensor sens, int value)
+        public static void setMeasurementInterval(BaseApplication.ISensor sens, int value)
         {
             // This keeps the upper 16 bits, which include the accumulate byte, and replaces the
             // low 16 bits with the interval.
@@ -506,7 +504,7 @@ namespace Belvador
             sens.Calibration4 = n1 | (ushort)(value);
         }
 
-        public static int GetMeasurementInterval(Belvador.BaseApplication.ISensor sens)
+        public static int GetMeasurementInterval(BaseApplication.ISensor sens)
         {
             return System.Convert.ToInt32((uint)sens.Calibration4 & 65535);
         }
@@ -515,14 +513,14 @@ namespace Belvador
         /// The accumulate flag is bits 16 to 23 of Calibration4. It shares that field with the
         /// measurement interval.
         /// </summary>
-        public static void SetAccumulate(Belvador.BaseApplication.ISensor sensor, int value)
+        public static void SetAccumulate(BaseApplication.ISensor sensor, int value)
         {
             uint n1 = System.Convert.ToUInt32(sensor.Calibration4);
             n1 = n1 & 4278255615U;
             sensor.Calibration4 = (uint)((int)n1 | ((value & 0xff) << 16));
         }
 
-        public static int GetAccumulate(Belvador.BaseApplication.ISensor sensor)
+        public static int GetAccumulate(BaseApplication.ISensor sensor)
         {
             return (int)System.Convert.ToUInt32(sensor.Calibration4 & 16711680) >> 16;
         }

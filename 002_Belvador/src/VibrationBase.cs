@@ -81,7 +81,7 @@ namespace Belvador
         /// <param name="sens"></param>
         /// <param name="heartbeat"></param>
         /// <param name="sendSensorUpdate"></param>
-		public static void UpdateSensorHeartBeat(Belvador.BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
+		public static void UpdateSensorHeartBeat(BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
 		{
 			sens.ReportInterval = heartbeat;
 			// Keeps the active-state interval no greater than the report interval.
@@ -102,7 +102,7 @@ namespace Belvador
         /// <param name="transmitIntervalLink"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorGeneralConfig1(Belvador.BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, bool sendSensorUpdate)
+		public static void UpdateSensorGeneralConfig1(BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, bool sendSensorUpdate)
 		{
 			sens.ReportInterval = heartBeat;
 			sens.ActiveStateInterval = activeStateInterval;
@@ -129,7 +129,7 @@ namespace Belvador
         /// <param name="recovery"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorGeneralConfig2(Belvador.BaseApplication.Sensor sens, int recovery, bool sendSensorUpdate)
+		public static void UpdateSensorGeneralConfig2(BaseApplication.Sensor sens, int recovery, bool sendSensorUpdate)
 		{
 			if (recovery < 0)
             {
@@ -152,7 +152,7 @@ namespace Belvador
         /// <param name="rearmTime"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorProfileConfig1(Belvador.BaseApplication.Sensor sens, int eventDectionType, int sensitivity, int rearmTime, bool sendSensorUpdate)
+		public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int eventDectionType, int sensitivity, int rearmTime, bool sendSensorUpdate)
 		{
 			// The type is clamped to the range 0 to 2.
 			if (eventDectionType < 0)

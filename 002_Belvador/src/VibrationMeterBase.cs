@@ -257,10 +257,7 @@ namespace Belvador
           measurementMethod = 0;
         if (measurementMethod > 2)
           measurementMethod = 2;
-        // Plain assignment, unlike SetMeasurementMethod, so it clears the averaging flag and
-        // vibration aware threshold packed in the upper bits of Calibration1. The ones set above
-        // in this same call are lost.
-        sens.Calibration1 = (int)measurementMethod;
+        VibrationMeterBase.SetMeasurementMethod(sens, (int)measurementMethod);
 
         sendProfileConfigUpdate2 = true;
       }

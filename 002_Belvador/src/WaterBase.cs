@@ -85,7 +85,7 @@ namespace Belvador
         /// <param name="sens"></param>
         /// <param name="heartbeat"></param>
         /// <param name="sendSensorUpdate"></param>
-		public static void UpdateSensorHeartBeat(Belvador.BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
+		public static void UpdateSensorHeartBeat(BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
 		{
 			sens.ReportInterval = heartbeat;
 			// Keeps the active-state interval no greater than the new report interval.
@@ -106,7 +106,7 @@ namespace Belvador
         /// <param name="transmitIntervalLink"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorGeneralConfig1(Belvador.BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, bool sendSensorUpdate)
+		public static void UpdateSensorGeneralConfig1(BaseApplication.Sensor sens, double heartBeat, double activeStateInterval, int transmitIntervalLink, bool sendSensorUpdate)
 		{
 			sens.ReportInterval = heartBeat;
 			sens.ActiveStateInterval = activeStateInterval;
@@ -133,7 +133,7 @@ namespace Belvador
         /// <param name="recovery"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorGeneralConfig2(Belvador.BaseApplication.Sensor sens, int recovery, bool sendSensorUpdate)
+		public static void UpdateSensorGeneralConfig2(BaseApplication.Sensor sens, int recovery, bool sendSensorUpdate)
 		{
 			if (recovery < 0)
             {
@@ -155,7 +155,7 @@ namespace Belvador
         /// <param name="rearmTime"></param>
         /// <param name="sendSensorUpdate"></param>
 		[Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
-		public static void UpdateSensorProfileConfig1(Belvador.BaseApplication.Sensor sens, int eventDectionType, int rearmTime, bool sendSensorUpdate)
+		public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int eventDectionType, int rearmTime, bool sendSensorUpdate)
 		{
 			// The type is clamped to the range 0 to 2; for example, 5 becomes 2 and -1 becomes 0.
 			if (eventDectionType < 0)

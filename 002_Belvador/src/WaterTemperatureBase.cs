@@ -119,6 +119,9 @@ namespace Belvador
         public static void UpdateSensorProfileConfig1(Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool isFahrenheit, bool sendSensorUpdate)
         {
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
+            Dictionary<string, object> defaults = GetDefaults(new Version(sens.FirmwareVersion), sens.GenerationType);
+            long minimumLimit = Convert.ToInt64(defaults["DefaultMinimumThreshold"]);
+            long maximumLimit = Convert.ToInt64(defaults["DefaultMaximumThreshold"]);
             if (hysteresis < 0)
                 hysteresis = 0;
             if (hysteresis > 5)
@@ -133,18 +136,16 @@ namespace Belvador
             // Converted to Celsius tenths and truncated toward zero; 32 F stores 0 and 25.55 C
             // stores 255.
             sens.MinimumThreshold = (long)((isFahrenheit ? ExtentionMethods.ToCelsius(minimumThreshold) : minimumThreshold) * 10.0);
-            // Bounds are compared against the base class values but the assignments use the names
-            // as resolved in this class.
-            if (sens.MinimumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-                sens.MinimumThreshold = DefaultMinimumThreshold;
-            if (sens.MinimumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-                sens.MinimumThreshold = DefaultMaximumThreshold;
+            if (sens.MinimumThreshold < minimumLimit)
+                sens.MinimumThreshold = minimumLimit;
+            if (sens.MinimumThreshold > maximumLimit)
+                sens.MinimumThreshold = maximumLimit;
 
             sens.MaximumThreshold = (long)((isFahrenheit ? ExtentionMethods.ToCelsius(maximumThreshold) : maximumThreshold) * 10.0);
-            if (sens.MaximumThreshold < _ApplicationBase.DefaultMinimumThreshold)
-                sens.MaximumThreshold = DefaultMinimumThreshold;
-            if (sens.MaximumThreshold > _ApplicationBase.DefaultMaximumThreshold)
-                sens.MaximumThreshold = DefaultMaximumThreshold;
+            if (sens.MaximumThreshold < minimumLimit)
+                sens.MaximumThreshold = minimumLimit;
+            if (sens.MaximumThreshold > maximumLimit)
+                sens.MaximumThreshold = maximumLimit;
 
             // If the minimum exceeds the maximum, the maximum is raised to match so the pair stays
             // ordered.
@@ -223,11 +224,9 @@ namespace Belvador
                 if (assessmentsPerHeartBeat > 250)
                     assessmentsPerHeartBeat = 250;
 
-                // In this method, assessments per heartbeat, thresholds and hysteresis all mark
-                // the general block dirty, so profileCFGChanged is never set true.
                 sens.MeasurementsPerTransmission = assessmentsPerHeartBeat ?? Convert.ToInt32(defaults["DefaultMeasurementsPerTransmission"]);
 
-                generalCFGChanged = true;
+                profileCFGChanged = true;
             }
 
             if (minimumThreshold != null)
@@ -243,7 +242,7 @@ namespace Belvador
                 // floating-point result.
                 long canBUsed = Convert.ToInt64(cleanInput * 10.0);
                 sens.MinimumThreshold = canBUsed;
-                generalCFGChanged = true;
+                profileCFGChanged = true;
             }
 
             if (maximumThreshold != null)
@@ -262,7 +261,7 @@ namespace Belvador
                 if (sens.MaximumThreshold < sens.MinimumThreshold)
                     sens.MaximumThreshold = sens.MinimumThreshold;
                
-                generalCFGChanged = true;
+                profileCFGChanged = true;
             }
 
             if (Hysteresis != null)
@@ -277,7 +276,7 @@ namespace Belvador
                 long canBUsed = Convert.ToInt64(cleanInput * 10.0);  
                 sens.Hysteresis = canBUsed;
 
-                generalCFGChanged = true;
+                profileCFGChanged = true;
             }
 
             if (failedTransmissionsBeforeLinkMode != null)

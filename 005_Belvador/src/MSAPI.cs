@@ -309,7 +309,7 @@ namespace Belvador
                 case CMD_APPCMD_REQUEST:
                     s += "Application Command Request (Device: " + BitConverter.ToUInt32(frame, CommandIndex + 1).ToString();
                     s += " Type: " + frame[CommandIndex + 5].ToString() + ")";
-                    if (DataLength > 6) s += " Data: " + HexPrint(CommandIndex + 6, CommandIndex + 6 + (DataLength - 6));
+                    if (DataLength > 5) s += " Data: " + HexPrint(CommandIndex + 6, CommandIndex + 6 + (DataLength - 5));
                     break;
                 case CMD_SENSORFIRMWAREUPDATE_REQUEST:
                     s += "Sensor Firmware upgrage Command Request (Device: " + BitConverter.ToUInt32(frame, CommandIndex + 1).ToString();

@@ -1290,7 +1290,7 @@ namespace Belvador
                 throw new Exception();
 
             // Layout: index 0 is the API code, 1–4 the ID, 5 the sector, and 6–37 the data.
-            byte[] apiFrame = new byte[32 + 5];
+            byte[] apiFrame = new byte[32 + 6];
 
             apiFrame[0] = 0x72;
 
