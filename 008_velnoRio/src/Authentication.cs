@@ -13,7 +13,7 @@ namespace velnoRio
         public static Belvador.eProgramLevel ProgramLevel()
         {
           string DLLDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(Program)).Location);
-          string keyFileName = DLLDir + "\\" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(System.Environment.MachineName)).TrimEnd('=') + ".ky";
+          string keyFileName = System.IO.Path.Combine(DLLDir, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(System.Environment.MachineName)).TrimEnd('=') + ".ky");
 
           if (System.IO.File.Exists(keyFileName))
           {
@@ -34,7 +34,7 @@ namespace velnoRio
         public static DateTime EnterpriseKillDate()
         {
           string DLLDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(Program)).Location);
-          string keyFileName = DLLDir + "\\" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(System.Environment.MachineName)).TrimEnd('=') + ".ky";
+          string keyFileName = System.IO.Path.Combine(DLLDir, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(System.Environment.MachineName)).TrimEnd('=') + ".ky");
 
           if (System.IO.File.Exists(keyFileName))
           {

@@ -129,9 +129,9 @@ namespace velnoRio
 					}
 				}
 				// These offsets read from the packet after any decryption: time at 10, response
-				// code at 14, message count at 16.
+				// code at 14 (byte 15 is the more flag), message count at 16.
 				long num6 = (long)BitConverter.ToUInt32(array2, 10);
-				int num7 = (int)BitConverter.ToUInt16(array2, 14);
+				int num7 = (int)array2[14];
 				int num8 = (int)BitConverter.ToUInt16(array2, 16);
 				this.response.Items.Insert(0, BitConverter.ToString(array2).Replace("-", ""));
 				if (num4 == 1)
@@ -159,8 +159,8 @@ namespace velnoRio
 						num8
 					}));
 				}
-				// Response code 11 carries an encrypted key block. Bytes 16..47 are decrypted with
-				// the IV in bytes 48..63 under the gateway type's static key. The first 16
+				// Response code 11 carries an encrypted key block after the 2-byte count. Bytes 18..49
+				// are decrypted with the IV in bytes 50..65 under the gateway type's static key. The first 16
 				// decrypted bytes are shown as the key and the rest as the IV.
 				if (num7 == 11 && array2.Length > 18)
 				{
@@ -168,9 +168,9 @@ namespace velnoRio
 					if (gateway2 != null)
 					{
 						byte[] array3 = new byte[32];
-						Array.Copy(array2, 16, array3, 0, 32);
+						Array.Copy(array2, 18, array3, 0, 32);
 						byte[] array4 = new byte[16];
-						Array.Copy(array2, 48, array4, 0, 16);
+						Array.Copy(array2, 50, array4, 0, 16);
 						byte[] array5 = GW_Encryption.Decrypt128(array3, gateway2.GatewayType.StaticEncryptionKey, array4);
 						string text = BitConverter.ToString(array5).Replace("-", "");
 						this.response.Items.Insert(0, string.Format("Key:{0} IV:{1}", text.Substring(0, 32), text.Substring(32)));
@@ -365,7 +365,7 @@ namespace velnoRio
 				long num3 = (long)BitConverter.ToUInt32(array3, 4);
 				int num4 = (int)BitConverter.ToUInt16(array3, 8);
 				long num5 = (long)BitConverter.ToUInt32(array3, 10);
-				int num6 = (int)BitConverter.ToUInt16(array3, 14);
+				int num6 = (int)array3[14];
 				int num7 = (int)BitConverter.ToUInt16(array3, 16);
 				// Placeholders {1} and {2} are skipped, so only some of the array values are
 				// shown.
@@ -421,7 +421,7 @@ namespace velnoRio
 			{
 				Application.DoEvents();
 				byte[] array2 = new byte[20];
-				this.FillRequestHeader(array2, this._APNID, this._More, this._RequestType, num, this._Sequence);
+				this.FillRequestHeader(array2, this._APNID, this._More, 251, num, this._Sequence);
 				Array.Copy(BitConverter.GetBytes(Convert.ToUInt32(SensorID)), 0, array2, 16, 4);
 				byte[] array3 = this.SendMessage(array2);
 				if (array3 == null)
@@ -433,7 +433,7 @@ namespace velnoRio
 				long num3 = (long)BitConverter.ToUInt32(array3, 4);
 				int num4 = (int)BitConverter.ToUInt16(array3, 8);
 				long num5 = (long)BitConverter.ToUInt32(array3, 10);
-				int num6 = (int)BitConverter.ToUInt16(array3, 14);
+				int num6 = (int)array3[14];
 				int num7 = (int)BitConverter.ToUInt16(array3, 16);
 				this.response.Items.Insert(0, string.Format("CSNetID:{0} Time:{3} Response:{4} MessageCount:{5} Length:{6}", new object[]
 				{
@@ -482,7 +482,7 @@ namespace velnoRio
 			{
 				Application.DoEvents();
 				byte[] array2 = new byte[16];
-				this.FillRequestHeader(array2, this._APNID, this._More, this._RequestType, num, this._Sequence);
+				this.FillRequestHeader(array2, this._APNID, this._More, 252, num, this._Sequence);
 				byte[] array3 = this.SendMessage(array2);
 				if (array3 == null)
 				{
@@ -493,7 +493,7 @@ namespace velnoRio
 				long num3 = (long)BitConverter.ToUInt32(array3, 4);
 				int num4 = (int)BitConverter.ToUInt16(array3, 8);
 				long num5 = (long)BitConverter.ToUInt32(array3, 10);
-				int num6 = (int)BitConverter.ToUInt16(array3, 14);
+				int num6 = (int)array3[14];
 				int num7 = (int)BitConverter.ToUInt16(array3, 16);
 				this.response.Items.Insert(0, string.Format("CSNetID:{0} Time:{3} Response:{4} MessageCount:{5} Length:{6}", new object[]
 				{
@@ -635,6 +635,8 @@ namespace velnoRio
 			// Task threads use en-US culture so that number and date formatting do not follow the
 			// machine's settings.
 			thread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+			// The server's loop outlives Stop, so it must not keep the process alive after the form closes.
+			thread.IsBackground = true;
 			thread.Start();
 		}
 

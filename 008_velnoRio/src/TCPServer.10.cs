@@ -426,21 +426,4 @@ namespace velnoRio
         }
         #endregion
     }
-
-    public enum eProgramLevel : int
-    {
-        NKR = 0,
-        EnterpriseTrial = 10,
-        EnterpriseLite = 50,
-        EnterpriseBasic = 250,
-        Enterprise_1000 = 1000,
-        EnterpriseAdvanced = 2000,
-        Enterprise_5000 = 5000,
-        /// <summary>
-        /// EnterpriseUnlimited and Unlimited share the same value, so converting a value to a name
-        /// cannot tell them apart.
-        /// </summary>
-        EnterpriseUnlimited = int.MaxValue,
-        Unlimited = int.MaxValue,
-    }
 }

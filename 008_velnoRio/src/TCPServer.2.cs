@@ -12,7 +12,6 @@ using System.Threading;
 using System.Web.Script.Serialization;
 using Belvador;
 using EllaTix;
-using WirelessGatewayServer;
 using System.Globalization;
 
 namespace velnoRio
@@ -118,11 +117,7 @@ namespace velnoRio
                 }
 
                 bool isDup = false;
-                try
-                {
-                    ActiveUDPConnections.TryAdd(packet.APNID, packet);
-                }
-                catch (Exception)
+                if (!ActiveUDPConnections.TryAdd(packet.APNID, packet))
                 {
                     isDup = true;
                     if (LogOverdueUDP)
@@ -384,6 +379,7 @@ namespace velnoRio
                         }
 
                         UpdateResponse(header, 1);
+                        packet.MessageCount = 0;
                         msgTosend = SendDownMessages(packet, sensorGateway, header, msgTosend, clientStream);
                         break;
                     case 187:

@@ -11,7 +11,6 @@ using System.ServiceProcess;
 using EllaTix;
 
 using Belvador;
-using RendaDex;
 
 
 namespace velnoRio

@@ -5,7 +5,6 @@ using System.Data;
 using System.IO.Ports;
 using EllaTix;
 using Belvador;
-using RendaDex;
 using System.Net.Cache;
 using System.Net.Mail;
 using System.ServiceProcess;

@@ -95,12 +95,11 @@ namespace velnoRio
                     else
                         gateway.ServerHostAddress = ExtractNullTermString(configurationPage, configDataStartPos + 64, 200);
 
-                    // 276 is configDataStartPos + 256 + 4. This test also writes
-                    // ServerHostAddress, so its result is what the gateway keeps.
+                    // 276 is configDataStartPos + 256 + 4: the second host address.
                     if (configurationPage[276] == 0)
-                        gateway.ServerHostAddress = ExtractIP(configurationPage, configDataStartPos + 256);
+                        gateway.ServerHostAddress2 = ExtractIP(configurationPage, configDataStartPos + 256);
                     else
-                        gateway.ServerHostAddress = ExtractNullTermString(configurationPage, configDataStartPos + 256, 200);
+                        gateway.ServerHostAddress2 = ExtractNullTermString(configurationPage, configDataStartPos + 256, 200);
                 }
                 break;
 

@@ -77,12 +77,11 @@ namespace velnoRio
             gateway.SIMAuthType = configurationPage[DHL + 280];
 
             gateway.GatewayCommunicationPreference = (eGatewayCommunicationPreference) configurationPage[DHL + 281];
+            gateway.ResetInterval = BitConverter.ToUInt16(configurationPage, DHL + 506);
             if (gateway.ResetInterval.ToInt() <= 0 || gateway.ResetInterval.ToInt() > 8760)
             {
                 gateway.ResetInterval = 168;
             }
-
-            gateway.ResetInterval = BitConverter.ToUInt16(configurationPage, DHL + 506);
         }
 
         private void SaveLTEGatewayConfiguration(Gateway gateway, byte[] configurationPage, int DHL)
@@ -127,12 +126,11 @@ namespace velnoRio
 
             if (new Version(gateway.GatewayFirmwareVersion) >= new Version("1.0.2.0"))
             {
+                gateway.ResetInterval = BitConverter.ToUInt16(configurationPage, DHL + 506);
                 if (gateway.ResetInterval.ToInt() <= 0 || gateway.ResetInterval.ToInt() > 8760)
                 {
                     gateway.ResetInterval = 168;
                 }
-
-                gateway.ResetInterval = BitConverter.ToUInt16(configurationPage, DHL + 506);
             }
         }
 
@@ -191,12 +189,11 @@ namespace velnoRio
             gateway.SNMPInterfaceAddress3 = ExtractIP(configurationPage, DHL + 134);
             gateway.SNMPInterfaceAddress2 = ExtractNullTermString(configurationPage, DHL + 138, 32);
 
+            gateway.ResetInterval = BitConverter.ToUInt16(configurationPage, DHL + 506);
             if (gateway.ResetInterval.ToInt() <= 0 || gateway.ResetInterval.ToInt() > 8760)
             {
                 gateway.ResetInterval = 168;
             }
-
-            gateway.ResetInterval = BitConverter.ToUInt16(configurationPage, DHL + 506);
         }
 
         private byte[] WiFiAccessConfig(GatewayWIFICredential wifiCreds)
@@ -293,7 +290,7 @@ namespace velnoRio
             Array.Copy(BitConverter.GetBytes(0x01), 0, packet, header.Length, 2);
             Array.Copy(apn.frame, 0, packet, header.Length + 2, apn.frame.Length);
 
-            gateway.SendResetNetworkRequest = false;
+            gateway.RetreiveNetworkInfo = false;
             return packet;
         }
 

@@ -85,6 +85,29 @@ namespace velnoRio
             }
         }
 
+        /// <summary>
+        /// Reads what the gateway's stored attributes say about its radio: an
+        /// "UrgentMessageSupported" attribute (dropped again when newer firmware starts up) tells
+        /// whether its base station takes urgent frames.
+        /// </summary>
+        private void RetrieveCustomGatewayCommands(Gateway gateway, InboundPacket packet, MemoryStream ms, OutboundMessageInfo outboundMessage, ref int OverallMessageCount, ref bool BSNSupportsUrgentMessages)
+        {
+            foreach (GatewayAttribute attribute in GatewayAttribute.LoadByGatewayID(gateway.GatewayID))
+            {
+                if (attribute.Name == "UrgentMessageSupported")
+                    BSNSupportsUrgentMessages = attribute.Value.ToBool();
+            }
+        }
+
+        /// <summary>
+        /// AVA2: the temperature application (2), whose readings from firmware 7.14.7.2 are
+        /// corrected in CreateDataMessage.
+        /// </summary>
+        private enum Application : long
+        {
+            AVA2 = 2,
+        }
+
         private static int RetrieveSensorMessages(Gateway gateway, InboundPacket packet, MemoryStream ms, OutboundMessageInfo outboundMessage, int OverallMessageCount, bool GatewaySupportsUrgent, List<Sensor> AffectedSensors)
         {
             // Get all the sensors on that have the same CSNetID as that of the gateway sending a message.
@@ -547,7 +570,7 @@ namespace velnoRio
                                 MessagesToProcess.Add(msg);
                                 try
                                 {
-                                    if (ConfigData.AppSettings("SensorMessageAudit").ToString() == "All" || ConfigData.AppSettings("SensorMessageAudit").ToString() == msg.APNID.ToString())
+                                    if (ConfigData.AppSettings("SensorMessageAudit", "").ToString() == "All" || ConfigData.AppSettings("SensorMessageAudit", "").ToString() == msg.APNID.ToString())
                                     {
                                         switch (msg.Command)
                                         {

@@ -29,7 +29,7 @@ namespace velnoRio
 		private volatile int _UDPClients = 0;
 
 		private bool DebugRun = false;
-		private List<int> ValidResponseList = new List<int>() { 0, 1, 2, 3, 4, 5, 6, 7, 8, 10, 11, 12, 13, 14, 187, 245, 250, 252, 253 };
+		private List<int> ValidResponseList = new List<int>() { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 187, 245, 250, 251, 252, 253 };
 		private System.Timers.Timer _Clock;
 
 		private System.Timers.Timer _SessionClock;
@@ -70,6 +70,9 @@ namespace velnoRio
 		{
 			DebugRun = true;
 			OnStart(null);
+			// A refused licence check returns from OnStart with nothing open (the reason is logged).
+			if (!_IsRunning)
+				throw new System.Exception("Not started: the licence check refused it (see the exception log).");
 			// For console debugging this loop blocks until OnStop clears DebugRun, which it does
 			// only when a debugger is attached.
 			while(DebugRun)
@@ -104,10 +107,10 @@ namespace velnoRio
 				_RunningClients = 0;
 				_TCPClients = 0;
 				_UDPClients = 0;
-				// Enabled is never set here, so the clocks first run after OnContinue.
+				// The clocks start on the configured second, on their own thread.
 				Clock.Elapsed += Clock_Elapsed;
 				SessionClock.Elapsed += SessionClock_Elapsed;
-				System.Threading.Thread processingThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(ProcessDataTable));
+				System.Threading.Thread processingThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(StartClocksOnConfiguredSecond));
 				processingThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				processingThread.Start();
 			}
@@ -227,6 +230,7 @@ namespace velnoRio
 					// same ip:port, so the two start methods must keep parsing the list the same
 					// way.
 					UdpClient udpClient = new UdpClient(new IPEndPoint(ip, port));
+					_UdpSockets.Add(udpClient.Client);
 					const uint IOC_IN = 0x80000000;
 					const uint IOC_VENDOR = 0x18000000;
 
@@ -235,7 +239,8 @@ namespace velnoRio
 					// cannot fault EndReceive on the shared socket.
 					uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
 
-					udpClient.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
+					if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+						udpClient.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
 					udpClient.BeginReceive(HandleUDPRequestAsync, udpClient);
 				}
 				catch(System.Exception ex)
@@ -385,112 +390,115 @@ namespace velnoRio
 			// run has finished, so long runs can overlap.
 			if(SendInactivityNotifications)//inactivity notifications
 			{
-				System.Threading.Thread inactivityThread = new System.Threading.Thread(delegate() { InactivityAlert.ProcessInactiveSensorNotification(); });
+				System.Threading.Thread inactivityThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.NotifyOfNonActivity().Run(); });
 				inactivityThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				inactivityThread.Start();
 			}
 
 			if(SendSubscriptionNotifications)//subscription emails notification
 			{
-				System.Threading.Thread emailSubscriptionThread = new System.Threading.Thread(delegate() { EmailSubscription.ProcessErrorNotifications(); });
+				System.Threading.Thread emailSubscriptionThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.NotifyAccountSubscription().Run(); });
 				emailSubscriptionThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				emailSubscriptionThread.Start();
 			}
 
 			if(SendMaintenanceNotifications)//maintenance notification
 			{
-				System.Threading.Thread maintenanceAlertThread = new System.Threading.Thread(delegate() { MaintenanceAlert.ProcessMaintenanceAlert(); });
+				System.Threading.Thread maintenanceAlertThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.NotifyMaintenanceWindow().Run(); });
 				maintenanceAlertThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				maintenanceAlertThread.Start();
 			}
 
 			if(SendTimedNotifications)//time notifications
 			{
-				System.Threading.Thread automationTimedAlertThread = new System.Threading.Thread(delegate() { AutomationTimedAlert.ProcessAutomaitonTimedAlert(); });
+				System.Threading.Thread automationTimedAlertThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.NotifyOfTimedNotifications().Run(); });
 				automationTimedAlertThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				automationTimedAlertThread.Start();
 			}
 
 			if(RunScheduledReports)//scheduled reports
 			{
-				System.Threading.Thread reportScheduleAlertThread = new System.Threading.Thread(delegate() { ReportScheduleAlert.ProcessReportSchedulAlert(); });
+				System.Threading.Thread reportScheduleAlertThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.ScheduledReportEngine().Run(); });
 				reportScheduleAlertThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				reportScheduleAlertThread.Start();
 			}
 
 			if (RunPostProccessingNotification)//dataprocessing
 			{
-				System.Threading.Thread pPostProccessingMessagesThread = new System.Threading.Thread(delegate() { PostProccessingMessages.ProcessPostProccessingMessages(); });
+				System.Threading.Thread pPostProccessingMessagesThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.PostProccessingNotification().Run(); });
 				pPostProccessingMessagesThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				pPostProccessingMessagesThread.Start();
 			}
 
 			if(RunWeatherActivityObservation)//retry observations
 			{
-				System.Threading.Thread retryObservationThread = new System.Threading.Thread(delegate() { RetryObservations.ManageObservations(); });
+				System.Threading.Thread retryObservationThread = new System.Threading.Thread(delegate() { new AutomatedTasks.WeatherActivityObservation().Run(); });
 					retryObservationThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 					retryObservationThread.Start();
 			}
 
 			if(RunAutomatedNotifications)
 			{
-				System.Threading.Thread automatedThread = new System.Threading.Thread(delegate() { AutomatedNotification.DoAutomatedTask(); });
+				System.Threading.Thread automatedThread = new System.Threading.Thread(delegate() { new AutomatedTasks.AutomatedNotifications().Run(); });
 				automatedThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				automatedThread.Start();
 			}
 
 			if (RunNotificationEscalation)
 			{
-				System.Threading.Thread breakdownContactThread = new System.Threading.Thread(delegate() { NotificationEscalation.ProcessBreakdowntContact(); });
+				System.Threading.Thread breakdownContactThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.NotificationEscalation().Run(); });
 				breakdownContactThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				breakdownContactThread.Start();
 			}
 
 			if (RunHXMessageProcessor)
 			{
-				System.Threading.Thread hxThread = new System.Threading.Thread(delegate() { InboundHXMessageProcessor.ProcessRemainingHXMessages(); });
+				System.Threading.Thread hxThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.HXMessageProcessor().Run(); });
 				hxThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				hxThread.Start();
 			}
 
 			if (RunDataStatisticalInvariance)
 			{
-				System.Threading.Thread dataDecayThread = new System.Threading.Thread(delegate() { DataStatisticalInvariance.ProcessDataDecay(); });
+				System.Threading.Thread dataDecayThread = new System.Threading.Thread(delegate() { new AutomatedTasks.DataStatisticalInvariance().Run(); });
 				dataDecayThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				dataDecayThread.Start();
 			}
 
 			if(RunRetryExternalDataSubscriptionResponses)//retry Extenral Data Subscriptions
 			{
-				System.Threading.Thread retryExternalDataThread = new System.Threading.Thread(delegate() { ManageExternalDataSubscriptionResponseQueue.ManageExternalDataSubscriptions(); });
+				System.Threading.Thread retryExternalDataThread = new System.Threading.Thread(delegate() { new ExternalDataSubscriptionRetries().Run(); });
 					retryExternalDataThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 					retryExternalDataThread.Start();
 			}
 
+#if HVAC_PROCESSING
+			// Left out of the build: HVACProcessing has no Run and no processing body.
 			if(RunHVACProcessing)//HVAC
 			{
 				System.Threading.Thread HVACProcessingThread = new System.Threading.Thread(delegate() { HVACProcessing.ProcesHVAC(); });
 					HVACProcessingThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 					HVACProcessingThread.Start();
 			}
+#endif
 
 			if (RunRefrigerationProcessing)//Refrigeration
 			{
-				System.Threading.Thread HVACProcessingThread = new System.Threading.Thread(delegate () { RefrigerationProcessing.ProcesRefrigeration(); });
+				System.Threading.Thread HVACProcessingThread = new System.Threading.Thread(delegate () { new AutomatedTasks.RefrigerationProcessing().Run(); });
 				HVACProcessingThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				HVACProcessingThread.Start();
 			}
 
 			if(RunSystemEmailProcessing)//system email
 			{
-				System.Threading.Thread emailThread = new System.Threading.Thread(delegate() { EmailNotify.ProcessMessage(); });
+				System.Threading.Thread emailThread = new System.Threading.Thread(delegate() { new Belvador.AutomatedTasks.SystemEmailProcessing().Run(); });
 					emailThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 					emailThread.Start();
 			}
 
 			if (RunRiceLatchProcessing) 
 			{
-				System.Threading.Thread riceLatchProcessingThread = new System.Threading.Thread(delegate () { RiceLatchProcessing.ProcesRiceLatch(); });
+				System.Threading.Thread riceLatchProcessingThread = new System.Threading.Thread(delegate () { new AutomatedTasks.RiceLatchProcessing().Run(); });
 				riceLatchProcessingThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 				riceLatchProcessingThread.Start();
 			}
@@ -866,10 +874,9 @@ namespace velnoRio
 
 			try
 			{
-				IPEndPoint local = (IPEndPoint)udp.Client.LocalEndPoint;
-
 				if(_IsRunning == true)
 				{
+					IPEndPoint local = (IPEndPoint)udp.Client.LocalEndPoint;
 					Byte[] data;
 					IPEndPoint clientEP = new IPEndPoint(IPAddress.Any, 0);
 					try
@@ -888,12 +895,14 @@ namespace velnoRio
 						System.Threading.Thread.Sleep(5000);
 
 						UdpClient temp = new UdpClient(local);
+						_UdpSockets.Add(temp.Client);
 						const uint IOC_IN = 0x80000000;
 						const uint IOC_VENDOR = 0x18000000;
 
 						uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
 
-						temp.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
+						if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+							temp.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
 						temp.BeginReceive(HandleUDPRequestAsync, temp);
 						return;
 					}
@@ -913,13 +922,16 @@ namespace velnoRio
 						System.Threading.Thread.Sleep(10000);
 
 						UdpClient temp2 = new UdpClient(local);
+						_UdpSockets.Add(temp2.Client);
 						const uint IOC_IN = 0x80000000;
 						const uint IOC_VENDOR = 0x18000000;
 
 						uint SIO_UDP_CONNRESET = IOC_IN | IOC_VENDOR | 12;
 
-						temp2.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
+						if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+							temp2.Client.IOControl((int)SIO_UDP_CONNRESET, new byte[] { Convert.ToByte(false) }, null);
 						temp2.BeginReceive(HandleUDPRequestAsync, temp2);
+						udp = temp2;
 					}
 
 					if(_IsPaused) return;
