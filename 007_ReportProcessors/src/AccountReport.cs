@@ -50,9 +50,9 @@ namespace ReportProcessors
       
             foreach (DataRow row in dt.Rows)
             {
-                // Quotes are doubled before HTML decoding, so a quote produced by decoding (for
-                // example from &quot;) is left undoubled inside the field.
-                string[] fields = row.ItemArray.Select(field => "\"" + System.Net.WebUtility.HtmlDecode(field.ToString().Replace("\"", "\"\"")) + "\"").ToArray();
+                // Values are HTML-decoded before quotes are doubled, so a quote produced by decoding
+                // (for example from &quot;) is doubled too.
+                string[] fields = row.ItemArray.Select(field => "\"" + System.Net.WebUtility.HtmlDecode(field.ToString()).Replace("\"", "\"\"") + "\"").ToArray();
                 CSVString.Append(String.Join(",", fields));
                 // The first column must convert to Int64; a null or non-numeric first cell throws
                 // here and fails the whole report.

@@ -32,7 +32,7 @@ namespace ReportProcessors
 
             List<TempFile> files = new List<TempFile>();
 
-            string folderName = "C:/Temp/";
+            string folderName = Path.GetTempPath();
             System.IO.Directory.CreateDirectory(folderName);
 
             byte[] bytesList = System.Text.Encoding.ASCII.GetBytes(CSVString.ToString());

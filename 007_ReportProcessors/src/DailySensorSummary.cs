@@ -1,10 +1,10 @@
 using Belvador;
-using MigraDoc.Rendering;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel;
 using System.IO;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel.Tables;
 using System.Diagnostics;
-using PdfSharp.Pdf;
+using PdfSharpCore.Pdf;
 using System;
 using System.Data;
 using System.Collections.Generic;
@@ -25,10 +25,10 @@ namespace ReportProcessors
         private static TempFile CreatePDF(string name, Document doc)
         {
             // The true argument makes the renderer produce Unicode text.
-            PdfDocumentRenderer rend = new PdfDocumentRenderer(true, PdfFontEmbedding.Default);
+            PdfDocumentRenderer rend = new PdfDocumentRenderer(true);
             rend.Document = doc;
             rend.RenderDocument();
-            string filename = @"C:\Users\ReportUser\Desktop\Temp2.pdf";
+            string filename = Path.Combine(Path.GetTempPath(), "Temp2.pdf");
             // The PDF goes to a fixed file and is read back from it. The returned bytes are
             // whatever that file holds after the save.
             rend.PdfDocument.Save(filename);
@@ -36,10 +36,10 @@ namespace ReportProcessors
             // name.
             return new TempFile("Temp", ".pdf", File.ReadAllBytes(filename));
         }
-        private static MigraDoc.DocumentObjectModel.Document CreateDoc(DataTable info, DataTable dt, string name, DataTable dt2)
+        private static MigraDocCore.DocumentObjectModel.Document CreateDoc(DataTable info, DataTable dt, string name, DataTable dt2)
         {
             // Create a new MigraDoc document
-            MigraDoc.DocumentObjectModel.Document document = new MigraDoc.DocumentObjectModel.Document();
+            MigraDocCore.DocumentObjectModel.Document document = new MigraDocCore.DocumentObjectModel.Document();
             DefineStyles(document);
             Section section = document.AddSection();
             section.PageSetup.Orientation = Orientation.Portrait;

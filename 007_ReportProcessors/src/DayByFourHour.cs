@@ -1,10 +1,11 @@
 namespace ReportProcessors
 {
 	using System;
-	using MigraDoc.DocumentObjectModel;
-	using MigraDoc.DocumentObjectModel.Shapes;
-	using MigraDoc.DocumentObjectModel.Tables;
-	using MigraDoc.Rendering;
+	using MigraDocCore.DocumentObjectModel;
+	using MigraDocCore.DocumentObjectModel.Shapes;
+	using MigraDocCore.DocumentObjectModel.Tables;
+	using MigraDocCore.Rendering;
+	using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
 
 	using System.Data;
     using System.Collections.Generic;
@@ -29,7 +30,7 @@ namespace ReportProcessors
 		{
 			// The first argument asks for Unicode text output. The renderer lays out the whole
 			// document before saving.
-			PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true, PdfSharp.Pdf.PdfFontEmbedding.Default);
+			PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true);
 			pdfRenderer.Document = doc;
 			pdfRenderer.RenderDocument();
 
@@ -57,7 +58,8 @@ namespace ReportProcessors
             // there when the document is rendered.
             string ImagesDir = Belvador.ConfigData.AppSettings("ReportProcessingPluginPath");
 
-            section.AddImage(Path.Combine(ImagesDir, @"ReportImages\BelvadorLogo.png"));
+            if (ImageSource.ImageSourceImpl == null) ImageSource.ImageSourceImpl = new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
+            section.AddImage(ImageSource.FromFile(Path.Combine(ImagesDir, "ReportImages", "BelvadorLogo.png")));
 
 			// Each BuildHeader call adds an empty one-row table in 6 pt type, which serves as a
 			// small vertical spacer between blocks.

@@ -1,8 +1,8 @@
 using Belvador;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 using System;
 using System.IO;
 using System.Data;
@@ -29,7 +29,7 @@ namespace ReportProcessors
 		{
 			// The true argument makes the renderer emit Unicode text, so characters such as the
 			// degree sign in "°C" come out correctly.
-			PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true, PdfSharp.Pdf.PdfFontEmbedding.Default);
+			PdfDocumentRenderer pdfRenderer = new PdfDocumentRenderer(true);
 			pdfRenderer.Document = doc;
 			// The document must be rendered before PdfDocument has pages to save.
 			pdfRenderer.RenderDocument();

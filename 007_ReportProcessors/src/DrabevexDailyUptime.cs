@@ -1,10 +1,10 @@
 namespace ReportProcessors
 {
     using Belvador;
-    using MigraDoc.DocumentObjectModel;
-    using MigraDoc.DocumentObjectModel.Shapes.Charts;
-    using MigraDoc.DocumentObjectModel.Tables;
-    using PdfSharp.Pdf;
+    using MigraDocCore.DocumentObjectModel;
+    using MigraDocCore.DocumentObjectModel.Shapes.Charts;
+    using MigraDocCore.DocumentObjectModel.Tables;
+    using PdfSharpCore.Pdf;
     using EllaTix;
     using System;
     using System.Collections.Generic;
@@ -38,21 +38,21 @@ namespace ReportProcessors
             PdfDocument pdf = new PdfDocument();
             pdf.Info.Title = name;
 
-            var renderer = new MigraDoc.Rendering.DocumentRenderer(doc);
+            var renderer = new MigraDocCore.Rendering.DocumentRenderer(doc);
 
             // These page sizes are set after the renderer is created but before PrepareDocument,
             // so the layout is landscape (11 by 8.5 inches); each PdfPage below must match them.
-            doc.DefaultPageSetup.PageHeight = Unit.FromInch(8.5);
-            doc.DefaultPageSetup.PageWidth = Unit.FromInch(11);
+            doc.LastSection.PageSetup.PageHeight = Unit.FromInch(8.5);
+            doc.LastSection.PageSetup.PageWidth = Unit.FromInch(11);
 
             renderer.PrepareDocument();
 
             for (int page = 1; page <= renderer.FormattedDocument.PageCount; page++)
             {
                 PdfPage pdfPage = pdf.AddPage();
-                pdfPage.Height = PdfSharp.Drawing.XUnit.FromInch(8.5);
-                pdfPage.Width = PdfSharp.Drawing.XUnit.FromInch(11);
-                var gfx = PdfSharp.Drawing.XGraphics.FromPdfPage(pdfPage);
+                pdfPage.Height = PdfSharpCore.Drawing.XUnit.FromInch(8.5);
+                pdfPage.Width = PdfSharpCore.Drawing.XUnit.FromInch(11);
+                var gfx = PdfSharpCore.Drawing.XGraphics.FromPdfPage(pdfPage);
                 renderer.RenderPage(gfx, page);
             }
 
@@ -124,8 +124,7 @@ namespace ReportProcessors
         /// </summary>
         public static void BuildTable(Document document, DataTable dt)
         {
-            // Rows are grouped in blocks of 25 per sensor, and the loop starts at 1, so it handles
-            // at most Rows.Count/25 - 1 blocks; with 50 rows only the first block is charted.
+            // Rows are grouped in blocks of 25 per sensor; each block is charted.
             int count = dt.Rows.Count;
             
             Table table = new Table();
@@ -142,12 +141,12 @@ namespace ReportProcessors
             // Every chart labels its hours from the first row's hour, so all blocks are assumed to
             // start at the same hour.
             int time = dt.Rows[idx]["Date"].ToDateTime().Hour.ToInt();
-            for (int i = 1; i < dt.Rows.Count/25; i++)
+            for (int i = 0; i < dt.Rows.Count/25; i++)
             {
                 string lastSensor = dt.Rows[idx]["SensorName"].ToString();
                 // Reads the first row of the next block; sensor names must hold at least three '-'
                 // separated parts, or indexing [2] throws.
-                string currentSensor = dt.Rows[idx + 25]["SensorName"].ToString();
+                string currentSensor = idx + 25 < dt.Rows.Count ? dt.Rows[idx + 25]["SensorName"].ToString() : lastSensor;
 
                 string[] lastSensorArray = lastSensor.Split('-');
                 string[] currentSensorArray = currentSensor.Split('-');
@@ -219,10 +218,10 @@ namespace ReportProcessors
 
             double[] values = new double[25];
             
-            // Only 24 of the 25 slots are filled, so the last value always stays 0; the check
-            // allows the block to end exactly at the end of the table.
-            if(dt.Rows.Count >= startIndex + 24)
-            for (int i = startIndex; i < startIndex + 24; i++)
+            // All 25 slots are filled; the check allows the block to end exactly at the end of the
+            // table.
+            if(dt.Rows.Count >= startIndex + 25)
+            for (int i = startIndex; i < startIndex + 25; i++)
             {
                 // Any positive reading is drawn as up (1) and anything else as down (0).
                 values[i - startIndex] = dt.Rows[i]["Value"].ToDouble() > 0 ? 1 : 0;
@@ -285,8 +284,8 @@ namespace ReportProcessors
 
             double[] values = new double[25];
 
-            if(dt.Rows.Count >= startIndex + 24)
-            for (int i = startIndex; i < startIndex + 24; i++)
+            if(dt.Rows.Count >= startIndex + 25)
+            for (int i = startIndex; i < startIndex + 25; i++)
             {
                 double value = dt.Rows[i]["Value"].ToDouble();
 

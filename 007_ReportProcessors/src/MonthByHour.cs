@@ -7,13 +7,13 @@ namespace ReportProcessors
 	using System.Net;
 	using System.Globalization;
 	using Belvador;
-	using MigraDoc.DocumentObjectModel;
-	using MigraDoc.DocumentObjectModel.Shapes;
-	using MigraDoc.DocumentObjectModel.Tables;
-	using MigraDoc.Rendering;
-	using PdfSharp;
-	using PdfSharp.Drawing;
-	using PdfSharp.Pdf;
+	using MigraDocCore.DocumentObjectModel;
+	using MigraDocCore.DocumentObjectModel.Shapes;
+	using MigraDocCore.DocumentObjectModel.Tables;
+	using MigraDocCore.Rendering;
+	using PdfSharpCore;
+	using PdfSharpCore.Drawing;
+	using PdfSharpCore.Pdf;
 	using System.Diagnostics;
 
 	/// <summary>
@@ -36,7 +36,7 @@ namespace ReportProcessors
 			document.Info.Title = name;
 			PdfPage page = document.AddPage();
 			page.Size = PageSize.Letter;
-			page.Orientation = PdfSharp.PageOrientation.Landscape;
+			page.Orientation = PdfSharpCore.PageOrientation.Landscape;
 			XGraphics gfx = XGraphics.FromPdfPage(page);
 			DocumentRenderer renderer = new DocumentRenderer(doc);
 			renderer.PrepareDocument();

@@ -1,10 +1,10 @@
 namespace ReportProcessors
 {
 	using System;
-	using MigraDoc.DocumentObjectModel;
-	using MigraDoc.DocumentObjectModel.Shapes;
-	using MigraDoc.DocumentObjectModel.Tables;
-	using MigraDoc.Rendering;
+	using MigraDocCore.DocumentObjectModel;
+	using MigraDocCore.DocumentObjectModel.Shapes;
+	using MigraDocCore.DocumentObjectModel.Tables;
+	using MigraDocCore.Rendering;
 
 	using System.Data;
 	using System.Collections.Generic;
@@ -37,14 +37,14 @@ namespace ReportProcessors
 
         private static Belvador.TempFile CreatePDF(string name, Document doc)
 		{
-			PdfSharp.Pdf.PdfDocument Pdf = new PdfSharp.Pdf.PdfDocument();
+			PdfSharpCore.Pdf.PdfDocument Pdf = new PdfSharpCore.Pdf.PdfDocument();
 			Pdf.Info.Title = name;
 
 			DocumentRenderer docRenderer = new DocumentRenderer(doc);
             // Page size must be set before PrepareDocument, because layout and page count are
             // computed there. This gives landscape letter size, 11 × 8.5 in.
-            doc.DefaultPageSetup.PageHeight = new Unit(8.5, UnitType.Inch);
-            doc.DefaultPageSetup.PageWidth = new Unit(11, UnitType.Inch);
+            doc.LastSection.PageSetup.PageHeight = new Unit(8.5, UnitType.Inch);
+            doc.LastSection.PageSetup.PageWidth = new Unit(11, UnitType.Inch);
 			docRenderer.PrepareDocument();
 
 			// Rendered pages are numbered from 1. Each PDF page is given the same 11 × 8.5 in size
@@ -52,9 +52,9 @@ namespace ReportProcessors
 			for (int i = 1; docRenderer.FormattedDocument.PageCount >= i; i++)
 			{
 				var p = Pdf.AddPage();
-                p.Height = new PdfSharp.Drawing.XUnit(8.5, PdfSharp.Drawing.XGraphicsUnit.Inch);
-                p.Width = new PdfSharp.Drawing.XUnit(11, PdfSharp.Drawing.XGraphicsUnit.Inch);
-                var g = PdfSharp.Drawing.XGraphics.FromPdfPage(p);
+                p.Height = new PdfSharpCore.Drawing.XUnit(8.5, PdfSharpCore.Drawing.XGraphicsUnit.Inch);
+                p.Width = new PdfSharpCore.Drawing.XUnit(11, PdfSharpCore.Drawing.XGraphicsUnit.Inch);
+                var g = PdfSharpCore.Drawing.XGraphics.FromPdfPage(p);
 				docRenderer.RenderPage(g, i);
 			}
 

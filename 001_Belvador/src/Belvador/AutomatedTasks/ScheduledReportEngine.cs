@@ -47,19 +47,13 @@ namespace Belvador.AutomatedTasks
 				switch (rpt.ScheduleType)
 				{
 					case eReportScheduleType.Monthly:
-						// Schedule holds the month number as text with no leading zero, and the
-						// report runs only on day 1 of that month. For example, Schedule "3" runs
-						// on 1 March.
-						if (userNow.Date.Month.ToString() != rpt.Schedule)
-							continue;
-						if (userNow.Date.Day != 1)
+						// For Monthly, Schedule is compared with the day of the month. Schedule "15"
+						// matches the 15th of each month.
+						if (userNow.Date.Day.ToString() != rpt.Schedule)
 							continue;
 						break;
 					case eReportScheduleType.Daily:
-						// For Daily, Schedule is compared with the day of the month. Schedule "15"
-						// matches only the 15th of each month.
-						if (userNow.Date.Day.ToString() != rpt.Schedule)
-							continue;
+						// Daily runs every day.
 						break;
 
 					case eReportScheduleType.Weekly:
@@ -227,6 +221,7 @@ namespace Belvador.AutomatedTasks
 									string URL = $"{urlBase}/reportfile/{scheduledReportsToStorage.GUID}/{scheduledReportsToStorage.ScheduledReportsToStorageID}";
 
 									message_bodyHead.AppendFormat($"<br />link: <a href=\"{URL}\">Download Report" + (i > 0 ? " " + i.ToString() : "") + "</a>");
+									i++;
 								}
 							}
 							else
@@ -354,10 +349,10 @@ namespace Belvador.AutomatedTasks
 			var columnNames = dt.Columns.Cast<DataColumn>().Select(column => "\"" + column.ColumnName.Replace("\"", "\"\"") + "\"").ToArray();
 			output.AppendLine(string.Join(",", columnNames));
 
-			// A "Ticks" date preference is not a usable format string, so dates fall back to
-			// MM/dd/yyyy.
+			// A "Ticks" date or time preference is not a usable format string, so dates fall back
+			// to MM/dd/yyyy and times to h:mm tt.
 			dateFormat = dateFormat != "Ticks" ? dateFormat : "MM/dd/yyyy";
-			timeFormat = timeFormat != "Ticks" ? timeFormat : timeFormat;
+			timeFormat = timeFormat != "Ticks" ? timeFormat : "h:mm tt";
 
 			foreach (DataRow row in dt.Rows)
 			{
@@ -423,6 +418,7 @@ namespace Belvador.AutomatedTasks
 			scheduledReportsToStorage.GUID = g.ToString();
 			scheduledReportsToStorage.ReportFileName = name;
 			scheduledReportsToStorage.ReportScheduleResultID = reportScheduleResultID;
+			scheduledReportsToStorage.DateFileCreated = DateTime.UtcNow;
 			scheduledReportsToStorage.Save();
 
 			var az = "reportfile/" + g.ToString();
@@ -469,13 +465,7 @@ namespace Belvador.AutomatedTasks
 				{
 					System.Reflection.Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
 
-					string envPath =
-						thisExe.CodeBase.Replace("file:///", "")
-										.Replace(thisExe.GetName().Name + ".dll", "")
-										.Replace(thisExe.GetName().Name + ".DLL", "")
-										.Replace(thisExe.GetName().Name + ".exe", "")
-										.Replace(thisExe.GetName().Name + ".EXE", "")
-										.Replace("/", "\\");
+					string envPath = System.IO.Path.GetDirectoryName(new Uri(thisExe.CodeBase).LocalPath) + System.IO.Path.DirectorySeparatorChar;
 
 					rptProcessorsFileString = System.IO.Path.Combine(envPath + "ServiceSupportFiles", processor[0]);
 					if (System.IO.File.Exists(rptProcessorsFileString))
@@ -561,13 +551,7 @@ namespace Belvador.AutomatedTasks
 			{
 				System.Reflection.Assembly thisExe = System.Reflection.Assembly.GetExecutingAssembly();
 
-				string envPath =
-					thisExe.CodeBase.Replace("file:///", "")
-									.Replace(thisExe.GetName().Name + ".dll", "")
-									.Replace(thisExe.GetName().Name + ".DLL", "")
-									.Replace(thisExe.GetName().Name + ".exe", "")
-									.Replace(thisExe.GetName().Name + ".EXE", "")
-									.Replace("/", "\\");
+				string envPath = System.IO.Path.GetDirectoryName(new Uri(thisExe.CodeBase).LocalPath) + System.IO.Path.DirectorySeparatorChar;
 
 				rptProcessorsFileString = System.IO.Path.Combine(envPath + "ServiceSupportFiles", dll);
 				if (System.IO.File.Exists(rptProcessorsFileString))
