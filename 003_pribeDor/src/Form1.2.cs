@@ -381,9 +381,9 @@ namespace pribeDor
                 LoadingGif4.Visible = true;
                 if (String.IsNullOrWhiteSpace(txtAddressListen.Text)) throw new Exception("Address to Listen on is Required");
                 if (String.IsNullOrWhiteSpace(txtInboundRetention.Text)) throw new Exception("Inbound Packet Retuention is Required");
-                if (String.IsNullOrWhiteSpace(cmbSendInactive.SelectedItem.ToString())) throw new Exception("Send Inactivity is Required");
-                if (String.IsNullOrWhiteSpace(cmbSendSubNote.SelectedItem.ToString())) throw new Exception("Send Subscription is Required");
-                if (String.IsNullOrWhiteSpace(cmbMaintenanceNote.SelectedItem.ToString())) throw new Exception("Send Maintenance Notifications is Required");
+                if (String.IsNullOrWhiteSpace(cmbSendInactive.SelectedItem?.ToString())) throw new Exception("Send Inactivity is Required");
+                if (String.IsNullOrWhiteSpace(cmbSendSubNote.SelectedItem?.ToString())) throw new Exception("Send Subscription is Required");
+                if (String.IsNullOrWhiteSpace(cmbMaintenanceNote.SelectedItem?.ToString())) throw new Exception("Send Maintenance Notifications is Required");
 
                 Database.UsingProvider("SqlServer", () =>
                 {
@@ -668,7 +668,8 @@ namespace pribeDor
                             btnFinalPage.Visible = true;
                             SetBtnFocus(btnFinalPage);
                         }
-                        btnTestGatewayService.Enabled = true;
+                        else
+                            btnTestGatewayService.Enabled = true;
                         LoadingGif6.Visible = false;
                     }));
                 }

@@ -179,7 +179,8 @@ namespace pribeDor
         {
             if (_InstallationType == "UpdateKey")
                 this.Close();
-            DBConnectionTab.SelectedTab = ServInstaller;
+            else
+                DBConnectionTab.SelectedTab = ServInstaller;
         }
         public eProgramLevel ProgramLevel(string manKey, out string key)
         {
@@ -263,6 +264,7 @@ namespace pribeDor
                             EnterpriseSetup setup = EnterpriseSetup.Find("activationKey");
                             setup.Value = WebKey;
                             setup.Save();
+                            activationKey = WebKey;
                         }));
                         Thread.Sleep(2000);
                         tbActKey.Invoke(new Action(() =>
@@ -338,7 +340,7 @@ namespace pribeDor
                        {
                                try
                                {
-                                   zipExtractWorked = ZipArchiveExtensions.ExtractToDirectory(Directorys + "\\ConfigData\\WebSite\\Website.zip", WebsitePhysicalPath, true, poolName);
+                                   zipExtractWorked = ZipArchiveExtensions.ExtractToDirectory(Directorys + "\\ConfigData\\WebSite\\Website.zip", WebsitePhysicalPath, true, "");
 
                                    if (zipExtractWorked)
                                    {
@@ -411,9 +413,9 @@ namespace pribeDor
         private void btnPathBrowse_Click(object sender, EventArgs e)
         {
             FolderBrowserDialog fbd = new FolderBrowserDialog();
-            fbd.ShowDialog();
             fbd.ShowNewFolderButton = true;
-            txtWebsitePhysicalPath.Text = fbd.SelectedPath;
+            if (fbd.ShowDialog() == DialogResult.OK)
+                txtWebsitePhysicalPath.Text = fbd.SelectedPath;
         }
         private void CreateSQLITEDB()
         {
@@ -525,7 +527,7 @@ namespace pribeDor
                         TimeSpan timeout = new TimeSpan(0, 0, 45);
                         SC.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                     }
-                    CreateService.UnInstall("Enterprise Wireless Gateway Server", "UnInstallService.bat", Directorys + "\\ConfigData\\Batch\\");
+                    CreateService.UnInstall("Wireless Gateway Server", "UnInstallService.bat", Directorys + "\\ConfigData\\Batch\\");
                     Log("Successfully uninstalled gateway service (Wireless Gateway Server)" + DateTime.UtcNow.ToStringSafe());
                 }
 
@@ -679,7 +681,7 @@ namespace pribeDor
                     btnTestAndCreateDB.Invoke(new Action(() =>
                     {
                         btnTestAndCreateDB.Enabled = true; SetBtnFocus(btnTestAndCreateDB);
-                        btnCreateDatabase.Enabled = false;SetBtnDefault(btnTestAndCreateDB); LoadingGif2.Visible = false;
+                        btnCreateDatabase.Enabled = false;SetBtnDefault(btnCreateDatabase); LoadingGif2.Visible = false;
                     }));
                 }
                 catch (Exception e_exp)
@@ -735,7 +737,7 @@ namespace pribeDor
                             fillDataBaseButton.Invoke(new Action(() =>
                             {
                                 btnCreateDatabase.Enabled = true;
-                                SetBtnFocus(btnTestAndCreateDB);
+                                SetBtnFocus(btnCreateDatabase);
                                 LoadingGif2.Visible = false;
                             }));
                         }

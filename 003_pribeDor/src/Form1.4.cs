@@ -104,7 +104,7 @@ namespace pribeDor
             validationCheck = ArePreReqsMet();
             if (validationCheck == true && databaseConnectionValid == true)
             {
-                btnTestCredentials.Enabled = true;
+                btnGetStarted.Enabled = true;
                 pnlPreReq.Visible = false;
             }
             else if (validationCheck == true && databaseConnectionValid == false)

@@ -1,4 +1,3 @@
-using Business;
 using Microsoft.Win32;
 using Microsoft.Web.Administration;
 using System;
@@ -348,8 +347,7 @@ namespace pribeDor
         {
             NetFwTypeLib.INetFwMgr fwMgr = null;
             NetFwTypeLib.INetFwOpenPorts openPorts;
-            // If anything already holds port 3000 open, no rules are added. This is true even when
-            // inboundPort is a different port.
+            // If the inbound port is already open, no rules are added.
             bool add3000 = false;
 
             try
@@ -359,7 +357,7 @@ namespace pribeDor
                 openPorts = fwMgr.LocalPolicy.CurrentProfile.GloballyOpenPorts;
                 foreach (NetFwTypeLib.INetFwOpenPort p in openPorts)
                 {
-                    if (p.Port == 3000)
+                    if (p.Port == inboundPort)
                         add3000 = true;
                 }
             }
@@ -510,12 +508,12 @@ namespace pribeDor
                             // folder, or the full path stays in tempdir and Version parsing fails.
                             tempdir[i] = directorys[i].Replace(Directorys + "\\ConfigData\\Upgrade Installation\\", "");
                         }
+                        Array.Sort(tempdir, (a, b) => new Version(a).CompareTo(new Version(b)));
                         EllaTix.Database.UsingProvider("SqlServer", () =>
                         {
                             EllaTix.Database.DefaultProvider.ConnectionString = sqlConnStr;
-                            // Folders run in the order Directory.GetDirectories returns them, not
-                            // sorted by version. Because DataBaseVersion is only updated after the
-                            // loop, every folder newer than the starting version runs.
+                            // Folders run in version order. Because DataBaseVersion is only updated
+                            // after the loop, every folder newer than the starting version runs.
                             for (int i = 0; i < tempdir.Length; i++)
                             {
                                 if (DataBaseVersion < new Version(tempdir[i]))
@@ -769,7 +767,7 @@ namespace pribeDor
                 DateTime end = DateTime.UtcNow.AddSeconds(60);
                 while (DateTime.UtcNow < end)
                 {
-                    if (!string.IsNullOrWhiteSpace((String)ExecuteScalar("Select sys.databases.collation_name from sys.databases where name = " + literalName)))
+                    if (!string.IsNullOrWhiteSpace(ExecuteScalar("Select sys.databases.collation_name from sys.databases where name = " + literalName) as String))
                     {
                         break;
                     }
