@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 
 using Belvador;
-using Business;
 using EllaTix;
-using EllaTix.Web.Services;
 
 namespace AutomatedTasks
 {
@@ -67,7 +65,7 @@ namespace AutomatedTasks
                                             if (notify.CheckJointSnooze())
                                             {
                                                 automated.TriggerDate = DateTime.UtcNow;
-                                                notify.RecordNotification(pc, message, notify.LastSent);
+                                                notify.RecordNotification(pc, message, automated.TriggerDate);
                                             }
                                         }
                                         catch { }

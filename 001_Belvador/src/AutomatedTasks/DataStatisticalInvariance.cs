@@ -1,8 +1,6 @@
 using System;
 
-using Business;
 using EllaTix;
-using EllaTix.Security.Cryptography;
 using Belvador;
 
 namespace AutomatedTasks

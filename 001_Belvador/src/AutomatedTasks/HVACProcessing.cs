@@ -30,7 +30,7 @@ namespace AutomatedTasks
             }
 
             [DBMethod("HVAC_LookupACSupplyTempDelta")]
-            [DBMethodBody(DBMS.SQLServer2000, @"DECLARE @Delta float
+            [DBMethodBody(DBMS.SqlServer, @"DECLARE @Delta float
 
 										SELECT @Delta = ExpectedDelta 
 										FROM zLookupACSupplyTempDelta 

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Belvador;
 using EllaTix;
-using Business;
 
 namespace AutomatedTasks
 {
@@ -36,9 +35,9 @@ namespace AutomatedTasks
             {
                 try
                 {
-                    // The local time of today's UTC midnight is converted back to UTC to form the
-                    // window start, so the window runs from that point until now.
-                    DateTime equipmentMidnight = Belvador.TimeZone.GetLocalTimeById(DateTime.UtcNow.Date, equip.Account.TimeZoneID);
+                    // The account's local midnight today, converted to UTC, starts the window, so
+                    // the window runs from that point until now.
+                    DateTime equipmentMidnight = Belvador.TimeZone.GetLocalTimeById(DateTime.UtcNow, equip.Account.TimeZoneID).Date;
                     DateTime end = DateTime.UtcNow;
                     DateTime start = Belvador.TimeZone.GetUTCFromLocalById(equipmentMidnight, equip.Account.TimeZoneID);
                     // LastRunDate is saved before the data is loaded, so it is updated even if

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Belvador;
 using EllaTix;
-using Business;
 
 namespace AutomatedTasks
 {

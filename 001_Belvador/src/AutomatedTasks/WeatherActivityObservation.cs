@@ -7,7 +7,6 @@ using System.Net;
 using System.IO;
 using System.Globalization;
 using System.IO.Compression;
-using Business;
 using EllaTix;
 using System.ComponentModel;
 using Belvador;
@@ -80,7 +79,7 @@ namespace AutomatedTasks
                         // code, with the country fixed to USA.
                         if (weatherLocation.Latitude == Double.MinValue || weatherLocation.Longitude == Double.MinValue)
                         {
-                            geoCodeURL = String.Format("http://maps.googleapis.com/maps/api/geocode/xml?address={0} USA", weatherLocation.PostalCode);
+                            geoCodeURL = String.Format(ConfigData.AppSettings("WeatherGeocodeURL", "http://maps.googleapis.com/maps/api/geocode/xml?address={0} USA"), weatherLocation.PostalCode);
                             XDocument geoCodeDoc = XDocument.Load(geoCodeURL);
                             XElement geometry = geoCodeDoc.Root.Element("result").Element("geometry").Element("location");
                             weatherLocation.Latitude = geometry.Element("lat").Value.ToDouble();
@@ -164,7 +163,7 @@ namespace AutomatedTasks
                 Console.WriteLine("Download initiated");
                 ExtractionStarted = DateTime.UtcNow;
                 Client.DownloadFileCompleted += new AsyncCompletedEventHandler(ExtractDownloadedZipFile);
-                Client.DownloadFileAsync(new Uri("http://w1.weather.gov/xml/current_obs/all_xml.zip"), weatherZipFilePath);
+                Client.DownloadFileAsync(new Uri(ConfigData.AppSettings("WeatherObservationsURL", "http://w1.weather.gov/xml/current_obs/all_xml.zip")), weatherZipFilePath);
             }
         }
         private static void ExtractDownloadedZipFile(object sender, AsyncCompletedEventArgs e)
@@ -214,7 +213,7 @@ namespace AutomatedTasks
             using (var Client = new WebClient())
             {
                 Client.Headers.Add("user-agent", "MyApplication/v1.0 (http://www.sensorportal.example; ops@sensorportal.example)");
-                string weatherStationJSONString = Client.DownloadString("http://forecast.weather.gov/MapClick.php?lat=" + latitude + "&lon=" + longitude + "&FcstType=json");
+                string weatherStationJSONString = Client.DownloadString(String.Format(ConfigData.AppSettings("WeatherStationURL", "http://forecast.weather.gov/MapClick.php?lat={0}&lon={1}&FcstType=json"), latitude, longitude));
                 dynamic weatherStationInformation = JsonConvert.DeserializeObject(weatherStationJSONString);
                 dynamic weatherObservedModel = weatherStationInformation.currentobservation;
 
@@ -264,9 +263,9 @@ namespace AutomatedTasks
             }
 
 
-            // Builds a string like "2015-2-27T21:35". The month is not zero-padded, and
-            // Convert.ToDateTime parses it with the current culture.
-            string stringDateToParse = year.ToString() + "-" + month.ToString() + "-" + day + "T" + hourstring + ":" + min.ToString();
+            // Builds a string like "2015-2-27T21:35" (minutes zero-padded, "07:05"). The month is
+            // not zero-padded, and Convert.ToDateTime parses it with the current culture.
+            string stringDateToParse = year.ToString() + "-" + month.ToString() + "-" + day + "T" + hourstring + ":" + min.ToString("00");
 
             string timezone = DateParts[5];
 

@@ -16,14 +16,14 @@ namespace Belvador.AutomatedTasks
         public void Run()
         {
             DateTime start = DateTime.UtcNow;
-            bool run = true;
-            // A ready schedule entry for this task is only marked as ran and the work is skipped;
-            // the work runs only when no entry is ready.
+            bool run = false;
+            // The work runs only when a schedule entry for this task is ready; the entry is marked
+            // as ran first.
             foreach (ScheduledTasks sch in ScheduledTasks.LoadAll())
             {
                 if (sch.ClassName.EndsWith("HXMessageProcessor") && sch.Ready())
                 {
-                    run = false;
+                    run = true;
                     sch.MarkAsRan();
                     break;
                 }
@@ -75,10 +75,14 @@ namespace Belvador.AutomatedTasks
                         long accountID = hxData["AccountID"].ToLong();
 
                         int used = hxData["Consumed"].ToInt();
+                        // An account with usage but no credit rows starts an empty list, so its usage
+                        // goes onto an overage credit.
+                        if (!AvailableCreditsDic.ContainsKey(accountID))
+                        {
+                            AvailableCreditsDic.Add(accountID, new List<Credit>());
+                        }
                         if (used > 0)
                         {
-                            // Throws KeyNotFoundException when an account with usage has no credit
-                            // rows, and nothing in that loop catches it.
                             foreach (var credit in AvailableCreditsDic[accountID])
                             {
                                 int available = credit.ActivatedCredits - credit.UsedCredits;
@@ -162,14 +166,12 @@ namespace Belvador.AutomatedTasks
             {
                 SystemEmailContent systemEmailContent = new SystemEmailContent();
                 systemEmailContent.Subject = "Your account has Low HX Credits";
-                // The balance in this text comes from the setting, not from the CreditsRemaining
-                // passed in.
                 systemEmailContent.Body = string.Format( "Your available HX credit balance is {0}.<br/>You requested to be notified when your credit balance fell below {1} HX credits."
                     + "<br/>To ensure your HX credit service is not disabled, please purchase more credits or increase the time between the sensor heartbeats."
                     + " To do this, go to the 'Credits' page in your account then the click the 'HX' Credits tab. Here you will be able to purchase HX credits."
                     + "<br><br> If your HX credits expire, the account access will be temporarily suspended until credits are purchased."
                     + " If you no longer want to use HX services, increase the time between sensor check-ins. If you have questions, please contact support."
-                    , Setting.CreditsAvailable, Setting.CreditCompareValue);
+                    , CreditsRemaining, Setting.CreditCompareValue);
 
                 // A negative balance replaces the low credit text and hides the account's data
                 // until credits are bought.

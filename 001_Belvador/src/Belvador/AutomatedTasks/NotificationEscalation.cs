@@ -24,9 +24,8 @@ namespace  Belvador.AutomatedTasks
                 }
             }
 
-            // Unlike the other tasks the flag here means skip, but the rule is the same: the work
-            // runs only when no schedule entry is ready.
-            if (isRunningNow == false)
+            // The work runs only when a schedule entry for this task is ready.
+            if (isRunningNow)
             {
                 var ds = NotificationTriggered.LoadReady();
 

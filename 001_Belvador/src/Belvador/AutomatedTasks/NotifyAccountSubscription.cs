@@ -41,12 +41,10 @@ namespace Belvador.AutomatedTasks
             foreach (AccountSubscription acctSubscription in lAccountSubscriptions)
             {
                 AccountTheme theme = AccountTheme.Find(acctSubscription.AccountID);
-                // The first account whose theme turns off subscription notices ends the whole run,
-                // including the later sections.
+                // Accounts whose theme turns off subscription notices are skipped.
                 if (!theme.SendSubscriptionNotification)
                 {
-                    // Should return and not continue on 
-                    return;
+                    continue;
                 }
 
                 try
@@ -86,8 +84,7 @@ namespace Belvador.AutomatedTasks
 
                 if (!theme.SendSubscriptionNotification)
                 {
-                    // Should return and not continue on 
-                    return;
+                    continue;
                 }
 
                 try
@@ -123,7 +120,7 @@ namespace Belvador.AutomatedTasks
 
                 if (!theme.SendSubscriptionNotification)
                 {
-                    return;
+                    continue;
                 }
 
                 try
@@ -159,7 +156,7 @@ namespace Belvador.AutomatedTasks
 
                 if (!theme.SendSubscriptionNotification)
                 {
-                    return;
+                    continue;
                 }
                 try
                 {

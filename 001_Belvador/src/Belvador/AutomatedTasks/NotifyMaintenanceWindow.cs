@@ -305,7 +305,7 @@ namespace Belvador.AutomatedTasks
 
                             // Warns the account once remaining credits fall below its threshold,
                             // at most once a day.
-                            if (setting.CreditCompareValue > remaining)
+                            if (setting != null && setting.CreditCompareValue > remaining)
                             {
                                 if (setting.LastEmailDate < DateTime.UtcNow.AddDays(-1))
                                     CreditSetting.SendCreditNotification(setting);
@@ -345,7 +345,7 @@ namespace Belvador.AutomatedTasks
                                             // Some carriers need authentication in the body, so
                                             // the account's SMS template wraps the already cut
                                             // message; the result can be longer than 160 chars.
-                                            message = template.Template.Replace("{Content}", message).Replace("{Number}", cust.NotificationPhone.RemoveNonNumeric()).Replace("/r/n", "/n");
+                                            message = template.Template.Replace("{Content}", message).Replace("{Number}", cust.NotificationPhone.RemoveNonNumeric()).Replace("\r\n", "\n");
                                         }
                                     }
                                 }

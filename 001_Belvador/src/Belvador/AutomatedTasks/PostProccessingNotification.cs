@@ -11,12 +11,12 @@ namespace Belvador.AutomatedTasks
     {
         public void Run()
         { 
-            bool run = true;
+            bool run = false;
             foreach (ScheduledTasks sch in ScheduledTasks.LoadAll())
             {
                 if (sch.ClassName.EndsWith("PostProccessingNotification") && sch.Ready())
                 {
-                    run = false; 
+                    run = true; 
 
                     sch.MarkAsRan();
                     break;

@@ -18,12 +18,12 @@ namespace Belvador.AutomatedTasks
         Dictionary<long, EmailTemplate> _Templates = new Dictionary<long, EmailTemplate>();
         public void Run()
         {
-            bool run = true;
+            bool run = false;
             foreach (ScheduledTasks sch in ScheduledTasks.LoadAll())
             {
                 if (sch.ClassName.EndsWith("SystemEmailProcessing") && sch.Ready())
                 {
-                    run = false;
+                    run = true;
                     sch.MarkAsRan();
                     break;
                 }
@@ -56,11 +56,17 @@ namespace Belvador.AutomatedTasks
 
                             // Errors are logged for each email, so one bad address does not stop
                             // the batch.
-                            SendEmail(adminAccount, emailContent.Subject, emailContent.Body, email.ToAddress, email.SystemEmailID, email.CustomerID);
+                            email.Status = SendEmail(adminAccount, emailContent.Subject, emailContent.Body, email.ToAddress, email.SystemEmailID, email.CustomerID);
+                            email.Save();
 
                         }
                         catch (Exception ex)
                         {
+                            // A failed mail is sent again on later runs while DoRetry allows it
+                            // (SystemEmail.LoadReady).
+                            email.Status = "Failed";
+                            email.RetryCount++;
+                            email.Save();
                             ex.Log("SystemEmailProcessing.Run() SystemEmail toAddress:" + email.ToAddress + " SystemEmailID: " + email.SystemEmailID.ToString() + " Message: ");
                         }
                     }
