@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -91,7 +90,6 @@ namespace Tests
         }
     }
 
-    /// <summary>A loopback HTTP service: answers each request with respond(path and query) and keeps each body with its messagetype header.</summary>
     public class ClientAppTests
     {
         readonly int _Port = FreePort();
@@ -300,27 +298,9 @@ namespace Tests
         [Fact]
         public void RunWeatherReport_SavesTheStationsObservation()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "weather-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            byte[] zip;
-            using (MemoryStream stream = new MemoryStream())
-            {
-                using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
-                using (StreamWriter writer = new StreamWriter(archive.CreateEntry("KXYZ.xml").Open()))
-                    writer.Write("<current_observation><station_id>KXYZ</station_id><observation_time_rfc822>Sun, 13 Dec 2026 07:05:00 -0600</observation_time_rfc822><weather>Fair</weather><temp_f>41.0</temp_f></current_observation>");
-                zip = stream.ToArray();
-            }
-            using (LoopbackHttp weather = new LoopbackHttp(path =>
-                path.StartsWith("/obs") ? zip
-                : path.StartsWith("/geocode") ? Encoding.UTF8.GetBytes("<GeocodeResponse><result><geometry><location><lat>41.5</lat><lng>-88.1</lng></location></geometry></result></GeocodeResponse>")
-                : Encoding.UTF8.GetBytes("{\"currentobservation\":{\"id\":\"KXYZ\",\"name\":\"Test field\"}}")))
+            using (LoopbackHttp.WeatherService("<current_observation><station_id>KXYZ</station_id><observation_time_rfc822>Sun, 13 Dec 2026 07:05:00 -0600</observation_time_rfc822><weather>Fair</weather><temp_f>41.0</temp_f></current_observation>"))
             using (ClientWindow client = new ClientWindow())
             {
-                ConfigData.SetAppSettings("WeatherZipFilePath", Path.Combine(folder, "all_xml.zip"));
-                ConfigData.SetAppSettings("WeatherFileExtractionPath", Path.Combine(folder, "xml"));
-                ConfigData.SetAppSettings("WeatherObservationsURL", weather.Url + "obs/all_xml.zip");
-                ConfigData.SetAppSettings("WeatherGeocodeURL", weather.Url + "geocode?address={0}");
-                ConfigData.SetAppSettings("WeatherStationURL", weather.Url + "station?lat={0}&lon={1}");
                 new ScheduledTasks { ClassName = "AutomatedTasks.WeatherActivityObservation", Frequency = TimeSpan.FromMinutes(10) }.Save();
                 WeatherLocation location = new WeatherLocation { PostalCode = "60601" };
                 location.Save();

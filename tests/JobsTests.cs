@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -385,26 +384,8 @@ namespace Tests
         [Fact]
         public void WeatherActivityObservation_GeocodesAssignsTheStationAndSavesItsObservation()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "weather-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            byte[] zip;
-            using (MemoryStream stream = new MemoryStream())
+            using (LoopbackHttp.WeatherService("<current_observation><station_id>KXYZ</station_id><observation_time_rfc822>Sun, 13 Dec 2026 07:05:00 -0600</observation_time_rfc822><weather>Fair</weather><temp_f>41.0</temp_f><relative_humidity>65</relative_humidity><wind_dir>North</wind_dir><wind_mph>5.8</wind_mph><dewpoint_f>30.0</dewpoint_f></current_observation>"))
             {
-                using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
-                using (StreamWriter writer = new StreamWriter(archive.CreateEntry("KXYZ.xml").Open()))
-                    writer.Write("<current_observation><station_id>KXYZ</station_id><observation_time_rfc822>Sun, 13 Dec 2026 07:05:00 -0600</observation_time_rfc822><weather>Fair</weather><temp_f>41.0</temp_f><relative_humidity>65</relative_humidity><wind_dir>North</wind_dir><wind_mph>5.8</wind_mph><dewpoint_f>30.0</dewpoint_f></current_observation>");
-                zip = stream.ToArray();
-            }
-            using (LoopbackHttp weather = new LoopbackHttp(path =>
-                path.StartsWith("/obs") ? zip
-                : path.StartsWith("/geocode") ? Encoding.UTF8.GetBytes("<GeocodeResponse><result><geometry><location><lat>41.5</lat><lng>-88.1</lng></location></geometry></result></GeocodeResponse>")
-                : Encoding.UTF8.GetBytes("{\"currentobservation\":{\"id\":\"KXYZ\",\"name\":\"Test field\"}}")))
-            {
-                ConfigData.SetAppSettings("WeatherZipFilePath", Path.Combine(folder, "all_xml.zip"));
-                ConfigData.SetAppSettings("WeatherFileExtractionPath", Path.Combine(folder, "xml"));
-                ConfigData.SetAppSettings("WeatherObservationsURL", weather.Url + "obs/all_xml.zip");
-                ConfigData.SetAppSettings("WeatherGeocodeURL", weather.Url + "geocode?address={0}");
-                ConfigData.SetAppSettings("WeatherStationURL", weather.Url + "station?lat={0}&lon={1}");
                 Ready("AutomatedTasks.WeatherActivityObservation");
                 WeatherLocation location = new WeatherLocation { PostalCode = "60601" };
                 location.Save();

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Belvador;
 
 namespace Tests
 {
@@ -61,6 +63,34 @@ namespace Tests
                 catch (SocketException) { }
                 catch (ObjectDisposedException) { }
             }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Serves the weather services on loopback (an observation zip holding one station's
+        /// observation, a geocode answer and a station answer) and points the weather settings at it.
+        /// </summary>
+        public static LoopbackHttp WeatherService(string observationXml)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "weather-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            byte[] zip;
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+                using (StreamWriter writer = new StreamWriter(archive.CreateEntry("KXYZ.xml").Open()))
+                    writer.Write(observationXml);
+                zip = stream.ToArray();
+            }
+            LoopbackHttp weather = new LoopbackHttp(path =>
+                path.StartsWith("/obs") ? zip
+                : path.StartsWith("/geocode") ? Encoding.UTF8.GetBytes("<GeocodeResponse><result><geometry><location><lat>41.5</lat><lng>-88.1</lng></location></geometry></result></GeocodeResponse>")
+                : Encoding.UTF8.GetBytes("{\"currentobservation\":{\"id\":\"KXYZ\",\"name\":\"Test field\"}}"));
+            ConfigData.SetAppSettings("WeatherZipFilePath", Path.Combine(folder, "all_xml.zip"));
+            ConfigData.SetAppSettings("WeatherFileExtractionPath", Path.Combine(folder, "xml"));
+            ConfigData.SetAppSettings("WeatherObservationsURL", weather.Url + "obs/all_xml.zip");
+            ConfigData.SetAppSettings("WeatherGeocodeURL", weather.Url + "geocode?address={0}");
+            ConfigData.SetAppSettings("WeatherStationURL", weather.Url + "station?lat={0}&lon={1}");
+            return weather;
         }
 
         public void Dispose()
