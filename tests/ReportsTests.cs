@@ -41,12 +41,8 @@ namespace Tests
         public void PdfProcessorsDrawTheirDataOnAPage(string processor, string data, string text)
         {
             TestDatabase.Fresh(DataBaseScript.CreateScript);
-            // DayByFourHour draws the logo from ReportImages under the plug-in folder.
-            string plugins = Path.Combine(Path.GetTempPath(), "report-plugins-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(plugins, "ReportImages"));
-            using (var logo = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.Rgba32>(60, 20))
-                SixLabors.ImageSharp.ImageExtensions.SaveAsPng(logo, Path.Combine(plugins, "ReportImages", "BelvadorLogo.png"));
-            ConfigData.SetAppSettings("ReportProcessingPluginPath", plugins);
+            // DayByFourHour draws the logo that ships in ReportImages of the plug-in folder as built.
+            ConfigData.SetAppSettings("ReportProcessingPluginPath", Path.GetDirectoryName(new Uri(typeof(ReportProcessors.MonthByHour).Assembly.CodeBase).LocalPath));
 
             List<TempFile> files = Processor(processor).Process(new ReportSchedule { Name = "Test Report" }, ReportData.Get(data));
 
