@@ -28,20 +28,10 @@ namespace Tests
         public readonly string StorePath;
         public readonly List<string> Dialogs = new List<string>();
         readonly Thread _Ui;
-        static System.Diagnostics.Process _Xvfb;
-
-        static Wizard()
-        {
-            if (Environment.OSVersion.Platform != PlatformID.Unix || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                return;
-            // Xvfb picks a free display and writes its number to standard output; the shell stops
-            // it when this process ends and so closes the shell's input.
-            _Xvfb = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -screen 0 1024x768x24 -nolisten tcp & read line; kill $!\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + _Xvfb.StandardOutput.ReadLine().Trim());
-        }
 
         public Wizard()
         {
+            TestDisplay.Open();
             StorePath = TestDatabase.Fresh(null);
             Form1 form = null;
             Exception error = null;
@@ -103,6 +93,14 @@ namespace Tests
         public void Click(string button)
         {
             Form.BeginInvoke(new Action(() => Get<Button>(button).PerformClick()));
+        }
+
+        /// <summary>Clicks the button with the mouse through the X server (xdotool), as a user clicks it.</summary>
+        public void MouseClick(string button)
+        {
+            System.Drawing.Point p = System.Drawing.Point.Empty;
+            Do(() => { Button b = Get<Button>(button); p = b.PointToScreen(new System.Drawing.Point(b.Width / 2, b.Height / 2)); });
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", string.Format("mousemove {0} {1} click 1", p.X, p.Y)) { UseShellExecute = false }).WaitForExit();
         }
 
         /// <summary>Waits for the condition (read on the UI thread), closing dialogs meanwhile.</summary>
@@ -314,7 +312,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ServiceTestMessageReachesTheGatewayPort()
+        public void ServiceTestMessageReachesTheGatewayPort_ThenFinishRecordsCompletedAndCloses()
         {
             TcpListener gateway = new TcpListener(IPAddress.Loopback, 0);
             gateway.Start();
@@ -348,6 +346,12 @@ namespace Tests
                     Assert.Contains("Message Received", w.Get<Label>("label54").Text);
                     Assert.False(w.Get<Button>("btnTestGatewayService").Enabled);
                 });
+
+                // Finish records completed and closes.
+                w.MouseClick("btnFinalPage");
+                Assert.True(w.WaitClosed());
+                Assert.Equal("true", Setting("completed"));
+                Assert.Contains(w.Dialogs, d => d.StartsWith("Setup Complete"));
             }
             gateway.Stop();
             Assert.Equal(44, length);
@@ -408,18 +412,5 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void FinishRecordsCompletedAndCloses()
-        {
-            using (Wizard w = new Wizard())
-            {
-                w.Show("tbStartEnterpriseService");
-                w.Do(() => w.Get<Button>("btnFinalPage").Visible = true);
-                w.Click("btnFinalPage");
-                Assert.True(w.WaitClosed());
-                Assert.Equal("true", Setting("completed"));
-                Assert.Contains(w.Dialogs, d => d.StartsWith("Setup Complete"));
-            }
-        }
     }
 }

@@ -659,7 +659,7 @@ namespace pribeDor
                 }
                 finally
                 {
-                    btnFinalPage.Invoke(new Action(() =>
+                    Invoke(new Action(() =>
                     {
                         if (isSuccess)
                         {

@@ -710,7 +710,7 @@ namespace pribeDor
 
                             if (createWorked && createDb)
                             {
-                                fillDataBaseButton.Invoke(new Action(() =>
+                                Invoke(new Action(() =>
                                 {
                                     fillDataBaseButton.Visible = true;
                                     fillDataBaseButton.Enabled = true;
@@ -734,7 +734,7 @@ namespace pribeDor
                         }
                         catch(Exception)
                         {
-                            fillDataBaseButton.Invoke(new Action(() =>
+                            Invoke(new Action(() =>
                             {
                                 btnCreateDatabase.Enabled = true;
                                 SetBtnFocus(btnCreateDatabase);
