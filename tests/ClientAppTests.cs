@@ -30,36 +30,7 @@ namespace Tests
 
         public ClientWindow()
         {
-            TestDisplay.Open();
-            ClientApp form = null;
-            Exception error = null;
-            ManualResetEventSlim shown = new ManualResetEventSlim();
-            _Ui = new Thread(() =>
-            {
-                try
-                {
-                    form = new ClientApp();
-                    form.Shown += (s, e) => shown.Set();
-                    Application.Run(form);
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                    shown.Set();
-                }
-            });
-            _Ui.SetApartmentState(ApartmentState.STA);
-            _Ui.IsBackground = true;
-            _Ui.Start();
-            if (!shown.Wait(60000) || error != null)
-            {
-                // A constructor that throws is not disposed: close the window, and so its server, first.
-                if (form != null && form.IsHandleCreated)
-                    form.BeginInvoke(new Action(form.Close));
-                _Ui.Join(40000);
-                Assert.True(false, "the window did not open: " + error);
-            }
-            Form = form;
+            Form = TestDisplay.OpenWindow(() => new ClientApp(), out _Ui);
         }
 
         public T Get<T>(string field)

@@ -31,30 +31,8 @@ namespace Tests
 
         public Wizard()
         {
-            TestDisplay.Open();
             StorePath = TestDatabase.Fresh(null);
-            Form1 form = null;
-            Exception error = null;
-            ManualResetEventSlim shown = new ManualResetEventSlim();
-            _Ui = new Thread(() =>
-            {
-                try
-                {
-                    form = new Form1();
-                    form.Shown += (s, e) => shown.Set();
-                    Application.Run(form);
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                    shown.Set();
-                }
-            });
-            _Ui.SetApartmentState(ApartmentState.STA);
-            _Ui.IsBackground = true;
-            _Ui.Start();
-            Assert.True(shown.Wait(60000) && error == null, "the wizard did not open: " + error);
-            Form = form;
+            Form = TestDisplay.OpenWindow(() => new Form1(), out _Ui);
             Set("installDirectory", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "wizard-install-" + Guid.NewGuid().ToString("N"))).FullName);
         }
 
@@ -157,15 +135,6 @@ namespace Tests
             return EnterpriseSetup.Find(name).Value;
         }
 
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void WindowOpensWithEveryPageAndItsControls()
         {
@@ -220,7 +189,7 @@ namespace Tests
         [Fact]
         public void OnlineActivationIsRefusedThenTheManualPathAppears()
         {
-            int port = FreePort();
+            int port = ClientAppTests.FreePort();
             using (Wizard w = new Wizard())
             {
                 Form1.themeDict["Retrievekey"] = "http://127.0.0.1:" + port + "/Activation?key=";
@@ -250,7 +219,7 @@ namespace Tests
         {
             using (Wizard w = new Wizard())
             {
-                Form1.themeDict["Retrievekey"] = "http://127.0.0.1:" + FreePort() + "/Activation?key=";
+                Form1.themeDict["Retrievekey"] = "http://127.0.0.1:" + ClientAppTests.FreePort() + "/Activation?key=";
                 w.Show("tbActKey");
                 w.Click("btnActivate");
                 Assert.True(w.Until(() => w.Get<Button>("btnManualActivation").Visible));

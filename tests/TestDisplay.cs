@@ -1,5 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
 
 namespace Tests
 {
@@ -12,7 +15,7 @@ namespace Tests
         static readonly object _Lock = new object();
         static Process _Xvfb;
 
-        public static void Open()
+        static void Open()
         {
             lock (_Lock)
             {
@@ -23,6 +26,45 @@ namespace Tests
                 _Xvfb = Process.Start(new ProcessStartInfo("sh", "-c \"Xvfb -displayfd 1 -screen 0 1024x768x24 -nolisten tcp & read line; kill $!\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true });
                 Environment.SetEnvironmentVariable("DISPLAY", ":" + _Xvfb.StandardOutput.ReadLine().Trim());
             }
+        }
+
+        /// <summary>
+        /// Makes the window on its own UI thread, on the display, and returns it once it is shown.
+        /// When it does not open, what was made is closed before the test fails: a constructor
+        /// that throws is not disposed.
+        /// </summary>
+        public static T OpenWindow<T>(Func<T> create, out Thread ui) where T : Form
+        {
+            Open();
+            T form = null;
+            Exception error = null;
+            ManualResetEventSlim shown = new ManualResetEventSlim();
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    form = create();
+                    form.Shown += (s, e) => shown.Set();
+                    Application.Run(form);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                    shown.Set();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            ui = thread;
+            if (!shown.Wait(60000) || error != null)
+            {
+                if (form != null && form.IsHandleCreated)
+                    form.BeginInvoke(new Action(form.Close));
+                thread.Join(40000);
+                Assert.True(false, typeof(T).Name + " did not open: " + error);
+            }
+            return form;
         }
     }
 }
