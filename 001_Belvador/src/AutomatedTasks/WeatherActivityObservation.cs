@@ -168,6 +168,13 @@ namespace AutomatedTasks
         }
         private static void ExtractDownloadedZipFile(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                if (e.Error != null)
+                    ExceptionLog.Log(e.Error);
+                ExtractionStarted = DateTime.MinValue;
+                return;
+            }
             // unable to use overwrite because not using the current version of System.IO.Compression
             if (Directory.Exists(weatherFileDirectoryPath))
             {
