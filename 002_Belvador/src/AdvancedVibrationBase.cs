@@ -457,7 +457,7 @@ namespace Belvador {
                             case 7: hardboundsMin = 12.5; hardboundsMax = 600; break;
                             case 13: hardboundsMin = 50; hardboundsMax = 2400; break;
                             case 14: hardboundsMin = 100; hardboundsMax = 4800; break;
-                            case 15: hardboundsMin = 200; hardboundsMax = 9600; break;
+                            case 15: hardboundsMin = 200; hardboundsMax = 6500; break;
                             default: hardboundsMin = 25; hardboundsMax = 1200; break;
                         }
                         break;
