@@ -114,8 +114,8 @@ namespace Belvador
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
         public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool sendSensorUpdate)
         {
-            // Thresholds are stored in tenths. Each threshold is compared against Calibration4 /
-            // 100, but when it is too large it is replaced by Calibration4 itself.
+            // Thresholds are stored in tenths. Each threshold is clamped to -500 to 500, the same
+            // limits SensorEdit enforces.
             sens.MeasurementsPerTransmission = measurementsPerTransmission;
             if (hysteresis < 0)
                 hysteresis = 0;
@@ -123,15 +123,15 @@ namespace Belvador
                 hysteresis = 5;
             sens.Hysteresis = (long)(hysteresis * 10);
             sens.MinimumThreshold = (long)(minimumThreshold * 10);
-            if (sens.MinimumThreshold < 0)
-                sens.MinimumThreshold = 0;
-            if (sens.MinimumThreshold > sens.Calibration4 / 100)
-                sens.MinimumThreshold = sens.Calibration4;
+            if (sens.MinimumThreshold < -500)
+                sens.MinimumThreshold = -500;
+            if (sens.MinimumThreshold > 500)
+                sens.MinimumThreshold = 500;
             sens.MaximumThreshold = (long)(maximumThreshold * 10);
-            if (sens.MaximumThreshold < 0)
-                sens.MaximumThreshold = 0;
-            if (sens.MaximumThreshold > sens.Calibration4 / 100)
-                sens.MaximumThreshold = sens.Calibration4;
+            if (sens.MaximumThreshold < -500)
+                sens.MaximumThreshold = -500;
+            if (sens.MaximumThreshold > 500)
+                sens.MaximumThreshold = 500;
             // Minimum wins when the pair is inverted. The maximum is raised, not the minimum
             // lowered.
             if (sens.MinimumThreshold > sens.MaximumThreshold)
