@@ -110,12 +110,11 @@ namespace Belvador
         {
             sens.ReportInterval = heartbeat;
             // ActiveStateInterval is only lowered here, never raised, so it never exceeds
-            // ReportInterval; the dirty flag is only touched when it actually changes.
+            // ReportInterval. The dirty flag is assigned from sendSensorUpdate on every call, as in
+            // the sibling profiles, because ReportInterval itself is in the general config.
             if (sens.ReportInterval < sens.ActiveStateInterval)
-            {
                 sens.ActiveStateInterval = sens.ReportInterval;
-                sens.GeneralConfigDirty = sendSensorUpdate;
-            }
+            sens.GeneralConfigDirty = sendSensorUpdate;
         }
 
         /// <summary>

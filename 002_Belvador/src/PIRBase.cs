@@ -114,13 +114,11 @@ namespace Belvador
         public static void UpdateSensorHeartBeat(Sensor sens, double heartbeat, bool sendSensorUpdate)
         {
             sens.ReportInterval = heartbeat;
-            // The dirty flag is written only when the aware-state interval is pulled down;
-            // otherwise it keeps its previous value.
+            // The aware-state interval is pulled down to the heartbeat; the dirty flag is always
+            // assigned from sendSensorUpdate.
             if (sens.ReportInterval < sens.ActiveStateInterval)
-            {
                 sens.ActiveStateInterval = sens.ReportInterval;
-                sens.GeneralConfigDirty = sendSensorUpdate;
-            }
+            sens.GeneralConfigDirty = sendSensorUpdate;
         }        
 
         /// <summary>
