@@ -65,8 +65,8 @@ namespace Belvador
             {
                 if (isWiFi)
                 {
-                    int obsCount = Convert.ToInt32(obs * 1000000 / currentCalibration1);
-                    currentCalibration1 = (act * 1000000) / obsCount;
+                    int obsCount = Convert.ToInt32(obs * 1000000L / currentCalibration1);
+                    currentCalibration1 = (act * 1000000L) / obsCount;
                 }
                 else
                 {
