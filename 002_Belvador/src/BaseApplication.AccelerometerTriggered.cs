@@ -121,6 +121,23 @@ namespace Belvador
                 sens.ReportInterval = heartBeat ?? DefaultReportInterval;
                 generalConfigDirty = true;
             }
+            if (awareStateHeartBeat != null)
+            {
+                if (awareStateHeartBeat < 0.017)
+                {
+                    awareStateHeartBeat = 0.017;
+                }
+                if (awareStateHeartBeat > 720)
+                {
+                    awareStateHeartBeat = 720;
+                }
+                if (sens.ReportInterval < awareStateHeartBeat)
+                {
+                    awareStateHeartBeat = sens.ReportInterval;
+                }
+                sens.ActiveStateInterval = awareStateHeartBeat ?? DefaultActiveStateInterval;
+                generalConfigDirty = true;
+            }
             #endregion
             #region Calibration
             if (performance != null)
