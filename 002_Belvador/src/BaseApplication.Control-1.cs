@@ -162,7 +162,7 @@ namespace Belvador
             // pollrate is in minutes and is stored as seconds, so 2.5 becomes 150. The next line
             // limits the result by ReportInterval.
             sens.Hysteresis = (long)(pollrate * 60.0);
-            if (sens.ReportInterval / 60.0 < sens.Hysteresis / 60) sens.Hysteresis = (long)sens.ReportInterval;
+            if (sens.ReportInterval < sens.Hysteresis / 60.0) sens.Hysteresis = (long)sens.ReportInterval;
             sens.ProfileConfigDirty = sendSensorUpdate;
         }
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
