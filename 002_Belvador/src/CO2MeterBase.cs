@@ -288,9 +288,9 @@ namespace Belvador
             if (measurementInterval.HasValue)
             {
                 // The input is in minutes and is stored as seconds, clamped to 0..600 (10
-                // minutes). Convert.ToInt16 rounds to the nearest whole minute first, so 2.5
-                // becomes 2 and 3.5 becomes 4, which is 120 or 240 seconds.
-                int value = Convert.ToInt16(measurementInterval) * 60;
+                // minutes). The seconds are rounded to the nearest whole second, so 2.5
+                // becomes 150 and 0.5 becomes 30 seconds.
+                int value = Convert.ToInt32(measurementInterval.Value * 60);
                 if (value < 0)
                     value = 0;
                 if (value > 600)
