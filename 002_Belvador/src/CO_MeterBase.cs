@@ -380,11 +380,11 @@ namespace Belvador
         }
 
         /// <summary>
-        /// The upper 16 bits are read as unsigned tenths. Raw 250 gives 25.0.
+        /// The upper 16 bits are read as signed tenths. Raw 250 gives 25.0.
         /// </summary>
         public static double TemperatureMinimumThreshold(ISensor sensor)
         {
-            int ret = Convert.ToInt32((sensor.MinimumThreshold & 0xFFFF0000) >> 16);
+            int ret = (Int16)((sensor.MinimumThreshold & 0xFFFF0000) >> 16);
             return ret / 10.0;
         }
 
@@ -394,12 +394,12 @@ namespace Belvador
             // 21.3.
             value = value * 10.0;
             UInt32 temp = Convert.ToUInt32(sensor.MinimumThreshold) & 0x0000FFFF;
-            sensor.MinimumThreshold = (UInt32)(temp | ((UInt32)value << 16));
+            sensor.MinimumThreshold = (UInt32)(temp | ((UInt32)(UInt16)(Int16)value << 16));
         }
 
         public static double TemperatureMaximumThreshold(ISensor sensor)
         {
-            int ret = Convert.ToInt32((sensor.MaximumThreshold & 0xFFFF0000) >> 16);
+            int ret = (Int16)((sensor.MaximumThreshold & 0xFFFF0000) >> 16);
             return ret / 10.0;
         }
 
@@ -407,7 +407,7 @@ namespace Belvador
         {
             value = value * 10.0;
             UInt32 temp = Convert.ToUInt32(sensor.MaximumThreshold) & 0x0000FFFF;
-            sensor.MaximumThreshold = (UInt32)(temp | ((UInt32)value << 16));
+            sensor.MaximumThreshold = (UInt32)(temp | ((UInt32)(UInt16)(Int16)value << 16));
         }
 
         /// <summary>
