@@ -137,21 +137,20 @@ namespace Belvador
             else
                 SetHystLower(sens, hysteresis * 100);
 
-            // The cast binds before the multiply, so the fraction is dropped first. For example,
-            // 12.7 becomes 1200, not 1270.
+            // Scaled to hundredths before the cast, so 12.7 becomes 1270.
             if (minimumThreshold < 0)
                 sens.MinimumThreshold = 0;
             else if (minimumThreshold > 120)
                 sens.MinimumThreshold = 12000;
             else
-                sens.MinimumThreshold = (long)minimumThreshold * 100;
+                sens.MinimumThreshold = (long)(minimumThreshold * 100);
 
             if (maximumThreshold < 0)
                 sens.MaximumThreshold = 0;
             else if (maximumThreshold > 225)
                 sens.MaximumThreshold = 22500;
             else
-                sens.MaximumThreshold = (long)maximumThreshold * 100;
+                sens.MaximumThreshold = (long)(maximumThreshold * 100);
 
             // Runs after both thresholds are set, so the stored maximum is never below the stored
             // minimum.
@@ -282,9 +281,8 @@ namespace Belvador
                     sens.MaximumThreshold = sens.MinimumThreshold;
                 profileConfigDirty = true;
             }
-            // The value is clamped to 0-5 and then multiplied by 100 twice. For example, 2 becomes
-            // 20000. Anything above 0.65 exceeds 16 bits, and the excess bits reach the upper half
-            // through the OR.
+            // The value is clamped to 0-5 and then multiplied by 100. For example, 2 becomes
+            // 200. The result always fits in the lower 16 bits.
             if (Hysteresis != null)
             {
                 if (Hysteresis < 0)
@@ -292,7 +290,7 @@ namespace Belvador
                 if (Hysteresis > 5)
                     Hysteresis = 5;
                 int convertedValue = Convert.ToInt32(((Hysteresis ?? 0) * 100));                
-                SetHystLower(sens, Convert.ToInt32((convertedValue * 100)));
+                SetHystLower(sens, convertedValue);
                 profileConfigDirty = true;
             }
 
