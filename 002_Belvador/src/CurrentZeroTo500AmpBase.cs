@@ -167,14 +167,14 @@ namespace Belvador
             else if (minimumThreshold > 120)
                 sens.MinimumThreshold = 12000;
             else
-                sens.MinimumThreshold = (long)minimumThreshold * 100;
+                sens.MinimumThreshold = (long)(minimumThreshold * 100);
 
             if (maximumThreshold < 0)
                 sens.MaximumThreshold = 0;
             else if (maximumThreshold > 225)
                 sens.MaximumThreshold = 22500;
             else
-                sens.MaximumThreshold = (long)maximumThreshold * 100;
+                sens.MaximumThreshold = (long)(maximumThreshold * 100);
 
             // The accumulate flag lives in the top byte of Hysteresis, beside the hysteresis
             // value.
@@ -394,7 +394,11 @@ namespace Belvador
 
         public static long GetAveragingInterval(BaseApplication.ISensor sensor)
         {
-            return sensor.Calibration3 / 100;
+            // 1000 or more is milliseconds (older firmware, and UpdateSensorProfileConfig2 on any
+            // firmware); smaller values are already seconds. 5 and 5000 both read as 5.
+            if (sensor.Calibration3 >= 1000)
+                return sensor.Calibration3 / 1000;
+            return sensor.Calibration3;
         }
 
         public static long GetCurrentShiftAware(BaseApplication.ISensor sensor)
