@@ -176,14 +176,14 @@ namespace Belvador
             else if (minimumThreshold > 120.0)
                 sens.MinimumThreshold = 12000;
             else
-                sens.MinimumThreshold = (long)minimumThreshold * 100;
+                sens.MinimumThreshold = (long)(minimumThreshold * 100);
 
             if (maximumThreshold < 0.0)
                 sens.MaximumThreshold = 0;
             else if (maximumThreshold > 225.0)
                 sens.MaximumThreshold = 22500;
             else
-                sens.MaximumThreshold = (long)maximumThreshold * 100;
+                sens.MaximumThreshold = (long)(maximumThreshold * 100);
 
             // The accumulate flag goes in the top byte of the Hysteresis word, which is also read
             // by GetAccumulate.

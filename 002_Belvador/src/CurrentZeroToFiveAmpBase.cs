@@ -144,10 +144,10 @@ namespace Belvador
             else SetHystLower(sens, hysteresis * 1000);
             if (minimumThreshold < 0.000) sens.MinimumThreshold = 0000L;
             else if (minimumThreshold > 120.000) sens.MinimumThreshold = 120000L;
-            else sens.MinimumThreshold = (long)minimumThreshold * 1000L;
+            else sens.MinimumThreshold = (long)(minimumThreshold * 1000L);
             if (maximumThreshold < 0.000) sens.MaximumThreshold = 0000L;
             else if (maximumThreshold > 225.000) sens.MaximumThreshold = 225000L;
-            else sens.MaximumThreshold = (long)maximumThreshold * 1000L;
+            else sens.MaximumThreshold = (long)(maximumThreshold * 1000L);
             short accumhex = 0;
             if (accumulate) accumhex = 1;
             // The accumulate flag lives in the top byte of Hysteresis. The hysteresis value in the
@@ -327,11 +327,14 @@ namespace Belvador
         #endregion Profile Config 1 Methods
         #region Profile Config 2 Methods
         /// <summary>
-        /// This always divides by 1000. On firmware that stores the interval unscaled, 5 returns 0.
+        /// 1000 or more is milliseconds (older firmware, and UpdateSensorProfileConfig2 on any
+        /// firmware); smaller values, such as the default 5, are already seconds.
         /// </summary>
         public static long GetAveragingInterval(ISensor sensor)
         {
-            return sensor.Calibration3/1000;
+            if (sensor.Calibration3 >= 1000)
+                return sensor.Calibration3/1000;
+            return sensor.Calibration3;
         }
         public static long GetCurrentShiftAware(ISensor sensor)
         {
