@@ -259,9 +259,9 @@ namespace Belvador
             // Example: 3 is stored as 300.
             if (hysteresis < 0) SetHystLower(sens, 0); else if (hysteresis > 5) SetHystLower(sens, 500); else SetHystLower(sens, hysteresis * 100);
             // The clamp here is 120, stored as 12000, which is looser than the SensorEdit limit of
-            // 2000. The cast to long drops the fraction before scaling, so 1.75 is stored as 100.
-            if (minimumThreshold < 0) sens.MinimumThreshold = 0; else if (minimumThreshold > 120) sens.MinimumThreshold = 12000; else sens.MinimumThreshold = (long)minimumThreshold * 100;
-            if (maximumThreshold < 0) sens.MaximumThreshold = 0; else if (maximumThreshold > 225) sens.MaximumThreshold = 22500; else sens.MaximumThreshold = (long)maximumThreshold * 100;
+            // 2000. The value is scaled before the cast to long, so 1.75 is stored as 175.
+            if (minimumThreshold < 0) sens.MinimumThreshold = 0; else if (minimumThreshold > 120) sens.MinimumThreshold = 12000; else sens.MinimumThreshold = (long)(minimumThreshold * 100);
+            if (maximumThreshold < 0) sens.MaximumThreshold = 0; else if (maximumThreshold > 225) sens.MaximumThreshold = 22500; else sens.MaximumThreshold = (long)(maximumThreshold * 100);
 
             Int16 tempAccumulate = (accumulate == true) ? (Int16)1 : (Int16)0;
             SetHystFourthByte(sens, tempAccumulate);
@@ -473,9 +473,11 @@ namespace Belvador
 
         public static long GetAveragingInterval(BaseApplication.ISensor sensor)
         {
-            // Dividing by 100 matches neither stored unit. A 5-second interval returns 0 when
-            // stored as 5 and 50 when stored as 5000.
-            return sensor.Calibration3 / 100;
+            // 1000 or more is milliseconds (older firmware, and UpdateSensorProfileConfig2 on any
+            // firmware); smaller values are already seconds. 5 and 5000 both read as 5.
+            if (sensor.Calibration3 >= 1000)
+                return sensor.Calibration3 / 1000;
+            return sensor.Calibration3;
         }
 
         public static long GetCurrentShiftAware(BaseApplication.ISensor sensor)
