@@ -47,9 +47,9 @@ namespace Belvador
         {
             FlexBase tmp = new FlexBase();
 
-            // When bit 0x10 of the first byte is set, the reading is reported as 0 kOhms and the
-            // rest of the buffer is ignored. An empty buffer throws.
-            if ((rawData[0] & 0x10) == 0x10)
+            // When bit 0x10 of the sensor state is set, the reading is reported as 0 kOhms and the
+            // buffer is ignored. Otherwise an empty buffer throws.
+            if ((state & 0x10) == 0x10)
             {
                 tmp.KOhms = 0;
                 return tmp;
