@@ -353,10 +353,9 @@ namespace Belvador{
 		{
 			if (value < 0) value = 0;
 			if (value > 10) value = 10;
-			// The unsigned value goes through Convert.ToInt32, which throws OverflowException when
-			// the stored value is above int.MaxValue. That includes the uint.MaxValue unset
-			// marker.
-			var t = (uint)(Convert.ToInt32(sensor.Hysteresis) & 0xFFF000FF);
+			// The stored word is read as unsigned, so values above int.MaxValue, including the
+			// uint.MaxValue unset marker, are masked like any other value.
+			var t = (uint)(Convert.ToUInt32(sensor.Hysteresis) & 0xFFF000FF);
 			sensor.Hysteresis = t | (uint)(value << 8);
 		}
 
@@ -430,7 +429,7 @@ namespace Belvador{
         {
             if (value < 0) value = 0;
             if (value > 10) value = 10;
-            var t = (uint)(Convert.ToInt32(sensor.Hysteresis) & 0xFFFFFF00);
+            var t = (uint)(Convert.ToUInt32(sensor.Hysteresis) & 0xFFFFFF00);
             sensor.Hysteresis = t | (uint)(value);
         }
 
@@ -462,7 +461,7 @@ namespace Belvador{
             var t = Convert.ToUInt32(sensor.MinimumThreshold) & 0xFFFFF;
             // The value is scaled to tenths and shifted into bits 20-31, so 25.0 becomes 250 and
             // gives 250 << 20. The cast truncates toward zero, so 25.06 is stored as 250.
-            sensor.MinimumThreshold = t | (uint)(value * 10) << 20;
+            sensor.MinimumThreshold = t | (uint)(int)(value * 10) << 20;
         }
 
 		/// <summary>
@@ -490,7 +489,7 @@ namespace Belvador{
             // be set first.
             if (value < TemperatureMinimumThreshold(sensor)) value = TemperatureMinimumThreshold(sensor);  //Do not allow max less than min
             var t = Convert.ToUInt32(sensor.MaximumThreshold) & 0xFFFFF;
-            sensor.MaximumThreshold = t | (uint)(value * 10) << 20;
+            sensor.MaximumThreshold = t | (uint)(int)(value * 10) << 20;
         }
 
 
@@ -517,7 +516,7 @@ namespace Belvador{
 		{
             if (value < 0) value = 0;
             if (value > 10) value = 10;
-            var t = (uint)(Convert.ToInt32(sensor.Hysteresis) & 0xFFFFF);
+            var t = (uint)(Convert.ToUInt32(sensor.Hysteresis) & 0xFFFFF);
             // The hysteresis is stored in tenths in bits 20-31, and the setter clamps it to 0-10,
             // so 2.5 is stored as 25.
             sensor.Hysteresis = t | (uint)(value * 10) << 20;
