@@ -115,7 +115,7 @@ namespace Belvador
 
         public static double GetTempMinThresh(ISensor sensor)
         {
-            int val = Convert.ToInt32((sensor.MinimumThreshold & 0xFFFF0000) >> 16);
+            int val = unchecked((short)((sensor.MinimumThreshold & 0xFFFF0000) >> 16));
             // Divides by 10.0 so that tenths are kept, e.g. 253 reads back as 25.3.
             return val / 10.0;
         }
@@ -129,12 +129,12 @@ namespace Belvador
             value *= 10;
 
             uint newVal = Convert.ToUInt32(sensor.MinimumThreshold) & 0x0000FFFF;
-            sensor.MinimumThreshold = newVal | ((uint)value << 16);
+            sensor.MinimumThreshold = newVal | unchecked((uint)(ushort)(short)value << 16);
         }
 
         public static double GetTempMaxThresh(ISensor sensor)
         {
-            double val = Convert.ToInt32((sensor.MaximumThreshold & 0xFFFF0000) >> 16);
+            double val = unchecked((short)((sensor.MaximumThreshold & 0xFFFF0000) >> 16));
             return val / 10;
         }
 
@@ -152,7 +152,7 @@ namespace Belvador
             value *= 10;
 
             uint newVal = Convert.ToUInt32(sensor.MaximumThreshold) & 0x0000FFFF;
-            sensor.MaximumThreshold = newVal | ((uint)value << 16);
+            sensor.MaximumThreshold = newVal | unchecked((uint)(ushort)(short)value << 16);
         }
 
         public static void SetSampleRate(ISensor sensor, int value)
