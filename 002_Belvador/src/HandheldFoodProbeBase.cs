@@ -278,7 +278,7 @@ namespace Belvador {
         }
 
         public static Double GetSessionReportInterval(BaseApplication.Sensor sens) {
-            return sens.Calibration4;
+            return sens.Calibration4 / 60d;
 
         }
 
@@ -294,7 +294,7 @@ namespace Belvador {
         }
 
         public static Double GetSessionTimeThreshold(BaseApplication.Sensor sens) {
-            return sens.Hysteresis / (60L * 60L);
+            return sens.Hysteresis / 60d;
 
         }
 
