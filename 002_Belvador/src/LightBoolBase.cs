@@ -176,7 +176,7 @@ namespace Belvador
             if (awareState < 0) awareState = 0;
             if (awareState > 2) awareState = 2;
             sens.Calibration1 = awareState;
-            sens.ProfileConfigDirty = sendSensorUpdate;
+            sens.ProfileConfig2Dirty = sendSensorUpdate;
         }
 
         /// <summary>
