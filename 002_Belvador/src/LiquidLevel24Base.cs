@@ -252,10 +252,10 @@ namespace Belvador
         /// <param name="sensor">The sensor to perform the action on.</param>                            
         public static void TwoThirdCalibration(BaseApplication.Sensor sensor)
         {
-            // TwoThirdCalibration and FullCalibration write the same two fields, Calibration4 and
-            // Calibration1, so whichever of them runs last decides the stored values.
-            sensor.Calibration4 = 0;
-            sensor.Calibration1 = 16;
+            // TwoThirdCalibration writes Calibration3 and Calibration4; FullCalibration also writes
+            // Calibration4, so whichever of them runs last decides that stored value.
+            sensor.Calibration3 = 0;
+            sensor.Calibration4 = 16;
             sensor.PendingActionControlCommand = true;
             sensor.ProfileConfigDirty = false;
             sensor.ProfileConfig2Dirty = false;
