@@ -302,10 +302,10 @@ namespace Belvador
         }
         public static void UpdateSensorCalibration(Sensor sensor, double actualTemp, bool sendSensorUpdate)
         {
-            // The value is rounded to a whole degree before scaling, so 21.6 gives 220, not 216.
+            // The value is scaled to tenths and then rounded, so 21.6 gives 216.
             // The range check runs after the assignment and after the dirty flags are cleared, so
             // an out-of-range value is already stored when the exception is thrown.
-            sensor.Calibration1 = Convert.ToInt64(actualTemp) *  10;
+            sensor.Calibration1 = Convert.ToInt64(actualTemp * 10);
             sensor.ProfileConfigDirty = false;
             sensor.ProfileConfig2Dirty = false;
             if (sensor.Calibration1 < -40 || sensor.Calibration1 > 125)

@@ -77,12 +77,12 @@ namespace Belvador
         }
 
         /// <summary>
-        /// Whole degrees are rounded first and then scaled, so 21.6 is stored as 220. The range
+        /// The temperature is scaled to tenths and then rounded, so 21.6 is stored as 216. The range
         /// check on Calibration1 throws after the dirty flags are already cleared.
         /// </summary>
         public static void UpdateSensorCalibration(BaseApplication.Sensor sensor, double actualTemp, bool sendSensorUpdate)
         {
-            sensor.Calibration2 = Convert.ToInt64(actualTemp) * 10;
+            sensor.Calibration2 = Convert.ToInt64(actualTemp * 10);
 
             sensor.ProfileConfigDirty = false;
             sensor.ProfileConfig2Dirty = false;
