@@ -237,9 +237,9 @@ namespace Belvador
                 }
                 
                     // Sensitivity is clamped to 20..100 and stored in the top byte of
-                    // Calibration2. No dirty flag is set here, so a sensitivity-only edit does not
-                    // mark any block changed.
+                    // Calibration2. Changing it flags the second profile block.
                     SetPIRSensitivity(sens, motionSensitivity ?? 25);
+                    profile2Dirty = true;
                 
             }
 
@@ -330,9 +330,9 @@ namespace Belvador
             value = value * 100;
 
             UInt32 newthresh = Convert.ToUInt32(sens.MinimumThreshold & 0xFFFF0000);
-            // No mask either: a negative temperature cast to UInt32 can set the upper 16 bits and
-            // overwrite the humidity minimum.
-            sens.MinimumThreshold = newthresh | ((UInt32)value);
+            // Masked to 16 bits, so a negative temperature keeps its two's-complement form in the
+            // low half and leaves the humidity minimum intact.
+            sens.MinimumThreshold = newthresh | ((UInt32)(Int32)value & 0x0000FFFF);
         }
 
         public static double GetTemperatureMinThresh(BaseApplication.ISensor sens)
@@ -364,9 +364,9 @@ namespace Belvador
             value = value * 100;
 
             UInt32 newthresh = Convert.ToUInt32(sens.MaximumThreshold & 0xFFFF0000);
-            // The same unmasked OR as the minimum, so the sign of the value matters for the high
-            // half.
-            sens.MaximumThreshold = newthresh | ((UInt32)value);
+            // Masked to 16 bits like the minimum, so the sign of the value leaves the high half
+            // intact.
+            sens.MaximumThreshold = newthresh | ((UInt32)(Int32)value & 0x0000FFFF);
         }
 
         public static double GetTemperatureMaxThresh(BaseApplication.ISensor sens)
@@ -396,7 +396,7 @@ namespace Belvador
             UInt32 newcal = Convert.ToUInt32(sens.Calibration1 & 0xFFFF0000);
             // The temperature offset is a signed value in hundredths in the low half of
             // Calibration1. The humidity offset is in the high half.
-            sens.Calibration1 = newcal | ((UInt32)value);
+            sens.Calibration1 = newcal | ((UInt32)(Int32)value & 0x0000FFFF);
         }
 
         public static double GetTemperatureOffset(BaseApplication.ISensor sens)
