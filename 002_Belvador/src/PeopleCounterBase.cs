@@ -167,7 +167,7 @@ namespace Belvador
                 //Validation for the awareStateHeartBeat
                 if (heartBeat != null)
                 {
-                    if (awareStateHeartBeat < heartBeat)
+                    if (heartBeat < awareStateHeartBeat)
                     {
                         awareStateHeartBeat = heartBeat;
                     }
