@@ -133,15 +133,14 @@ namespace Belvador
       sens.MinimumThreshold = (long)(minimumThreshold * 10);
       if (sens.MinimumThreshold < 0)
         sens.MinimumThreshold = 0;
-      // Compares a tenths value against Calibration4 divided by 10, but clamps to the undivided
-      // Calibration4.
-      if (sens.MinimumThreshold > sens.Calibration4 / 10)
+      // Compares a tenths value against Calibration4, the full scale in tenths, and clamps to it.
+      if (sens.MinimumThreshold > sens.Calibration4)
         sens.MinimumThreshold = sens.Calibration4;
 
       sens.MaximumThreshold = (long)(maximumThreshold * 10);
       if (sens.MaximumThreshold < 0)
         sens.MaximumThreshold = 0;
-      if (sens.MaximumThreshold > sens.Calibration4 / 10)
+      if (sens.MaximumThreshold > sens.Calibration4)
         sens.MaximumThreshold = sens.Calibration4;
       if (sens.MinimumThreshold > sens.MaximumThreshold)
         sens.MaximumThreshold = sens.MinimumThreshold;
