@@ -129,14 +129,13 @@ namespace Belvador
             sens.MinimumThreshold = (long)(minimumThreshold * 10);
             if (sens.MinimumThreshold < 0)
                 sens.MinimumThreshold = 0;
-            // The bound compares against Calibration4 / 10 but clamps to Calibration4 itself, so
-            // the clamped value can exceed the bound that triggered it.
-            if (sens.MinimumThreshold > sens.Calibration4 / 10)
+            // The bound compares against Calibration4 and clamps to Calibration4 itself.
+            if (sens.MinimumThreshold > sens.Calibration4)
                 sens.MinimumThreshold = sens.Calibration4;
             sens.MaximumThreshold = (long)(maximumThreshold * 10);
             if (sens.MaximumThreshold < 0)
                 sens.MaximumThreshold = 0;
-            if (sens.MaximumThreshold > sens.Calibration4 / 10)
+            if (sens.MaximumThreshold > sens.Calibration4)
                 sens.MaximumThreshold = sens.Calibration4;
             // Raising the maximum to the minimum keeps the pair ordered when the caller passes
             // them reversed.
