@@ -380,9 +380,9 @@ namespace Belvador
 
         public static void UpdateSensorCalibration(Sensor sensor, double actualTemp, bool sendSensorUpdate)
         {
-            // actualTemp is rounded to a whole number before multiplying by 10, for example 5.4 to
-            // 5 to 50. The range check applies to this scaled value.
-            sensor.Calibration1 = Convert.ToInt64(actualTemp) * 10;
+            // actualTemp is multiplied by 10 and then rounded to a whole number of tenths, for
+            // example 5.4 to 54. The range check applies to this scaled value.
+            sensor.Calibration1 = Convert.ToInt64(actualTemp * 10);
 
             // Both profile flags are cleared before the range check, so when the exception is
             // thrown, Calibration1 and the flags have already been changed.
