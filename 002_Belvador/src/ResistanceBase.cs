@@ -125,7 +125,7 @@ namespace Belvador
 
         public static void UpdateSensorCalibration(Sensor sensor, double actual)
         {
-            double act = actual;
+            double act = actual * 10;
             // Convert.ToInt64 rounds to the nearest integer, ties to even.
             sensor.Calibration1 = Convert.ToInt64(act);
             sensor.PendingActionControlCommand = true;
