@@ -316,9 +316,9 @@ namespace Belvador
                     value = value * 10;
 
                     UInt32 newthresh = (Convert.ToUInt32(sens.MinimumThreshold) & 0x0000FFFF);
-                    // A negative temperature stores its two's-complement low 16 bits only if the
-                    // double-to-UInt32 cast wraps, which C# does not guarantee.
-                    sens.MinimumThreshold = newthresh | (((UInt32)value & 0x0000FFFF) << 16);
+                    // A negative temperature stores its two's-complement low 16 bits, as the value
+                    // is cast to Int32 before UInt32.
+                    sens.MinimumThreshold = newthresh | (((UInt32)(Int32)value & 0x0000FFFF) << 16);
                 }
 
                 #endregion
