@@ -252,7 +252,7 @@ namespace Belvador{
 				if (assessmentsPerHeartBeat < 1) assessmentsPerHeartBeat = 1;
 				if (assessmentsPerHeartBeat > 250) assessmentsPerHeartBeat = 250;
 				sens.MeasurementsPerTransmission = (int)(assessmentsPerHeartBeat ?? Convert.ToInt32(defaults["DefaultMeasurementsPerTransmission"]));
-				ProfileConfigDirty = false;
+				ProfileConfigDirty = true;
 			}
 			if (minimumThreshold != null)
 			{
@@ -264,7 +264,7 @@ namespace Belvador{
 				// for the same input.
 				Int64 tempI = (Convert.ToInt64(tempC * 10.0));
 				sens.MinimumThreshold = tempI;
-				ProfileConfigDirty = false;
+				ProfileConfigDirty = true;
 			}
 			if (maximumThreshold != null)
 			{
@@ -276,7 +276,7 @@ namespace Belvador{
 				// The maximum is raised to the minimum stored on the sensor. This may be the
 				// minimum set just above or one set by an earlier edit.
 				if (sens.MaximumThreshold < sens.MinimumThreshold) sens.MaximumThreshold = sens.MinimumThreshold;
-				ProfileConfigDirty = false;
+				ProfileConfigDirty = true;
 			}
 			if (Hysteresis != null)
 			{
@@ -285,7 +285,7 @@ namespace Belvador{
 				if (tempC > 5.0) tempC = 5.0;
 				long tempI = (Convert.ToInt64(tempC * 10.0));
 				sens.Hysteresis = tempI;
-				ProfileConfigDirty = false;
+				ProfileConfigDirty = true;
 			}
 			if (failedTransmissionsBeforeLinkMode != null)
 			{
