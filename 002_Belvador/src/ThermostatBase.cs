@@ -252,11 +252,11 @@ namespace Belvador
             }
             else
             {
-                // The gap is raised in whole steps until it is at least 2, then added onto
-                // cooling. For example, cooling 20 and heating 19.5 give a gap of 0.5, which
-                // becomes 2.5, so cooling becomes 22.5.
+                // The gap is raised in whole steps until it is at least 2 and cooling would end at
+                // least 2 above heating, then added onto cooling. For example, cooling 20 and
+                // heating 19.5 give a gap of 0.5, which becomes 2.5, so cooling becomes 22.5.
                 double emiChange = PCool - PHeat;
-                while (emiChange < 2)
+                while (emiChange < 2 || PCool + emiChange - PHeat < 2)
                     emiChange = emiChange + 1;
                 PCool = PCool + emiChange;
                 SetHeatingThreshold(sens, Convert.ToInt32(Math.Round(PHeat * 4)));
@@ -312,7 +312,7 @@ namespace Belvador
             else
             {
                 double emiChangeOccupied = OCool - OHeat;
-                while (emiChangeOccupied < 2)
+                while (emiChangeOccupied < 2 || OCool + emiChangeOccupied - OHeat < 2)
                     emiChangeOccupied = emiChangeOccupied + 1;
                 OCool = OCool + emiChangeOccupied;
                 SetOccupiedHeatingThreshold(sens, Convert.ToInt32(Math.Round(OHeat * 4)));
@@ -649,9 +649,9 @@ namespace Belvador
 
         static public void SetHumidityOffset(BaseApplication.ISensor sensor, int value)
         {
-            // value is shifted unmasked, so a negative value would set the upper 16 bits.
+            // value is masked to one byte before shifting, so a negative value stays in bits 8-15.
             int sensorCalibration = (int)(Convert.ToInt32(sensor.Calibration1) & 0xFFFF00FF);
-            sensor.Calibration1 = sensorCalibration | (value << 8);
+            sensor.Calibration1 = sensorCalibration | ((value & 0x000000FF) << 8);
         }
 
         static public double GetHumidityOffset(BaseApplication.ISensor sensor)
@@ -778,7 +778,7 @@ namespace Belvador
         static public int GetFanOnPeriod(BaseApplication.ISensor sensor)
         {
             uint sensorCalibration = Convert.ToUInt32(sensor.Calibration3);
-            sbyte retVal = ((sbyte)((sensorCalibration & 0x0000FF00) >> 8));
+            int retVal = ((int)((sensorCalibration & 0x0000FF00) >> 8));
             return retVal;
         }
 
@@ -792,7 +792,7 @@ namespace Belvador
         static public int GetFanOnInterval(BaseApplication.ISensor sensor)
         {
             uint sensorCalibration = Convert.ToUInt32(sensor.Calibration3);
-            sbyte retVal = ((sbyte)((sensorCalibration & 0x00FF0000) >> 16));
+            int retVal = ((int)((sensorCalibration & 0x00FF0000) >> 16));
             return retVal *5;
         }
 
