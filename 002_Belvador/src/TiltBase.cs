@@ -265,9 +265,9 @@ namespace Belvador
                 if (heartBeat != null)
                 {
                     // At this point awareStateHeartBeat has already been capped at the heartbeat
-                    // above. This raise can therefore only take effect when the heartbeat is
-                    // larger after clamping, and then the two become equal.
-                    if (awareStateHeartBeat < heartBeat)
+                    // above. This check keeps it at or below the heartbeat after its own
+                    // clamping.
+                    if (heartBeat < awareStateHeartBeat)
                     {
                         awareStateHeartBeat = heartBeat;
                     }
