@@ -288,9 +288,9 @@ namespace Belvador
         {
             value *= 100.0;
             Int32 tempVal = Convert.ToInt32(sens.Hysteresis & 0xFFFF0000); //MSW
-            // Casting truncates, and a negative value sets its high bits, which overwrites the
-            // delta word.
-            sens.Hysteresis = tempVal | (Int32)value;
+            // Casting truncates, and the value is masked to the low word so the delta word is
+            // kept.
+            sens.Hysteresis = tempVal | ((Int32)value & 0x0000FFFF);
         }
 
         /// <summary>
