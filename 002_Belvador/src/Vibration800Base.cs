@@ -164,6 +164,7 @@ namespace Belvador
             bool gc1 = false;
             bool gc2 = false;
             bool pc = false;
+            bool pc2 = false;
 
             // The interval handling here matches AirQualityBase: both intervals are clamped to
             // 0.017-720, and the aware interval is capped at the report interval.
@@ -287,6 +288,7 @@ namespace Belvador
                 sens.Calibration1 = (uint)(clobberedknown | (((uint)FundFreqResolution.Value & 0xFF)));
 
                 pc = true;
+                pc2 = true;
             }
             if (FundWindowing != null)
             {
@@ -297,6 +299,9 @@ namespace Belvador
 
                 var clobberedknown = Convert.ToUInt32(sens.Calibration1) & ~0x0000FF00u;
                 sens.Calibration1 = (uint)(clobberedknown | (((uint)FundWindowing.Value << 8)));
+
+                pc = true;
+                pc2 = true;
             }
             if (HarmonicFreqResolution != null)
             {
@@ -307,6 +312,9 @@ namespace Belvador
 
                 var clobberedknown = Convert.ToUInt32(sens.Calibration1) & ~0x00FF0000u;
                 sens.Calibration1 = (uint)(clobberedknown | (((uint)HarmonicFreqResolution.Value << 16)));
+
+                pc = true;
+                pc2 = true;
             }
             if (HarmonicWindowing != null)
             {
@@ -317,6 +325,9 @@ namespace Belvador
 
                 var clobberedknown = Convert.ToUInt32(sens.Calibration1) & ~0xFF000000u;
                 sens.Calibration1 = (uint)(clobberedknown | (((uint)HarmonicWindowing.Value << 24)));
+
+                pc = true;
+                pc2 = true;
             }
             // Both bounds must be supplied together, or neither is changed. Each is clamped to
             // 50-6000, and the max is raised to at least the min.
@@ -345,6 +356,7 @@ namespace Belvador
                 // fills the upper 16 bits. For example, min 100 and max 2000 give 0x07D00064.
                 int clobberedknownmax = (int)sens.Calibration3 & ~(~0 << 16);
                 sens.Calibration3 = (uint)(clobberedknownmax | (UInt16)HarmonicMax.Value << 16);
+                pc2 = true;
             }
 
 
@@ -362,10 +374,11 @@ namespace Belvador
                 gc2 = true;
             }
 
-            // All three flags are overwritten on every call.
+            // All four flags are overwritten on every call.
             sens.GeneralConfigDirty = gc1;
             sens.GeneralConfig2Dirty = gc2;
             sens.ProfileConfigDirty = pc;
+            sens.ProfileConfig2Dirty = pc2;
         }
     }
 }
