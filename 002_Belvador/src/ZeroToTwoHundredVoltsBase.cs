@@ -139,8 +139,8 @@ namespace Belvador
 		}
 
         /// <summary>
-        /// Hysteresis is clamped to 0 to 3 and the thresholds to 0 to 10, then stored in
-        /// thousandths. This scale differs from the hundredths used by SensorEdit and the getters.
+        /// Hysteresis is clamped to 0 to 3 and the thresholds to 0 to 200, then stored in
+        /// hundredths, the scale used by SensorEdit and the getters.
         /// </summary>
         [Obsolete("This method is deprecated.  Use the SensorEdit method instead.")]
 		public static void UpdateSensorProfileConfig1(BaseApplication.Sensor sens, int measurementsPerTransmission, double hysteresis, double minimumThreshold, double maximumThreshold, bool sendSensorUpdate)
@@ -150,20 +150,20 @@ namespace Belvador
 				hysteresis = 0;
 			if(hysteresis > 3)
 				hysteresis = 3;
-			sens.Hysteresis = (long)(hysteresis * 1000);
+			sens.Hysteresis = (long)(hysteresis * 100);
 			if(minimumThreshold < 0)
 				minimumThreshold = 0;
-			if(minimumThreshold > 5)
-				minimumThreshold = 5;
-			sens.MinimumThreshold = (long)(minimumThreshold * 1000);
+			if(minimumThreshold > 200)
+				minimumThreshold = 200;
+			sens.MinimumThreshold = (long)(minimumThreshold * 100);
 			if(maximumThreshold < 0)
 				maximumThreshold = 0;
-			if(maximumThreshold > 10)
-				maximumThreshold = 10;
+			if(maximumThreshold > 200)
+				maximumThreshold = 200;
 			// The maximum is raised to the minimum before scaling, so the pair is never inverted.
 			if(maximumThreshold < minimumThreshold)
 				maximumThreshold = minimumThreshold;
-			sens.MaximumThreshold = (long)(maximumThreshold * 1000);
+			sens.MaximumThreshold = (long)(maximumThreshold * 100);
 			sens.ProfileConfigDirty = sendSensorUpdate;
 		}
 
