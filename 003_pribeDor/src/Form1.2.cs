@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security;
 using System.ServiceProcess;
 using System.Threading;
 using System.Windows.Forms;
@@ -253,9 +254,9 @@ namespace pribeDor
 
                 try
                 {
-                    // The config XML is built by plain string formatting, so the server, database,
-                    // user and password values are inserted exactly as typed.
-                    DBConnection = string.Format("<connectionStrings> <add name=\"SqlServer\" connectionString=\"Server={0};Database={1};Uid={2};Pwd={3};\" /> </connectionStrings>", txtbxServerName.Text, txtbxDBName.Text, txtbxUserName.Text, txtbxPassword.Text);
+                    // The config XML is built by string formatting; the password is quoted for the
+                    // connection string and the connection string is escaped for the XML attribute.
+                    DBConnection = string.Format("<connectionStrings> <add name=\"SqlServer\" connectionString=\"{0}\" /> </connectionStrings>", SecurityElement.Escape(string.Format("Server={0};Database={1};Uid={2};Pwd={3};", server, databaseName, userName, QuoteConnValue(password))));
 
                     // The activation key and pid are read out of the local store here, so they can
                     // be passed to setConfigValues once the UI thread resumes.
@@ -301,14 +302,17 @@ namespace pribeDor
 
                     try
                     {
-                        txtSMTPHost.Text = themeDict["SMTPHost"];
-                        txtPort.Text = themeDict["SMTPPort"];
-                        txtUser.Text = themeDict["SMTPUser"];
-                        txtPassword.Text = themeDict["SMTPPassword"];
-                        cmbxUseSSL.SelectedItem = true;
-                        txtFEmailAddy.Text = themeDict["SMTPFriendlyEmail"];
-                        txtFName.Text = themeDict["SMTPFROMNAME"];
-                        txtReturnPath.Text = themeDict["SMTPReturnPath"];
+                        btnTestAndCreateDB.Invoke(new Action(() =>
+                        {
+                            txtSMTPHost.Text = themeDict["SMTPHost"];
+                            txtPort.Text = themeDict["SMTPPort"];
+                            txtUser.Text = themeDict["SMTPUser"];
+                            txtPassword.Text = themeDict["SMTPPassword"];
+                            cmbxUseSSL.SelectedItem = true;
+                            txtFEmailAddy.Text = themeDict["SMTPFriendlyEmail"];
+                            txtFName.Text = themeDict["SMTPFROMNAME"];
+                            txtReturnPath.Text = themeDict["SMTPReturnPath"];
+                        }));
 
                         Database.UsingProvider("SQLite", () =>
                         {
@@ -387,7 +391,7 @@ namespace pribeDor
 
                 Database.UsingProvider("SqlServer", () =>
                 {
-                    Database.DefaultProvider.ConnectionString = $"Server={txtbxServerName.Text};Database={txtbxDBName.Text};Uid={txtbxUserName.Text};Pwd={txtbxPassword.Text};";
+                    Database.DefaultProvider.ConnectionString = $"Server={txtbxServerName.Text};Database={txtbxDBName.Text};Uid={txtbxUserName.Text};Pwd={QuoteConnValue(txtbxPassword.Text)};";
 
                     ConfigData sendAdsData = ConfigData.Find("SendAds");
                     ConfigData sendInactivityData = ConfigData.Find("SendInactivityNotifications");
@@ -443,6 +447,12 @@ namespace pribeDor
             {
                 LoadingGif4.Visible = false;
             }
+        }
+        private static string QuoteConnValue(string value)
+        {
+            if (value.IndexOfAny(new[] { ';', '\'', '"', '=' }) < 0 && value.Trim() == value) return value;
+            if (value.IndexOf('\'') < 0) return "'" + value + "'";
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
         private void btnPage1_Click(object sender, EventArgs e)
         {
@@ -528,7 +538,7 @@ namespace pribeDor
 
             Database.UsingProvider("SqlServer", () =>
             {
-                Database.DefaultProvider.ConnectionString = $"Server={txtbxServerName.Text};Database={txtbxDBName.Text};Uid={txtbxUserName.Text};Pwd={txtbxPassword.Text};";
+                Database.DefaultProvider.ConnectionString = $"Server={txtbxServerName.Text};Database={txtbxDBName.Text};Uid={txtbxUserName.Text};Pwd={QuoteConnValue(txtbxPassword.Text)};";
 
 
                 // Reuses account theme 1 when any theme rows exist; otherwise a new one is created

@@ -471,7 +471,7 @@ namespace pribeDor
             {
                 Database.UsingProvider("SqlServer", () =>
                 {
-                    Database.DefaultProvider.ConnectionString = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text, txtbxUserName.Text, txtbxPassword.Text);
+                    Database.DefaultProvider.ConnectionString = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text, txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text));
 
                     //AccountTheme create
                     if (AccountTheme.LoadAll().Count == 0)
@@ -669,7 +669,7 @@ namespace pribeDor
             LoadingGif2.Visible = true;
             label47.Text = "";
             string dbName = txtbxDBName.Text;
-            ConnectionStr = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text, txtbxUserName.Text, txtbxPassword.Text);
+            ConnectionStr = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text, txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text));
 
 
             Thread TestCreate = new Thread(() =>
@@ -757,7 +757,7 @@ namespace pribeDor
             {
                 try
                 {
-                    ConnectionStr = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text, txtbxUserName.Text, txtbxPassword.Text);
+                    ConnectionStr = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text, txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text));
                     TestConnection(ConnectionStr);
                     Database.UsingProvider("SQLite", () =>
                    {
@@ -781,7 +781,7 @@ namespace pribeDor
             {
                 Thread createDB = new Thread(() =>
                 {
-                    ConnectionStr = string.Format("Server={0};Database={3};Uid={1};Pwd={2};", txtbxServerName.Text, txtbxUserName.Text, txtbxPassword.Text, txtbxDBName.Text);
+                    ConnectionStr = string.Format("Server={0};Database={3};Uid={1};Pwd={2};", txtbxServerName.Text, txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text), txtbxDBName.Text);
                     try
                     {
                         RunScriptFromFolder(ConnectionStr, Directorys + themeDict["CreatePath"]);

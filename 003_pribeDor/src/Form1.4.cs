@@ -117,10 +117,10 @@ namespace pribeDor
         }
         private void btnTestCredentials_Click(object sender, EventArgs e)
         {
-            // Values are inserted as typed; a semicolon in the server, user or password text
-            // changes how the connection string is parsed.
+            // Server and user are inserted as typed (a semicolon there changes how the
+            // connection string is parsed); the password is quoted.
             ConnectionStr = string.Format("Server={0};Uid={1};Pwd={2};",
-            txtServerNameTest.Text, txtUserNameTest.Text, txtPasswordTest.Text);
+            txtServerNameTest.Text, txtUserNameTest.Text, QuoteConnValue(txtPasswordTest.Text));
 
             ConnectionTest(ConnectionStr);
 

@@ -123,7 +123,7 @@ namespace pribeDor
                 EllaTix.Database.UsingProvider("SqlServer", () =>
                 {
                     EllaTix.Database.DefaultProvider.ConnectionString= string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text,
-                              txtbxUserName.Text, txtbxPassword.Text);
+                              txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text));
                     
 
                     ConfigData.SetAppSettings("EnterpriseType", EnterpriseType);
@@ -478,7 +478,7 @@ namespace pribeDor
                 // comparison.
                 if (CheckDatabaseExists(string.Format("Server={0};Uid={1};Pwd={2};", txtbxServerName.Text,
                                                                                    txtbxUserName.Text,
-                                                                                   txtbxPassword.Text), txtbxDBName.Text) && _InstallationType != "Update")
+                                                                                   QuoteConnValue(txtbxPassword.Text)), txtbxDBName.Text) && _InstallationType != "Update")
                 {
                     label47.Text = "Database already exist.";
                     throw new Exception("This database already exists.");
@@ -486,7 +486,7 @@ namespace pribeDor
                 else
                 {
                     sqlConnStr = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text,
-                                                                                           txtbxUserName.Text, txtbxPassword.Text);
+                                                                                           txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text));
                     var codeVersion = Assembly.GetExecutingAssembly().GetName().Version;
                     var dbVersion = DataBaseVersion;
                     // Each subfolder under UpgradePath is named as a version, such as 4.1.0.0. new
@@ -566,7 +566,7 @@ namespace pribeDor
                 if (txtServerNameTest.Text.Length == 0)
                     throw new Exception("Server  Name is required");
 
-                sqlConnStr = string.Format("Server={0};Uid={1};Pwd={2};", txtServerNameTest.Text, txtUserNameTest.Text, txtPasswordTest.Text);
+                sqlConnStr = string.Format("Server={0};Uid={1};Pwd={2};", txtServerNameTest.Text, txtUserNameTest.Text, QuoteConnValue(txtPasswordTest.Text));
                 bool isEnglish = false;
                 EllaTix.Database.UsingProvider("SqlServer", () =>
                 {
@@ -751,7 +751,7 @@ namespace pribeDor
         {
             // The database is created while connected to master, because the target database does
             // not exist yet. ExecuteNonQuery and ExecuteScalar read this field.
-            ConnectionStr = string.Format("Server={0};Database=master;Uid={1};Pwd={2};", txtbxServerName.Text, txtbxUserName.Text, txtbxPassword.Text);
+            ConnectionStr = string.Format("Server={0};Database=master;Uid={1};Pwd={2};", txtbxServerName.Text, txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text));
             try
             {
                 // The name is bracket-quoted with "]" doubled, and it is also made a string
@@ -978,7 +978,7 @@ namespace pribeDor
             EllaTix.Database.UsingProvider("SqlServer", () =>
             {
                 EllaTix.Database.DefaultProvider.ConnectionString = string.Format("Server={0};Database={1};Uid={2};Pwd={3};", txtbxServerName.Text, txtbxDBName.Text,
-                              txtbxUserName.Text, txtbxPassword.Text);
+                              txtbxUserName.Text, QuoteConnValue(txtbxPassword.Text));
                 var smtpVals = AccountTheme.Load(1);
                 // The Update and Repair branches are identical. They copy the SMTP settings stored
                 // in AccountTheme 1. Other installation types, or a missing row, get the defaults
