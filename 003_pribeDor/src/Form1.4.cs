@@ -53,17 +53,22 @@ namespace pribeDor
             try
             {
                 // If opening the PDF throws, the catch tries a second guide name in the same
-                // folder; that second call is not guarded, so a failure there propagates to the
-                // caller.
+                // folder; if that also fails, the user is told the guide could not be opened.
                 Process.Start(enterpriseInstall);
             }
             catch
             {
-                // This name has no file extension, so it only opens if a file or folder with
-                // exactly this name exists.
-                enterpriseInstallGuide = "Dalneto 900MHz Enterprise Software Guide";
+                // Second guide name, also a PDF in the same folder.
+                enterpriseInstallGuide = "Dalneto 900MHz Enterprise Software Guide.pdf";
                 enterpriseInstall = Path.Combine(subFolderPath, enterpriseInstallGuide);
-                Process.Start(enterpriseInstall);
+                try
+                {
+                    Process.Start(enterpriseInstall);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("The installation guide could not be opened: " + ex.Message);
+                }
             }
         }
 
