@@ -622,8 +622,10 @@ namespace Belvador
                     {
                         OnProcessData(DM_SensorID, DM_Voltage, DM_RssiInbound, DM_RssiOutbound, DM_State, APNID, DM_RawData, DM_MessageDate, DM_AuthCred, DM_AuthMsg);
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        s += string.Format("\r\nError Reporting Data Message - SID:{0}", DM_SensorID.ToString());
+                        RendaDex.WriteExceptionToLog(this, e);
                     }
                     break;
                 case CMD_SPURIOUS_MESSAGE:
