@@ -250,15 +250,14 @@ namespace EllaTix
                 return false;
             }
 
-            // Equality uses the long key and key column name only; two GUID-keyed records with the
-            // same column name compare equal whatever their GUIDs.
-            return (this.PrimaryKeyValue.Equals(b.PrimaryKeyValue) && this.PrimaryKeyName == b.PrimaryKeyName);
+            // Equality uses the long key, the GUID key and the key column name.
+            return (this.PrimaryKeyValue.Equals(b.PrimaryKeyValue) && this.PrimaryKeyGuidValue.Equals(b.PrimaryKeyGuidValue) && this.PrimaryKeyName == b.PrimaryKeyName);
         }
 
         public override int GetHashCode()
         {
-            // Built from the same two parts as Equals, so equal objects share a hash code.
-            return (this.PrimaryKeyName + this.PrimaryKeyValue.ToString()).GetHashCode();
+            // Built from the same parts as Equals, so equal objects share a hash code.
+            return (this.PrimaryKeyName + this.PrimaryKeyValue.ToString() + this.PrimaryKeyGuidValue.ToString()).GetHashCode();
         }
 
 
