@@ -108,9 +108,11 @@ namespace EllaTix
             MemoryStream msDecrypt = new MemoryStream(Encrypted);
             CryptoStream csDecrypt = new CryptoStream(msDecrypt, Decryptor, CryptoStreamMode.Read);
             byte[] FromEncryption = new byte[Encrypted.Length];
-            csDecrypt.Read(FromEncryption, 0, FromEncryption.Length);
+            int total = 0, n;
+            while ((n = csDecrypt.Read(FromEncryption, total, FromEncryption.Length - total)) > 0)
+                total += n;
 
-            return ASCII.GetString(FromEncryption).TrimEnd("\0".ToCharArray());
+            return ASCII.GetString(FromEncryption, 0, total).TrimEnd("\0".ToCharArray());
         }
 
         #endregion
