@@ -11,10 +11,14 @@ namespace EllaTix
     public static class Database
     {
         static IDBProvider _DefaultProvider;
+        [ThreadStatic]
+        static IDBProvider _ThreadProvider;
         public static IDBProvider DefaultProvider
         {
             get
             {
+                if (_ThreadProvider != null)
+                    return _ThreadProvider;
                 if (_DefaultProvider == null)
                    _DefaultProvider = GetProvider(ConfigurationManager.AppSettings["DBProvider"]);
                 return _DefaultProvider;
@@ -45,15 +49,15 @@ namespace EllaTix
 
         public static void UsingProvider(string dBProvider, Action method)
         {
-            IDBProvider d = _DefaultProvider;
-            _DefaultProvider = GetProvider(dBProvider);
+            IDBProvider d = _ThreadProvider;
+            _ThreadProvider = GetProvider(dBProvider);
             try
             {
                 method();
             }
             finally
             {
-                _DefaultProvider = d;
+                _ThreadProvider = d;
             }
         }
 
