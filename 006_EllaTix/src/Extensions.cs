@@ -422,7 +422,8 @@ namespace EllaTix
 
             foreach (string f in Files)
             {
-                Asm = Assembly.LoadFile(f);
+                try { Asm = Assembly.LoadFile(f); }
+                catch (BadImageFormatException) { continue; }
                 // Compared by full name so an assembly already in the domain is not loaded a
                 // second time.
                 if (!LoadedAssemblyNames.Contains(Asm.FullName))
@@ -440,7 +441,7 @@ namespace EllaTix
             _value.Tables[0].TableName = "Option";
             // Line breaks are stripped and quotes backslash-escaped so the XML can sit inside a
             // quoted script string literal.
-            return _value.GetXml().Replace("\r", "").Replace("\n", "").Replace("'", "\\'").Replace("\"", "\\\"");
+            return _value.GetXml().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"");
         }
 
         public static string GetSelectXML(this DataTable _value)
@@ -453,7 +454,7 @@ namespace EllaTix
                 ds.Tables.Add(_value);
             }
             _value.TableName = "Option";
-            return _value.DataSet.GetXml().Replace("\r", "").Replace("\n", "").Replace("'", "\\'").Replace("\"", "\\\"");
+            return _value.DataSet.GetXml().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"");
         }
 
         /// <summary>
