@@ -27,8 +27,8 @@ namespace EllaTix
 		#region public functins
 
 		/// <summary>
-		/// Fill errors are swallowed, so a failed query returns an empty DataSet with no tables,
-		/// and callers that index Tables[0] will then throw. The command and its connection are
+		/// Fill errors are passed on to the caller, so a failed query does not return an empty
+		/// DataSet. The command and its connection are
 		/// disposed either way.
 		/// </summary>
 		public DataSet ExecuteQuery(IDbCommand cmd)
@@ -48,6 +48,7 @@ namespace EllaTix
 					}
 					catch (Exception)
 					{
+						throw;
 					}
 				}
 			}
@@ -668,9 +669,9 @@ namespace EllaTix
 								else
 								{
 									anyDefaultChange = true;
-									// The old default is dropped only if one exists, and by the
-									// name df_<table>_<column>, so a default created under any
-									// other name cannot be dropped this way.
+									// The old default is dropped only if one exists; its name is
+									// looked up by column, so a default created under any
+									// name is found.
 									dropDefaultFirst = !(row["Column_Default"] == DBNull.Value);
 								}
 
@@ -684,7 +685,7 @@ namespace EllaTix
 							{
 								if (dropDefaultFirst)
 								{
-									sbUpFields.AppendFormat("\r\n\r\nALTER TABLE dbo.[{0}] \r\n\tDROP CONSTRAINT df_{0}_{1}; \r\n", dbClass.TableName, dBPropAtt.ColumnName);
+									sbUpFields.AppendFormat("\r\n\r\nDECLARE @df sysname;\r\nSELECT @df = name FROM sys.default_constraints WHERE parent_object_id = OBJECT_ID(N'dbo.[{0}]') AND parent_column_id = COLUMNPROPERTY(OBJECT_ID(N'dbo.[{0}]'), N'{1}', 'ColumnId');\r\nIF @df IS NOT NULL\r\n\tEXEC(N'ALTER TABLE dbo.[{0}] DROP CONSTRAINT [' + @df + N']');\r\nGO\r\n", dbClass.TableName, dBPropAtt.ColumnName);
 								}
 
 								// add a new default constraint
