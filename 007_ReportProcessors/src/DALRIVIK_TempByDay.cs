@@ -94,7 +94,7 @@ namespace ReportProcessors
                 {
                     // The reading comes from the "5A" column of each data row, and the date uses
                     // the default string form of its value.
-                    CSVString.AppendFormat("{0},\"{1}\",{2},\"{3}\"\r\n", id, System.Net.WebUtility.HtmlDecode(name), row["Date"], row["5A"]);
+                    CSVString.AppendFormat("{0},\"{1}\",{2},\"{3}\"\r\n", id, System.Net.WebUtility.HtmlDecode(name).Replace("\"", "\"\""), row["Date"], row["5A"]);
                 }
             } 
         }
