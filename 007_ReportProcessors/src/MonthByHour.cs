@@ -34,15 +34,17 @@ namespace ReportProcessors
 		{
 			PdfDocument document = new PdfDocument();
 			document.Info.Title = name;
-			PdfPage page = document.AddPage();
-			page.Size = PageSize.Letter;
-			page.Orientation = PdfSharpCore.PageOrientation.Landscape;
-			XGraphics gfx = XGraphics.FromPdfPage(page);
 			DocumentRenderer renderer = new DocumentRenderer(doc);
 			renderer.PrepareDocument();
-			// Only page 1 of the MigraDoc layout is drawn onto one PDF page, so a table taller
-			// than one page is cut off rather than continued.
-			renderer.RenderPage(gfx, 1);
+			// Each page of the landscape Letter layout is drawn onto its own landscape Letter PDF
+			// page, so a table taller than one page continues on the next.
+			for (int i = 1; i <= renderer.FormattedDocument.PageCount; i++)
+			{
+				PdfPage page = document.AddPage();
+				page.Size = PageSize.Letter;
+				page.Orientation = PdfSharpCore.PageOrientation.Landscape;
+				renderer.RenderPage(XGraphics.FromPdfPage(page), i);
+			}
 			
 			using (var ms = new MemoryStream())
 			{
@@ -61,6 +63,8 @@ namespace ReportProcessors
 			Document doc = new Document();
 			DefineStyles(doc);
 			Section section = doc.AddSection();
+			section.PageSetup.PageFormat = PageFormat.Letter;
+			section.PageSetup.Orientation = Orientation.Landscape;
 			BuildHeader(doc, info, name);
 			// Names are stored HTML-encoded, so they are decoded before display and before use as
 			// the bookmark text.
