@@ -595,7 +595,8 @@ namespace velnoRio
             response = new byte[header.Length + 2 + 4];
             Array.Copy(header, 0, response, 0, header.Length);
             Array.Copy(BitConverter.GetBytes(Convert.ToUInt16(65535)), 0, response, header.Length, 2);
-            Array.Copy(BitConverter.GetBytes((uint)sf.SensorFirmwareID), 0, response, header.Length + 2, 4);
+            if (sf != null)
+                Array.Copy(BitConverter.GetBytes((uint)sf.SensorFirmwareID), 0, response, header.Length + 2, 4);
             return response;
         }
         private byte[] SensorFirmwareOTA(Gateway gateway, long firmwareID, ref int length)
@@ -615,7 +616,7 @@ namespace velnoRio
                     TimedCache.AddObjectToCach(cachName, sfBytes, new TimeSpan(0, 5, 0));
                 }
 
-                length = sfBytes.Length;
+                length = sfBytes == null ? 0 : sfBytes.Length;
                 return sfBytes;
             }
         }
@@ -624,7 +625,7 @@ namespace velnoRio
             byte[] response;
             int length = 0;
             byte[] sfBytes = SensorFirmwareOTA(gateway, firmwareID, ref length);
-            if (sfBytes.Length != 0)
+            if (sfBytes != null && sfBytes.Length != 0)
             {
                 int newSection = section;
                 if (_IsEnterprise)
@@ -717,7 +718,8 @@ namespace velnoRio
             response = new byte[header.Length + 2 + 4];
             Array.Copy(header, 0, response, 0, header.Length);
             Array.Copy(BitConverter.GetBytes(Convert.ToUInt16(65535)), 0, response, header.Length, 2);
-            Array.Copy(BitConverter.GetBytes((uint)bf.BSNFirmwareID), 0, response, header.Length + 2, 4);
+            if (bf != null)
+                Array.Copy(BitConverter.GetBytes((uint)bf.BSNFirmwareID), 0, response, header.Length + 2, 4);
             return response;
         }        
     }
