@@ -30,7 +30,7 @@ namespace velnoRio
 					sensorGateway.LastKnownNetworkID = packet.Payload[1];
 					sensorGateway.LastKnownChannel = packet.Payload[2];
 
-					if (packet.Payload.Length > 3)
+					if (packet.Payload.Length > 5)
 					{
 						sensorGateway.CurrentSignalStrength = packet.Payload[3];
 						sensorGateway.CellNetworkType = packet.Payload[4];
@@ -52,20 +52,20 @@ namespace velnoRio
 							case 22:
 							case 23:
 								sensorGateway.CurrentSignalStrength = packet.Payload[4];
-								sensorGateway.CellNetworkType = packet.Payload[5];
+								if (packet.Payload.Length > 5) sensorGateway.CellNetworkType = packet.Payload[5];
 								break;
 							case 24:
 							case 25:
 							case 26:
 							case 27:
 								sensorGateway.CurrentSignalStrength = packet.Payload[4];
-								sensorGateway.CellNetworkType = packet.Payload[6];
+								if (packet.Payload.Length > 6) sensorGateway.CellNetworkType = packet.Payload[6];
 								break;
 							case 30:
 							case 32:
 							case 36:
 								sensorGateway.CurrentSignalStrength = packet.Payload[4];
-								sensorGateway.CellNetworkType = packet.Payload[5];
+								if (packet.Payload.Length > 5) sensorGateway.CellNetworkType = packet.Payload[5];
 								break;
 							default:
 								break;
@@ -114,7 +114,7 @@ namespace velnoRio
 			catch (Exception e)
 			{
 				e.Log("TCPServer.EncryptPacket(Gateway sensorGateway, byte[] responseBuffer)");
-				return responseBuffer;
+				throw;
 			}
 		}
 
