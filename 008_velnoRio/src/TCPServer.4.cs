@@ -92,6 +92,11 @@ namespace velnoRio
                 }
                 else
                 {
+                    if (fData == null)
+                    {
+                        gateway.UpdateRadioFirmware = false;
+                        return null;
+                    }
                     MSAPI msapi = new MSAPI(Gateway.InitiateFirmwareUpdate(gateway.GatewayID, gateway.RadioFirmwareUpdateID, fData.Length, (int)eCommand.ServerInitiateFirmwareUpdate), (byte)0);
 
                     // Layout: the header, a 2-byte count of 1, then the MSAPI frame.
