@@ -56,9 +56,9 @@ namespace velnoRio
                         overallCountOld = RetrieveSensorMessages(gateway, packet, ackMessages, outboundMessage, overallCountOld, BSNSupportsUrgentMessages, AffectedSensors);
                     }
 
-                    outboundMessage.Messages = ackMessages.ToArray();
                 }
 
+                outboundMessage.Messages = ackMessages.ToArray();
                 byte[] msgAck = null;
                 if (outboundMessage.SensorToUpdateFirmware != null)
                 {
@@ -139,7 +139,7 @@ namespace velnoRio
                                 {
                                     MSAPI msg = new MSAPI(AC, Urgent ? (byte)MessagePriority.Urgent : (byte)MessagePriority.Default);
                                     // When the next frame would exceed the gateway's down-message
-                                    // size, More is set and this sensor's commands stop. Because
+                                    // size, More is set and all sensor processing stops. Because
                                     // the counter has already been incremented, the skipped
                                     // command is numbered so the next request can resume from it.
                                     if (ms.Length + msg.frame.Length > gateway.GatewayType.DownMessageSize)
@@ -162,6 +162,8 @@ namespace velnoRio
                         // processing for this packet, not just this sensor.
                         break;
                     }
+                    if (outboundMessage.More)
+                        break;
                 }
 
                 if (sensor.SensorPrintDirty && ConfigData.AppSettings("IsSuperAdmin").ToBool() && !ConfigData.AppSettings("IsEnterprise").ToBool())
