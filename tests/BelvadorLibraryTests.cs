@@ -85,6 +85,9 @@ namespace Tests
 
             var multiStage = _ApplicationBase.CreateApplicationBase(0, new byte[] { 0x66, 0x08, 0xC6, 0x11, 0x20, 0, 0, 1, 5, 1 }, 125);
             Assert.Equal(new object[] { 21.5, 45.5, true, false, true, false }, multiStage.Data.Select(d => d.Data));
+
+            Assert.Equal(4.7, Value(_ApplicationBase.CreateApplicationBase(0, BitConverter.GetBytes((ushort)4700), 24), "KOhms"));
+            Assert.Equal(0.0, Value(_ApplicationBase.CreateApplicationBase(0x10, BitConverter.GetBytes((ushort)4700), 24), "KOhms"));
         }
 
         [Fact]
@@ -147,6 +150,25 @@ namespace Tests
             Assert.Equal(720, MultiStageThermostatBase.GetFanOnInterval(thermostat));
             Assert.Equal(100, MultiStageThermostatBase.GetFanStartTimeForHeater(thermostat));
             Assert.Equal(-100, MultiStageThermostatBase.GetFanStartDelayForCooler(thermostat));
+
+            BaseApplication.Sensor single = NewSensor();
+            bool saved;
+            ThermostatBase.SensorEdit(single, null, null, 20, 30, null, null, null, null, null, null, null, null, null, 200, 720, null, null, null, null, out saved);
+            Assert.Equal(new double[] { 30, 32 }, new[] { ThermostatBase.GetHeatingThreshold(single), ThermostatBase.GetCoolingThreshold(single) });
+            Assert.Equal(new[] { 200, 720 }, new[] { ThermostatBase.GetFanOnPeriod(single), ThermostatBase.GetFanOnInterval(single) });
+
+            BaseApplication.Sensor rtd = NewSensor();
+            TemperatureRTDBase.SensorEdit(rtd, null, null, null, 20, 30, null, null);
+            Assert.True(rtd.ProfileConfigDirty);
+
+            BaseApplication.Sensor co = NewSensor();
+            CO_MeterBase.SensorEdit(co, null, null, null, null, null, -20, 30, null, null);
+            Assert.Equal(new[] { -20.0, 30.0 }, new[] { CO_MeterBase.TemperatureMinimumThreshold(co), CO_MeterBase.TemperatureMaximumThreshold(co) });
+
+            BaseApplication.Sensor pirHumidity = NewSensor();
+            PIRHumidityBase.SetHumidityMinThresh(pirHumidity, 45.5);
+            PIRHumidityBase.SetTemperatureMinThresh(pirHumidity, -10);
+            Assert.Equal(new[] { 45.5, -10 }, new[] { PIRHumidityBase.GetHumidityMinThresh(pirHumidity), PIRHumidityBase.GetTemperatureMinThresh(pirHumidity) });
 
 #pragma warning disable CS0618
             BaseApplication.Sensor legacy = NewSensor();

@@ -82,6 +82,14 @@ namespace Tests
             Database.UsingProvider("MySql", () => inside = Database.DefaultProvider.GetType().Name);
             Assert.Equal("MySqlDBProvider", inside);
             Assert.Same(before, Database.DefaultProvider);
+            string otherThread = null;
+            Database.UsingProvider("MySql", () =>
+            {
+                var thread = new System.Threading.Thread(() => otherThread = Database.DefaultProvider.GetType().Name);
+                thread.Start();
+                thread.Join();
+            });
+            Assert.Equal("SQLiteDBProvider", otherThread);
             Assert.Throws<NotImplementedException>(() => Database.GetProvider("Oracle"));
         }
 
@@ -151,7 +159,9 @@ namespace Tests
 
                 var child = new TestChild { ParentID = parent.ParentID, Note = "first" };
                 child.Save();
-                new TestChild { ParentID = empty.ParentID }.Save();
+                var second = new TestChild { ParentID = empty.ParentID };
+                second.Save();
+                Assert.NotEqual(child, second);
                 child.Note = "changed";
                 child.Save();
                 Assert.Equal("changed", BaseDBObject.Load<TestChild>(child.ChildID).Note);

@@ -62,7 +62,7 @@ namespace Tests
 
         [Theory]
         [InlineData("AccountReport", "Account", "\"7992739871\",\"12\"\" Freezer\",\"IM3\"")]
-        [InlineData("DALRIVIK_TempByDay", "TempByDay", "11,\"Freezer 1\",12/01/2026,\"-18.5\"")]
+        [InlineData("DALRIVIK_TempByDay", "TempByDay", "11,\"12\"\" Freezer\",12/01/2026,\"-18.5\"")]
         public void CsvProcessorsWriteTheirRows(string processor, string data, string line)
         {
             TempFile file = Processor(processor).Process(new ReportSchedule { Name = "Test Report" }, ReportData.Get(data)).Single();
@@ -175,7 +175,7 @@ namespace Tests
             info.Columns.Add("Date", typeof(DateTime)); info.Columns.Add("BeginDate", typeof(DateTime));
             info.Rows[0]["Date"] = new DateTime(2026, 12, 13, 8, 0, 0); info.Rows[0]["BeginDate"] = new DateTime(2026, 12, 1);
             return Set(info,
-                Table(new[] { "SensorID", "SensorName" }, new object[] { 11, "Freezer 1" }),
+                Table(new[] { "SensorID", "SensorName" }, new object[] { 11, "12&quot; Freezer" }),
                 Table(new[] { "Date", "5A" }, new object[] { "12/01/2026", -18.5 }, new object[] { "12/02/2026", -18.1 }));
         }
 

@@ -148,6 +148,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SensorList_Response2_ShortNetworkInfoFromACellGateway_IsRecordedAndAnswered()
+        {
+            Listen();
+            _Gateway.GatewayTypeID = (long)eGatewayType.GatewayLTE_M;
+            _Gateway.Save();
+
+            byte[] reply = SendTcp(Packet(_Gateway.GatewayID, 0, 2).Concat(new byte[] { 1, 0, 7, 9, 42 }).ToArray());
+
+            Assert.Equal((uint)_Gateway.GatewayID, BitConverter.ToUInt32(reply, 0));
+            Assert.Equal(42, Gateway.Load(_Gateway.GatewayID).CurrentSignalStrength);
+        }
+
+        [Fact]
         public void TestAndRoutingProbes_Answer()
         {
             Listen();
