@@ -394,11 +394,9 @@ namespace Belvador
 
         public static long GetAveragingInterval(BaseApplication.ISensor sensor)
         {
-            // 1000 or more is milliseconds (older firmware, and UpdateSensorProfileConfig2 on any
-            // firmware); smaller values are already seconds. 5 and 5000 both read as 5.
-            if (sensor.Calibration3 >= 1000)
-                return sensor.Calibration3 / 1000;
-            return sensor.Calibration3;
+            // Stored as the 0-150 A meter stores it: milliseconds from older firmware and the legacy
+            // setter, seconds from newer firmware.
+            return CurrentZeroToOneFiftyAmpBase.GetAveragingInterval(sensor);
         }
 
         public static long GetCurrentShiftAware(BaseApplication.ISensor sensor)

@@ -327,14 +327,12 @@ namespace Belvador
         #endregion Profile Config 1 Methods
         #region Profile Config 2 Methods
         /// <summary>
-        /// 1000 or more is milliseconds (older firmware, and UpdateSensorProfileConfig2 on any
-        /// firmware); smaller values, such as the default 5, are already seconds.
+        /// Stored as the 0-150 A meter stores it: milliseconds from older firmware and the legacy
+        /// setter, seconds (such as the default 5) from newer firmware.
         /// </summary>
         public static long GetAveragingInterval(ISensor sensor)
         {
-            if (sensor.Calibration3 >= 1000)
-                return sensor.Calibration3/1000;
-            return sensor.Calibration3;
+            return CurrentZeroToOneFiftyAmpBase.GetAveragingInterval(sensor);
         }
         public static long GetCurrentShiftAware(ISensor sensor)
         {
