@@ -267,7 +267,8 @@ namespace Tests
                 SendTcp(Packet(_Gateway.GatewayID, 0, 0, Reading(240)));
                 SendTcp(Packet(_Gateway.GatewayID, 0, 0, Reading(300)));
 
-                for (int i = 0; i < 100 && !smtp.ReceivedEmail.Any(m => m.Subject == "Too warm"); i++)
+                // The server marks the notification Sent after the mail has gone, so both are awaited.
+                for (int i = 0; i < 100 && !(smtp.ReceivedEmail.Any(m => m.Subject == "Too warm") && Database.ExecuteScalar<long>("SELECT COUNT(*) FROM NotificationRecorded WHERE Status = 'Sent'") > 0); i++)
                     System.Threading.Thread.Sleep(100);
                 Assert.Equal("ops@example.com", smtp.ReceivedEmail.Single(m => m.Subject == "Too warm").ToAddresses[0].Address);
                 Assert.Equal(1L, Database.ExecuteScalar<long>("SELECT COUNT(*) FROM NotificationRecorded WHERE Status = 'Sent'"));
