@@ -462,7 +462,9 @@ namespace Belvador
                 SendWaitingMessage_V10(message.msgID);
 
             // The head of a sensor's queue stays in place until a matching ack arrives. A spurious
-            // or non-matching reply resends the head.
+            // or non-matching reply resends the head. Each frame is handled on its own thread, so
+            // the queues are changed under a lock.
+            lock (WMSGDict)
             if (this.WMSGDict.ContainsKey(message.msgID))
                 if (WMSGDict[message.msgID].Count != 0)
                 {
@@ -547,6 +549,7 @@ namespace Belvador
 
         private void ClearSensorBoundMessages_V10()
         {
+            lock (WMSGDict)
             WMSGDict.Clear();
         }
 
@@ -559,7 +562,7 @@ namespace Belvador
 
                 return this.MSP_Sender(msg);
             }
-            else
+            else lock (WMSGDict)
             {
                 // The wait request goes out only when the queue turns non-empty, that is, before
                 // the first message is enqueued, not for each message.
@@ -767,6 +770,8 @@ namespace Belvador
             if (!(msg.CalcFrameCRC() == msg.FrameCRC))
                 return;
 
+            // Each frame is handled on its own thread, so the queues are changed under this lock.
+            lock (WMSGDict_2)
             {
                 long id = msg.ExtractCMDAddress();
 
@@ -877,6 +882,7 @@ namespace Belvador
         #region Functions/Events specific to V2.0 API
         private void ClearSensorBoundMessages_V20()
         {
+            lock (WMSGDict_2)
             WMSGDict_2.Clear();
         }
 
@@ -906,7 +912,7 @@ namespace Belvador
                 // returns an empty string.
                 if (id == GlobalAPN.SID)//Self directed commands
                     return MAPI_Sender(msg);
-                else if (id != 0)
+                else if (id != 0) lock (WMSGDict_2)
                 {
                     if (!WMSGDict_2.ContainsKey(id))
                         WMSGDict_2.Add(id, new Queue<MSAPI>());
