@@ -352,6 +352,15 @@ namespace Tests
 
             Assert.Equal(MSAPI.CMD_READ_DATASECTOR_REQUEST, new MSAPI(reply.Skip(18).ToArray()).Command);
             Assert.False(Gateway.Load(_Gateway.GatewayID).RetreiveNetworkInfo);
+
+            // A version 1 gateway gets its down messages through the other queue builder.
+            _Sensor.ReadProfileConfig1 = true;
+            _Sensor.Save();
+            byte[] versionOne = Packet((uint)_Gateway.CSNetID, (uint)_Gateway.GatewayID, 1);
+            versionOne[8] = 1;
+            MSAPI read = new MSAPI(SendTcp(versionOne).Skip(18).ToArray());
+            Assert.Equal(MSAPI.CMD_READ_DATASECTOR_REQUEST, read.Command);
+            Assert.Equal((byte)Config.Profile_Config1, read.frame[read.CommandIndex + 5]);
         }
 
         [Fact]

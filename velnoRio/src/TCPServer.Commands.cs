@@ -569,7 +569,7 @@ namespace velnoRio
 
                         if (sensor.ReadProfileConfig1)
                         {
-                            MSAPI api = new MSAPI(sensor.ReadProfileConfig(21), 0);
+                            MSAPI api = new MSAPI(sensor.ReadProfileConfig(28), 0);
 
                             outboundMessage = CheckDownMessagePacketLength(api.frame.Length, output, data, outboundMessage, gateway);
 
