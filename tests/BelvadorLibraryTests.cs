@@ -85,6 +85,7 @@ namespace Tests
 
             var multiStage = _ApplicationBase.CreateApplicationBase(0, new byte[] { 0x66, 0x08, 0xC6, 0x11, 0x20, 0, 0, 1, 5, 1 }, 125);
             Assert.Equal(new object[] { 21.5, 45.5, true, false, true, false }, multiStage.Data.Select(d => d.Data));
+            Assert.True(((MultiStageThermostatBase)_ApplicationBase.CreateApplicationBase(0, new byte[] { 0x66, 0x08, 0xC6, 0x11, 0x20, 0, 1, 1, 5, 1 }, 125)).SettingsLockout);
 
             Assert.Equal(4.7, Value(_ApplicationBase.CreateApplicationBase(0, BitConverter.GetBytes((ushort)4700), 24), "KOhms"));
             Assert.Equal(0.0, Value(_ApplicationBase.CreateApplicationBase(0x10, BitConverter.GetBytes((ushort)4700), 24), "KOhms"));
@@ -140,8 +141,9 @@ namespace Tests
 
             BaseApplication.Sensor vibration = NewSensor();
             vibration.FirmwareVersion = "16.34.22.5";
-            VibrationMeterBase.SensorEdit(vibration, null, null, true, 12.3, null, null, 2, null, null, null);
-            Assert.Equal(new[] { 2, 1, 123 }, new[] { VibrationMeterBase.GetMeasurementMethod(vibration), VibrationMeterBase.GetEnableAveraging(vibration), VibrationMeterBase.GetVibrationAwareThreshold(vibration) });
+            VibrationMeterBase.SensorEdit(vibration, null, null, true, 12.3, 2.5, null, 2, null, 100, null);
+            Assert.Equal(new[] { 2, 1, 123, 25, 100 }, new[] { VibrationMeterBase.GetMeasurementMethod(vibration), VibrationMeterBase.GetEnableAveraging(vibration), VibrationMeterBase.GetVibrationAwareThreshold(vibration),
+                VibrationMeterBase.GetVibrationAwareBuffer(vibration), VibrationMeterBase.GetVibrationIntensityThreshold(vibration) });
 
             BaseApplication.Sensor thermostat = NewSensor();
             MultiStageThermostatBase.SensorEdit(thermostat, null, null, null, null, null, null, null, null,
@@ -150,6 +152,15 @@ namespace Tests
             Assert.Equal(720, MultiStageThermostatBase.GetFanOnInterval(thermostat));
             Assert.Equal(100, MultiStageThermostatBase.GetFanStartTimeForHeater(thermostat));
             Assert.Equal(-100, MultiStageThermostatBase.GetFanStartDelayForCooler(thermostat));
+            Assert.Equal(0x80000000u, 0u.SetBit(true, 31));
+            Assert.Equal(0x100000000L, 0x100000001L.SetBit(false, 0));
+            Assert.False(0x100000000L.GetBit(31));
+
+            Belvador.Sensor quad = new Belvador.Sensor();
+            FilteredQuadTemperatureBase.UpdateSensorCalibration(quad, 20, true);
+            QuadTemperatureBase.UpdateSensorCalibration(quad, 21.5, true);
+            Assert.Equal(215, quad.Calibration1);
+            Assert.Throws<Exception>(() => QuadTemperatureBase.UpdateSensorCalibration(quad, 126, true));
 
             BaseApplication.Sensor single = NewSensor();
             bool saved;
@@ -298,6 +309,7 @@ namespace Tests
             Assert.Equal(12, read.ConfigSection);
             Assert.Equal(Enumerable.Repeat((byte)0x5A, 32), read.Data);
             Assert.True(ack.isAck2Command(cmd));
+            Assert.False(new MSP(new MSP(MSP.MSPTYPE_MNP, 1234, 0x15, new byte[] { MSP.MTYPE_MDF, 0x01, 0xFF }).msp).isAck2Command(cmd));
 
             ack.msp[20] ^= 0xFF;
             Assert.Equal(string.Empty, ack.MSP_RX_SHandler());

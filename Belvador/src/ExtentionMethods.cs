@@ -145,19 +145,16 @@ namespace Belvador
         public static uint SetBit(this uint value, bool b, int position)
         {
 
-            // The shift is done in int, so position 31 gives a negative int and Convert.ToUInt32
-            // throws. Positions are taken modulo 32.
-            if (b) return (value |= System.Convert.ToUInt32(1 << position));
-            else return (value &= ~System.Convert.ToUInt32(1 << position));
+            // Positions are taken modulo 32.
+            if (b) return (value |= 1u << position);
+            else return (value &= ~(1u << position));
 
         }
 
         public static long SetBit(this long value, bool b, int position)
         {
-            // The mask is 32 bits, so bits 32 and above cannot be addressed. Clearing also zeroes
-            // the upper 32 bits of the long.
-            if (b) return (value |= System.Convert.ToUInt32(1 << position));
-            else return (value &= ~System.Convert.ToUInt32(1 << position));
+            if (b) return (value |= 1L << position);
+            else return (value &= ~(1L << position));
         }
 
         public static bool GetBit(this uint b, int bitnumber)
@@ -166,9 +163,7 @@ namespace Belvador
         }
         public static bool GetBit(this long b, int bitnumber)
         {
-            // The mask is an int, sign-extended to long, so position 31 also tests every bit above
-            // it.
-            return (b & (1 << bitnumber)) != 0;
+            return (b & (1L << bitnumber)) != 0;
         }
 
         /// <summary>

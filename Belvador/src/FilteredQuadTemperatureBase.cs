@@ -302,13 +302,13 @@ namespace Belvador
         }
         public static void UpdateSensorCalibration(Sensor sensor, double actualTemp, bool sendSensorUpdate)
         {
-            // The value is scaled to tenths and then rounded, so 21.6 gives 216.
-            // The range check runs after the assignment and after the dirty flags are cleared, so
-            // an out-of-range value is already stored when the exception is thrown.
+            // The value is scaled to tenths and then rounded, so 21.6 gives 216; the range is -40.0
+            // to 125.0 degrees. The range check runs after the assignment and after the dirty flags
+            // are cleared, so an out-of-range value is already stored when the exception is thrown.
             sensor.Calibration1 = Convert.ToInt64(actualTemp * 10);
             sensor.ProfileConfigDirty = false;
             sensor.ProfileConfig2Dirty = false;
-            if (sensor.Calibration1 < -40 || sensor.Calibration1 > 125)
+            if (sensor.Calibration1 < -400 || sensor.Calibration1 > 1250)
                 throw new Exception("Calibration value out of range!");
 
             sensor.PendingActionControlCommand = sendSensorUpdate;

@@ -94,7 +94,7 @@ namespace Belvador
         {
             if (msp[MNPIdx + 8] == MTYPE_ERROR)
                 return true;
-            if (msp[MNPIdx + 10] == MTYPE_ERROR)
+            if (msp[MNPIdx + 8] == MTYPE_ACK && msp[MNPIdx + 10] == MTYPE_ERROR)
                 return true;
             if(msp[MNPIdx + 8] != MTYPE_ACK)
                 return false;

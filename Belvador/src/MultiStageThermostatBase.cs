@@ -215,7 +215,8 @@ namespace Belvador
             retval.FanOverrideMode = GetBit(two, 5);
             retval.OccupiedOverride = GetBit(two, 6);
             retval.UnoccupiedOverride = GetBit(two, 7);
-            retval.SettingsLockout = GetBit(three, 8);
+            // Byte 6 carries the lockout flag in its bit 0, the bit after byte 5's bits 0-7.
+            retval.SettingsLockout = GetBit(three, 0);
             retval.HvacStatus = rawData[7];
             retval.SystemType = rawData[8];
             // An unknown mode code yields an empty string, not an exception.

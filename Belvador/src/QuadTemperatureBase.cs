@@ -381,7 +381,8 @@ namespace Belvador
         public static void UpdateSensorCalibration(Sensor sensor, double actualTemp, bool sendSensorUpdate)
         {
             // actualTemp is multiplied by 10 and then rounded to a whole number of tenths, for
-            // example 5.4 to 54. The range check applies to this scaled value.
+            // example 5.4 to 54. The range check applies to this scaled value: -40.0 to 125.0
+            // degrees.
             sensor.Calibration1 = Convert.ToInt64(actualTemp * 10);
 
             // Both profile flags are cleared before the range check, so when the exception is
@@ -389,7 +390,7 @@ namespace Belvador
             sensor.ProfileConfigDirty = false;
             sensor.ProfileConfig2Dirty = false;
 
-            if (sensor.Calibration1 < -40 || sensor.Calibration1 > 125)
+            if (sensor.Calibration1 < -400 || sensor.Calibration1 > 1250)
             {
                 throw new Exception("Calibration value out of range!");
             }

@@ -277,14 +277,13 @@ namespace Belvador
       }
       if (vibrationIntensityThreshold != null)
       {
-        // Plain assignment, so it clears the aware buffer packed in the upper 16 bits of
-        // Calibration3.
+        // Goes into the low 16 bits of Calibration3 and keeps the aware buffer above it.
         if (vibrationIntensityThreshold < 0)
-          sens.Calibration3 = 0;
+          VibrationMeterBase.SetVibrationIntensityThreshold(sens, 0);
         else if (vibrationIntensityThreshold > 127)
-          sens.Calibration3 = 127;
+          VibrationMeterBase.SetVibrationIntensityThreshold(sens, 127);
         else
-          sens.Calibration3 = (int)vibrationIntensityThreshold;
+          VibrationMeterBase.SetVibrationIntensityThreshold(sens, (int)vibrationIntensityThreshold);
         sendProfileConfigUpdate2 = true;
       }
 
