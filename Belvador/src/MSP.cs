@@ -94,10 +94,10 @@ namespace Belvador
         {
             if (msp[MNPIdx + 8] == MTYPE_ERROR)
                 return true;
-            if (msp[MNPIdx + 8] == MTYPE_ACK && msp[MNPIdx + 10] == MTYPE_ERROR)
-                return true;
             if(msp[MNPIdx + 8] != MTYPE_ACK)
                 return false;
+            if (msp[MNPIdx + 10] == MTYPE_ERROR)
+                return true;
             if (msp[MNPIdx + 9] != cmd.msp[10])
                 return false;
             switch (msp[MNPIdx + 9])
