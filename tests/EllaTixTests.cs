@@ -55,6 +55,11 @@ namespace Tests
         public long ParentID { get { return _ParentID; } set { _ParentID = value; } }
         private long _ParentID = long.MinValue;
 
+        [DBProp("OtherParentID")]
+        [DBForeignKey("TestParent", "ParentID")]
+        public long OtherParentID { get { return _OtherParentID; } set { _OtherParentID = value; } }
+        private long _OtherParentID = long.MinValue;
+
         [DBProp("Note", MaxLength = int.MaxValue)]
         public string Note { get { return _Note; } set { _Note = value; } }
         private string _Note = string.Empty;

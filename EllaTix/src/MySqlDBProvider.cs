@@ -423,7 +423,7 @@ namespace EllaTix
                                                                         , dbProp.IsPrimaryKey ? " AUTO_INCREMENT" : "");
                     }
                     if (dbForkey != null)
-                        constraints.AppendFormat("\r\n\tCONSTRAINT `FK_{0}_{1}` FOREIGN KEY (`{2}`) REFERENCES `{1}` (`{3}`),", dbClass.TableName, dbForkey.ReferenceTableName, dbProp.ColumnName, dbForkey.ReferenceColumnName);
+                        constraints.AppendFormat("\r\n\tCONSTRAINT `FK_{0}_{2}` FOREIGN KEY (`{2}`) REFERENCES `{1}` (`{3}`),", dbClass.TableName, dbForkey.ReferenceTableName, dbProp.ColumnName, dbForkey.ReferenceColumnName);
                 }
             }
             System.Text.StringBuilder sql = new System.Text.StringBuilder();
@@ -638,9 +638,10 @@ namespace EllaTix
                         string currentFK = string.Empty;
                         foreach (System.Data.DataRow col in ds.Tables[1].Rows)
                         {
-                            // An existing key is matched by its referenced table and column only,
-                            // not by the local column.
-                            if (col["Referenced_Table_Name"].ToStringSafe().ToLower() == dbForkey.ReferenceTableName.ToLower()
+                            // An existing key is matched by its local column and its referenced
+                            // table and column.
+                            if (col["Column_Name"].ToStringSafe().ToLower() == dbProp.ColumnName.ToLower()
+                                && col["Referenced_Table_Name"].ToStringSafe().ToLower() == dbForkey.ReferenceTableName.ToLower()
                                 && col["Referenced_Column_Name"].ToStringSafe().ToLower() == dbForkey.ReferenceColumnName.ToLower())
                             {
                                 currentFK = col["Constraint_Name"].ToStringSafe();
@@ -648,7 +649,7 @@ namespace EllaTix
                             }
                         }
 
-                        string proposedFK = string.Format("FK_{0}_{1}", dbClass.TableName, dbForkey.ReferenceTableName);
+                        string proposedFK = string.Format("FK_{0}_{1}", dbClass.TableName, dbProp.ColumnName);
                         if (currentFK.ToLower() != proposedFK.ToLower())
                         {
                             // The new constraint is added before the old one is dropped within the

@@ -570,10 +570,9 @@ namespace EllaTix
 
 					if (dbForKey != null)
 					{
-						// Constraint names follow FK_<table>_<referenced table>, so two foreign
-						// keys to the same table would clash. AlterTable relies on this same
-						// pattern.
-						sbForeignKeys.AppendFormat("\r\n\tCONSTRAINT [FK_{0}_{1}] FOREIGN KEY ([{2}]) REFERENCES [{1}] ([{3}]),",
+						// Constraint names follow FK_<table>_<column>, so two foreign keys to the
+						// same table do not clash. AlterTable relies on this same pattern.
+						sbForeignKeys.AppendFormat("\r\n\tCONSTRAINT [FK_{0}_{2}] FOREIGN KEY ([{2}]) REFERENCES [{1}] ([{3}]),",
 							dbClass.TableName,
 							dbForKey.ReferenceTableName,
 							dBPropAtt.ColumnName,
@@ -723,17 +722,18 @@ dbClass.TableName, dBPropAtt.ColumnName, ToDBValue(dBPropAtt.DefaultValue, dBPro
 						string haveKeyNamed = string.Empty;
 						foreach (DataRow row in schema.Tables[1].Rows)
 						{
-							if (row["Referenced_Table_Name"].ToStringSafe().ToLower() == dbForKey.ReferenceTableName.ToLower() && row["Referenced_Column_Name"].ToStringSafe().ToLower() == dbForKey.ReferenceColumnName.ToLower())
+							if (row["Column_Name"].ToStringSafe().ToLower() == dBPropAtt.ColumnName.ToLower() && row["Referenced_Table_Name"].ToStringSafe().ToLower() == dbForKey.ReferenceTableName.ToLower() && row["Referenced_Column_Name"].ToStringSafe().ToLower() == dbForKey.ReferenceColumnName.ToLower())
 							{
 								haveKeyNamed = row["Constraint_Name"].ToStringSafe();
 								break;
 							}
 						}
 
-						string keyName = string.Format("FK_{0}_{1}", dbClass.TableName, dbForKey.ReferenceTableName);
+						string keyName = string.Format("FK_{0}_{1}", dbClass.TableName, dBPropAtt.ColumnName);
 
-						// A foreign key to the same table and column under a different name is
-						// recreated with the standard name, and the old one is dropped.
+						// A foreign key on this column to the same table and column under a
+						// different name is recreated with the standard name, and the old one is
+						// dropped.
 						if (haveKeyNamed.ToLower() != keyName.ToLower())
 						{
 							sbUpKeys.AppendFormat("ALTER TABLE dbo.[{0}] ADD\r\n", dbClass.TableName);
