@@ -162,6 +162,16 @@ namespace Tests
             Assert.Equal(215, quad.Calibration1);
             Assert.Throws<Exception>(() => QuadTemperatureBase.UpdateSensorCalibration(quad, 126, true));
 
+            BaseApplication.Sensor pressure = NewSensor();
+            pressure.FirmwareVersion = "2.4.0.0";
+            pressure.Calibration2 = 40000;
+            PressureNPSIBase.UpdateSensorCalibration(pressure, 0, 5, true);
+            Assert.Equal(new long[] { 32768, 40000 }, new[] { pressure.Calibration1, pressure.Calibration2 });
+
+            BaseApplication.Sensor meter = NewSensor();
+            ThreePhase500AmpMeterBase.SensorEdit(meter, null, null, null, null, null, null, 5, null, null);
+            Assert.Equal(300, ThreePhase500AmpMeterBase.GetMeasurementInterval(meter));
+
             BaseApplication.Sensor single = NewSensor();
             bool saved;
             ThermostatBase.SensorEdit(single, null, null, 20, 30, null, null, null, null, null, null, null, null, null, 200, 720, null, null, null, null, out saved);

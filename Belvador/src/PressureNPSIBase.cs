@@ -171,7 +171,9 @@ namespace Belvador
             {
                 // old calibration math, phased out with a maximum caused by a UInt16 overflow
                 long newCalibration2 = (long)((sensor.Calibration2 - sensor.Calibration1) * (observedPSIUnit / actualPSIUnit)) + sensor.Calibration1;
-                sensor.Calibration2 = newCalibration2;
+                // A zero actual reading gives no ratio, so the span is kept.
+                if (actualPSIUnit != 0.0)
+                    sensor.Calibration2 = newCalibration2;
                 sensor.ProfileConfigDirty = false;
                 sensor.ProfileConfig2Dirty = true;
             }

@@ -1200,9 +1200,9 @@ namespace Belvador
             UInt32 requestTime = 0;
             if (GlobalAPN.ProtocolVersion == 0)
             {
-                // Protocol version 0 takes a time-of-day count. For example, 01:02:03 UTC gives
-                // (7200 + 240 + 3) * 2 = 14886.
-                requestTime = (UInt32)(((DateTime.UtcNow.Hour * 7200) + (DateTime.UtcNow.Minute * 120) + DateTime.UtcNow.Second) * 2);
+                // Protocol version 0 takes the time of day in half seconds. For example, 01:02:03
+                // UTC gives (3600 + 120 + 3) * 2 = 7446.
+                requestTime = (UInt32)(((DateTime.UtcNow.Hour * 3600) + (DateTime.UtcNow.Minute * 60) + DateTime.UtcNow.Second) * 2);
             }
             else
             {

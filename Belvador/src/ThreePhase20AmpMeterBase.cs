@@ -243,8 +243,9 @@ namespace Belvador
                 if (value < (0.017)) { value = (0.017); }
                 if (value > (720)) { value = (720); }
 
-                // The measurement interval is limited to the aware-state interval passed in this
-                // call; without one it is forced to 1 minute regardless of the requested value.
+                // The measurement interval is limited to the aware-state interval, the sensor's own
+                // when none was passed in this call; without either it is forced to 1 minute.
+                awareStateHeartBeat = awareStateHeartBeat ?? sens.ActiveStateInterval;
                 if ((awareStateHeartBeat ?? 0) > 0)
                 {
                     if (awareStateHeartBeat < 0.017) { awareStateHeartBeat = (0.017); }

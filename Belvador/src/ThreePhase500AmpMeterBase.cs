@@ -262,9 +262,9 @@ namespace Belvador
                 if (measureInt < 0.017) measureInt = 0.017;
                 if (measureInt > 720) measureInt = 720;
 
-                // The aware-state value is read here only if it was passed in this call. Otherwise
-                // the interval is forced to 1 minute, even if the caller gave a measurement
-                // interval.
+                // The interval is limited to the aware-state interval, the sensor's own when none
+                // was passed in this call; without either it is forced to 1 minute.
+                awareStateHeartBeat = awareStateHeartBeat ?? sens.ActiveStateInterval;
                 if(awareStateHeartBeat != null && awareStateHeartBeat > 0)
                 {
                     if (awareStateHeartBeat < 0.017) awareStateHeartBeat = 0.017;

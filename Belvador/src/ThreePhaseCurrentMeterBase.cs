@@ -236,8 +236,9 @@ namespace Belvador
                 if (mi < (.017)) mi = .017;
                 if (mi > (720)) mi = 720;//12 hours max
 
-                // When no aware interval is given in this call, the comparison is false and the
-                // measurement interval becomes 1 minute, whatever value was asked for.
+                // When no aware interval is given in this call, the sensor's own is the limit; without
+                // either the measurement interval becomes 1 minute.
+                awareStateHeartBeat = awareStateHeartBeat ?? sens.ActiveStateInterval;
                 if (awareStateHeartBeat > 0)
                 {
                     if (awareStateHeartBeat < (.017)) awareStateHeartBeat = .017;
