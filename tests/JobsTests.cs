@@ -128,17 +128,22 @@ namespace Tests
         public void NotifyOfTimedNotifications_SendsTheLastReadingAndMovesToTheNextTime()
         {
             Ready("Belvador.AutomatedTasks.NotifyOfTimedNotifications");
+            Belvador.TimeZone tokyo = new Belvador.TimeZone { DisplayName = "Tokyo", SystemName = "Asia/Tokyo" };
+            tokyo.Save();
+            _Account.TimeZoneID = tokyo.TimeZoneID;
+            _Account.Save();
             Notification notification = NewNotification("Timed", "", 0);
             Sensor sensor = NewSensor(2, DateTime.UtcNow);
             Messages(sensor, "18.5", "21.5");
-            NotificationByTime timed = new NotificationByTime { NotificationID = notification.NotificationID, SelectedSensorID = sensor.SensorID, ScheduledHour = DateTime.UtcNow.AddHours(3).Hour, ScheduledMinute = 15, NextEvaluationDate = DateTime.UtcNow.AddMinutes(-5) };
+            NotificationByTime timed = new NotificationByTime { NotificationID = notification.NotificationID, SelectedSensorID = sensor.SensorID, ScheduledHour = DateTime.UtcNow.AddHours(12).Hour, ScheduledMinute = 15, NextEvaluationDate = DateTime.UtcNow.AddMinutes(-5) };
             timed.Save();
 
             new NotifyOfTimedNotifications().Run();
 
             Assert.Contains("Reading: 21.5", Body(Mails(1).Single()));
+            Assert.True(Math.Abs((BaseDBObject.Load<NotificationTriggered>(1).ReadingDate - DateTime.UtcNow).TotalMinutes) < 1);
             DateTime next = NotificationByTime.Load(timed.NotificationByTimeID).NextEvaluationDate;
-            Assert.Equal(timed.ScheduledHour, next.Hour);
+            Assert.Equal(timed.ScheduledHour, Belvador.TimeZone.GetLocalTimeById(next, tokyo.TimeZoneID).Hour);
             Assert.Equal(15, next.Minute);
             Assert.True(next > DateTime.UtcNow);
         }

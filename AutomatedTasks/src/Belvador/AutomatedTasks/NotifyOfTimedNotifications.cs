@@ -49,7 +49,7 @@ namespace Belvador.AutomatedTasks
                                 // A missing sensor throws here, and the empty catch then skips
                                 // recording but still moves the next time on.
                                 if (notification.SelectedSensorID > 0) { lastData = Sensor.Load(notification.SelectedSensorID).LastDataMessage.DisplayData; }
-                                notification.RecordNotification(cache, lastData, nowLocal, cache.LoadSensor(notification.SelectedSensorID), null, null, false, notification.SensorNotificationID, long.MinValue);
+                                notification.RecordNotification(cache, lastData, DateTime.UtcNow, cache.LoadSensor(notification.SelectedSensorID), null, null, false, notification.SensorNotificationID, long.MinValue);
                             }
                             catch { }
                            

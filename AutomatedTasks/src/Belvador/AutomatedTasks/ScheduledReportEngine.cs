@@ -299,7 +299,15 @@ namespace Belvador.AutomatedTasks
 									result.Recipients += cust.NotificationEmail + ",";
 								}
 							}
-							BelvadorUtil.SendMail(message, account);
+							// A failed notice is logged, so the remaining reports still run.
+							try
+							{
+								BelvadorUtil.SendMail(message, account);
+							}
+							catch (Exception mailEx)
+							{
+								EllaTix.ExceptionLog.Log(mailEx);
+							}
 						}
 					}
 					finally
