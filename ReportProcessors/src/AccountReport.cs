@@ -60,8 +60,7 @@ namespace ReportProcessors
 
             }
 
-            // ASCII encoding turns any non-ASCII character into '?'.
-            byte[] bytesList = System.Text.Encoding.ASCII.GetBytes(CSVString.ToString());
+            byte[] bytesList = System.Text.Encoding.UTF8.GetBytes(CSVString.ToString());
 
             return bytesList;
 

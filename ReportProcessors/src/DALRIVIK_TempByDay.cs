@@ -35,9 +35,9 @@ namespace ReportProcessors
             string folderName = Path.GetTempPath();
             System.IO.Directory.CreateDirectory(folderName);
 
-            byte[] bytesList = System.Text.Encoding.ASCII.GetBytes(CSVString.ToString());
+            byte[] bytesList = System.Text.Encoding.UTF8.GetBytes(CSVString.ToString());
 
-            char[] character = System.Text.Encoding.ASCII.GetChars(bytesList, 0, bytesList.Length);
+            char[] character = System.Text.Encoding.UTF8.GetChars(bytesList, 0, bytesList.Length);
 
             // A copy is also written to a fixed path and overwritten on every run, so concurrent
             // runs share one file.
@@ -51,8 +51,8 @@ namespace ReportProcessors
 
             using (MemoryStream stream = new MemoryStream())
             {
-                // StreamWriter defaults to UTF-8 without a byte order mark, so the ASCII text
-                // passes through unchanged.
+                // StreamWriter defaults to UTF-8 without a byte order mark, so the text passes
+                // through unchanged.
                 StreamWriter writer = new StreamWriter(stream);
                 writer.Write(character);
                 writer.Flush();

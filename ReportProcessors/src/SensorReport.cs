@@ -77,8 +77,7 @@ namespace ReportProcessors
                         sensor, account.TimeZoneID, userPref["Date Format"],
                         userPref["Time Format"], columns));
 				}
-				// ASCII encoding turns any non-ASCII character in names or values into '?'.
-				return Encoding.ASCII.GetBytes(csvLine.ToString());
+				return Encoding.UTF8.GetBytes(csvLine.ToString());
 			}
 			catch (Exception ex)
 			{
@@ -138,7 +137,7 @@ namespace ReportProcessors
                             userPref["Time Format"], columns));
 					}
 				}
-				return Encoding.ASCII.GetBytes(csvLine.ToString());
+				return Encoding.UTF8.GetBytes(csvLine.ToString());
 			}
 			catch (Exception ex)
 			{
@@ -196,7 +195,7 @@ namespace ReportProcessors
                             userPref["Time Format"], columns));
 					}
 				}
-				return Encoding.ASCII.GetBytes(csvLine.ToString());
+				return Encoding.UTF8.GetBytes(csvLine.ToString());
 			}
 			catch (Exception ex)
 			{
