@@ -942,7 +942,8 @@ namespace velnoRio
 			catch(System.Exception ex)
 			{
 				ex.Log("TCPServer.HandleUDPRequestAsync(IAsyncResult ar)");
-				udp.Client.Shutdown(SocketShutdown.Both);
+				// Close shuts the socket down itself and does nothing when an inner catch has
+				// already closed it, so this catch cannot throw again.
 				udp.Close();
 				// Any other failure closes this socket and, after 30 seconds, reruns
 				// StartUDPSockets for every configured address; endpoints that are still bound
