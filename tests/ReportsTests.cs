@@ -61,14 +61,14 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("AccountReport", "Account", "\"7992739871\",\"12\"\" Freezer\",\"IM3\"")]
-        [InlineData("DALRIVIK_TempByDay", "TempByDay", "11,\"12\"\" Freezer\",12/01/2026,\"-18.5\"")]
+        [InlineData("AccountReport", "Account", "\"7992739871\",\"12\"\" Café Freezer\",\"IM3\"")]
+        [InlineData("DALRIVIK_TempByDay", "TempByDay", "11,\"12\"\" Café Freezer\",12/01/2026,\"-18.5\"")]
         public void CsvProcessorsWriteTheirRows(string processor, string data, string line)
         {
             TempFile file = Processor(processor).Process(new ReportSchedule { Name = "Test Report" }, ReportData.Get(data)).Single();
 
             Assert.Equal(".csv", file.Extenstion);
-            Assert.Contains(line, Encoding.ASCII.GetString(file.DocData).Replace("\r\n", "\n").Split('\n'));
+            Assert.Contains(line, Encoding.UTF8.GetString(file.DocData).Replace("\r\n", "\n").Split('\n'));
         }
 
         [Fact]
@@ -166,7 +166,7 @@ namespace Tests
 
         public static DataSet Account()
         {
-            return Set(Table(new[] { "SensorID", "Name" }, new object[] { 7992739871, "12&quot; Freezer" }));
+            return Set(Table(new[] { "SensorID", "Name" }, new object[] { 7992739871, "12&quot; Café Freezer" }));
         }
 
         public static DataSet TempByDay()
@@ -175,7 +175,7 @@ namespace Tests
             info.Columns.Add("Date", typeof(DateTime)); info.Columns.Add("BeginDate", typeof(DateTime));
             info.Rows[0]["Date"] = new DateTime(2026, 12, 13, 8, 0, 0); info.Rows[0]["BeginDate"] = new DateTime(2026, 12, 1);
             return Set(info,
-                Table(new[] { "SensorID", "SensorName" }, new object[] { 11, "12&quot; Freezer" }),
+                Table(new[] { "SensorID", "SensorName" }, new object[] { 11, "12&quot; Café Freezer" }),
                 Table(new[] { "Date", "5A" }, new object[] { "12/01/2026", -18.5 }, new object[] { "12/02/2026", -18.1 }));
         }
 
@@ -319,6 +319,11 @@ namespace Tests
             ReportScheduleResult result = BaseDBObject.Load<ReportScheduleResult>(ReportSchedule.Load(schedule.ReportScheduleID, null).LastReportScheduleResultID);
             Assert.Equal(eReportScheduleResultType.Success, result.ResultType);
             Assert.Equal("ann@example.test,", result.Recipients);
+
+            // With no mail server, a failed no-data notice is logged and the next report still runs.
+            List<ReportSchedule> unsent = new List<ReportSchedule> { NewSchedule(account, customerID, "DELETE FROM Reading WHERE 0 = 1", ""), NewSchedule(account, customerID, "SELECT 1 AS One", "") };
+            ScheduledReportEngine.RunReports(unsent);
+            Assert.NotEqual(DateTime.MinValue, ReportSchedule.Load(unsent[1].ReportScheduleID, null).LastRunDate);
         }
 
         [Fact]

@@ -564,6 +564,8 @@ namespace pribeDor
                 catch (Exception x)
                 {
                     Log(x.Message + ". " + Directorys + " could not extract to " + ExtractPath + ". " + DateTime.UtcNow.ToStringSafe());
+                    // Without its files the service is not installed; the outer catch reports the failure.
+                    throw;
                 }
 
                 CreateService.Install(ExtractPath + "\\Enterprise Server\\" + "WirelessGatewayServer.exe", "Enterprise Wireless Gateway Server", "InstallService.bat", Directorys + "\\ConfigData\\Batch\\");

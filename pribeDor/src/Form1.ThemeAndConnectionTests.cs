@@ -475,8 +475,10 @@ namespace pribeDor
         private void btnTestSmtpServer_Click(object sender, EventArgs e)
         {
             SMTPNote.Text = "";
-            // The SSL choice is read here on the UI thread, before the worker thread starts.
+            // The SSL choice and the boxes are read here on the UI thread, before the worker
+            // thread starts.
             bool isSSLON = cmbxUseSSL.SelectedItem.ToBool();
+            string host = txtSMTPHost.Text, port = txtPort.Text, user = txtUser.Text, password = txtPassword.Text, from = txtFEmailAddy.Text, fromName = txtFName.Text, returnPath = txtReturnPath.Text;
             btnTestSmtpServer.Enabled = false;
             SetBtnDefault(btnTestSmtpServer);
             Thread t = new Thread(() =>
@@ -489,9 +491,9 @@ namespace pribeDor
                         LoadingGif3.Visible = true;
                     }));
 
-                    SmtpClient sc = new SmtpClient(txtSMTPHost.Text);
-                    sc.Port = txtPort.Text.ToInt();
-                    sc.Credentials = new NetworkCredential(txtUser.Text, txtPassword.Text);
+                    SmtpClient sc = new SmtpClient(host);
+                    sc.Port = port.ToInt();
+                    sc.Credentials = new NetworkCredential(user, password);
 
                     if (isSSLON)
                     {
@@ -503,10 +505,10 @@ namespace pribeDor
                     }
 
                     MailMessage mail = new MailMessage();
-                    mail.From = new MailAddress(txtFEmailAddy.Text, txtFName.Text);
+                    mail.From = new MailAddress(from, fromName);
                     // The test mail goes to the return-path address, so that address must be valid
                     // for the test to pass.
-                    mail.To.Add(new MailAddress(txtReturnPath.Text, txtFName.Text));
+                    mail.To.Add(new MailAddress(returnPath, fromName));
                     mail.Subject = "SMTP Email Server Test";
                     mail.Body = "This is a test message.";
                     mail.IsBodyHtml = true;

@@ -653,7 +653,7 @@ namespace pribeDor
             // the closing tag, with DBConnection. Because "." does not match a newline, it only
             // matches when the element spans one line or three lines. An element split over more
             // lines is left unchanged, and no error is raised.
-            str = Regex.Replace(str, @"\<connectionStrings.+(\n.+\n)?.+<\/connectionStrings>", DBConnection);
+            str = Regex.Replace(str, @"\<connectionStrings.+(\n.+\n)?.+<\/connectionStrings>", DBConnection.Replace("$", "$$"));
 
 
 
@@ -681,7 +681,7 @@ namespace pribeDor
             // This uses the same connectionStrings replacement as the service config, with the
             // same one-line or three-line limit. The file is read before the existence check, so a
             // missing Web.config throws here, and the save dialog below is never reached.
-            str = Regex.Replace(str, @"\<connectionStrings.+(\n.+\n)?.+<\/connectionStrings>", DBConnection);
+            str = Regex.Replace(str, @"\<connectionStrings.+(\n.+\n)?.+<\/connectionStrings>", DBConnection.Replace("$", "$$"));
             if (File.Exists(path + "\\Web.config"))
             {
                 File.Delete(path + "\\Web.config");
@@ -893,8 +893,7 @@ namespace pribeDor
                     throw new Exception(string.Format("Invalid Site Name: {0}", siteName));
                 }
                 // The pool name is the site name plus "_AppPool". AddAppPool recovers the site
-                // name by cutting at the first '_', so a site name that contains '_' maps to the
-                // wrong site.
+                // name by cutting at the last '_'.
                 poolName = siteName + "_AppPool";
                 this.AddAppPool(serverManager, poolName, runtimeVersion, ManagedPipelineMode.Integrated);
 
@@ -932,7 +931,7 @@ namespace pribeDor
                     // When a duplicate pool exists, the site of the same name and the old pool are
                     // removed and committed first. Failures are only logged. Then the pool is
                     // added again, and the caller's CommitChanges saves it.
-                    var siteName = poolName.Split('_')[0];
+                    var siteName = poolName.Substring(0, poolName.LastIndexOf('_'));
                     try
                     {
                         Site site = sm.Sites[siteName];
